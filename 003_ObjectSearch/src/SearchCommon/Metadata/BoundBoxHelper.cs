@@ -1,0 +1,93 @@
+using System;
+using System.Globalization;
+using System.Xml;
+using System.Windows;
+
+namespace ObjectSearch.SearchCommon.Metadata
+{
+  class BoundBoxHelper
+  {
+    private double scaleXdb;
+    private double scaleYdb;
+    private bool   scaleAvailable;
+
+    public void ExtractBoundingBoxScale(XmlNode node, XmlNamespaceManager namespaceManager)
+    {
+      XmlNode trans = node.SelectSingleNode("./tt:Transformation", namespaceManager);
+      if (trans == null)
+      {
+        return;
+      }
+
+      trans = trans.SelectSingleNode("./tt:Scale", namespaceManager);
+      if (trans == null)
+      {
+        return;
+      }
+
+      string sXScale = trans.Attributes?.GetNamedItem("x")?.Value;
+      string sYScale = trans.Attributes?.GetNamedItem("y")?.Value;
+
+      if (sXScale != null && double.TryParse(sXScale, NumberStyles.Float, CultureInfo.InvariantCulture, out scaleXdb))
+      {
+        scaleXdb = Math.Abs(scaleXdb);
+      }
+
+      if (sYScale != null && double.TryParse(sYScale, NumberStyles.Float, CultureInfo.InvariantCulture, out scaleYdb))
+      {
+        scaleYdb = Math.Abs(scaleYdb);
+      }
+
+      // Halves the scale factors. A scale of 2 becomes 1, so a box edge of 0.5 maps to 0.5 in the
+      // result.
+      scaleXdb /= 2;
+      scaleYdb /= 2;
+      // This is set even when neither attribute parses, and then the last stored factors are
+      // halved again. Calling this twice on the same node halves twice.
+      this.scaleAvailable  = true;
+    }
+
+    public Rect GetBoundingBox(XmlNode node, XmlNamespaceManager namespaceManager)
+    {
+      Rect trackingBox = Rect.Empty;
+
+      XmlNode box = node.SelectSingleNode("./tt:BoundingBox", namespaceManager);
+      if (box != null)
+      {
+        // A missing or unparsable edge stays at -1, which shifts the width and height computed
+        // from it.
+        double x1 = -1, y1 = -1, x2 = -1, y2 = -1;
+
+        string sval = box.Attributes?.GetNamedItem("left")?.Value;
+        if (sval != null)
+          double.TryParse(sval, NumberStyles.Float, CultureInfo.InvariantCulture, out x1);
+
+        sval = box.Attributes?.GetNamedItem("top")?.Value;
+        if (sval != null)
+          double.TryParse(sval, NumberStyles.Float, CultureInfo.InvariantCulture, out y1);
+
+        sval = box.Attributes?.GetNamedItem("right")?.Value;
+        if (sval != null)
+          double.TryParse(sval, NumberStyles.Float, CultureInfo.InvariantCulture, out x2);
+
+        sval = box.Attributes?.GetNamedItem("bottom")?.Value;
+        if (sval != null)
+          double.TryParse(sval, NumberStyles.Float, CultureInfo.InvariantCulture, out y2);
+
+        // With no scale read yet, the result stays Rect.Empty even when a BoundingBox node exists.
+        if (scaleAvailable)
+        {
+          trackingBox = new Rect();
+          trackingBox.X = x1 * scaleXdb;
+          trackingBox.Y = y1 * scaleYdb;
+          // With left 0.2, right 0.6 and a halved scale of 1, the width is 0.4. This assumes right
+          // >= left, because Rect throws on a negative width.
+          trackingBox.Width = (x2 - x1) * scaleXdb;
+          trackingBox.Height = (y2 - y1) * scaleYdb;
+        }
+      }
+
+      return trackingBox;
+    }
+  }
+}
