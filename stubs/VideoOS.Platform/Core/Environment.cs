@@ -1,0 +1,81 @@
+// Stand-in for the host SDK's EnvironmentManager: logs to the console, knows which environment this
+// process plays, and delivers SendMessage/PostMessage to RegisterReceiver filters in process. Raised
+// events are logged and kept in RaisedEvents, where a test can read them.
+using System;
+using System.Collections.Generic;
+using System.Threading;
+using VideoOS.Platform.Messaging;
+
+namespace VideoOS.Platform
+{
+    public enum EnvironmentType { SmartClient, Administration, Service, Standalone }
+
+    public partial class EnvironmentManager
+    {
+        public static EnvironmentManager Instance { get; } = new EnvironmentManager();
+
+        private static readonly ServerId MasterServerId = new ServerId("XPCO", "localhost", 80, new Guid("5e1f0b7a-0000-4000-8000-000000000001"));
+        private readonly List<KeyValuePair<MessageReceiver, MessageIdFilter>> _receivers = new List<KeyValuePair<MessageReceiver, MessageIdFilter>>();
+
+        /// <summary>The environment this process plays; set by the host (example or test).</summary>
+        public EnvironmentType EnvironmentType { get; set; } = EnvironmentType.Service;
+
+        public Item MasterSite { get; } = new Item(new FQID(MasterServerId, Guid.Empty, MasterServerId.Id, FolderType.No, Kind.Server), "Site");
+        public Item CurrentSite => MasterSite;
+
+        /// <summary>Events raised through the SDK, oldest first.</summary>
+        public List<object> RaisedEvents { get; } = new List<object>();
+        /// <summary>Every message sent or posted through this manager, oldest first.</summary>
+        public List<Message> SentMessages { get; } = new List<Message>();
+
+        public void Log(string source, bool isError, string where, string message, params object[] args)
+        {
+            Console.WriteLine("{0:HH:mm:ss.fff} {1} [{2}] {3}: {4}", DateTime.Now, isError ? "ERROR" : "info ", source, where, message);
+        }
+
+        public object RegisterReceiver(MessageReceiver receiver, MessageIdFilter filter)
+        {
+            var entry = new KeyValuePair<MessageReceiver, MessageIdFilter>(receiver, filter);
+            lock (_receivers) _receivers.Add(entry);
+            return entry;
+        }
+
+        public void UnRegisterReceiver(object obj)
+        {
+            lock (_receivers) _receivers.Remove((KeyValuePair<MessageReceiver, MessageIdFilter>)obj);
+        }
+
+        public Collection SendMessage(Message message) => SendMessage(message, null, null);
+
+        public Collection SendMessage(Message message, FQID destination) => SendMessage(message, destination, null);
+
+        public Collection SendMessage(Message message, FQID destination, FQID sender)
+        {
+            var results = new Collection();
+            lock (SentMessages) SentMessages.Add(message);
+            List<KeyValuePair<MessageReceiver, MessageIdFilter>> receivers;
+            lock (_receivers) receivers = new List<KeyValuePair<MessageReceiver, MessageIdFilter>>(_receivers);
+            foreach (var r in receivers)
+                if (r.Value.MessageId == message.MessageId)
+                    results.Add(r.Key(message, destination, sender));
+            return results;
+        }
+
+        public void PostMessage(Message message) => PostMessage(message, null, null);
+
+        public void PostMessage(Message message, FQID destination) => PostMessage(message, destination, null);
+
+        public void PostMessage(Message message, FQID destination, FQID sender)
+        {
+            ThreadPool.QueueUserWorkItem(_ => SendMessage(message, destination, sender));
+        }
+
+        internal void KeepEvent(object evt, string text)
+        {
+            lock (RaisedEvents) RaisedEvents.Add(evt);
+            Log("Host", false, "RaiseEvent", text);
+        }
+
+        public class Collection : List<object> { }
+    }
+}
