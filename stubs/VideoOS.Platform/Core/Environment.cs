@@ -20,8 +20,8 @@ namespace VideoOS.Platform
         /// <summary>The environment this process plays; set by the host (example or test).</summary>
         public EnvironmentType EnvironmentType { get; set; } = EnvironmentType.Service;
 
-        public Item MasterSite { get; } = new Item(new FQID(MasterServerId, Guid.Empty, MasterServerId.Id, FolderType.No, Kind.Server), "Site");
-        public Item CurrentSite => MasterSite;
+        public SiteItem MasterSite { get; } = new SiteItem(new FQID(MasterServerId, Guid.Empty, MasterServerId.Id, FolderType.No, Kind.Server), "Site");
+        public SiteItem CurrentSite => MasterSite;
 
         /// <summary>Events raised through the SDK, oldest first.</summary>
         public List<object> RaisedEvents { get; } = new List<object>();
@@ -77,5 +77,12 @@ namespace VideoOS.Platform
         }
 
         public class Collection : List<object> { }
+    }
+
+    /// <summary>The site item the environment hands out as MasterSite/CurrentSite.</summary>
+    public partial class SiteItem : Item
+    {
+        public SiteItem(FQID fqid, string name) : base(fqid, name) { }
+        public ServerId ServerId => FQID.ServerId;
     }
 }
