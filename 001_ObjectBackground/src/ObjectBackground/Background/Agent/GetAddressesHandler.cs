@@ -85,10 +85,14 @@ namespace ObjectBackground.Background.Agent
                             continue;
                         }
                         // Temporary (random) and MAC-derived IPv6 suffixes are skipped, so only
-                        // stable addresses are reported.
-                        if (unicastInfo.SuffixOrigin == SuffixOrigin.Random || unicastInfo.SuffixOrigin == SuffixOrigin.LinkLayerAddress)
+                        // stable addresses are reported. Mono does not implement SuffixOrigin; there
+                        // every address counts as stable.
+                        SuffixOrigin suffixOrigin;
+                        try { suffixOrigin = unicastInfo.SuffixOrigin; }
+                        catch (NotImplementedException) { suffixOrigin = SuffixOrigin.Other; }
+                        if (suffixOrigin == SuffixOrigin.Random || suffixOrigin == SuffixOrigin.LinkLayerAddress)
                         {
-                            EnvironmentManager.Instance.Log("GetAddressesHandler", false, "GetLocalIPAddresses", string.Format("Address:{0} SuffixOrigin:{1}", addrStr, unicastInfo.SuffixOrigin));
+                            EnvironmentManager.Instance.Log("GetAddressesHandler", false, "GetLocalIPAddresses", string.Format("Address:{0} SuffixOrigin:{1}", addrStr, suffixOrigin));
                             continue;
                         }
                     }
