@@ -352,6 +352,56 @@ namespace CameraStandIn
         }
 
         /// <summary>
+        /// What the camera does on a plate read: fills the uploaded post template (LPR post settings
+        /// from set.lpr.post: httpList[0] url, user, password) and posts it, with Basic credentials when a
+        /// user is set; extra fields (e.g. full_image) are added to the JSON. Returns the HTTP status,
+        /// 0 when nothing answered, -1 when the camera holds no LPR post settings.
+        /// </summary>
+        public int PostPlate(string plate, string eventType = "LPR", string confidence = "90", Dictionary<string, string> extra = null)
+        {
+            JToken http = LprPost == null ? null : JObject.Parse(LprPost).SelectToken("http.httpList[0]");
+            string url = (string)http?["url"];
+            if (string.IsNullOrEmpty(url))
+                return -1;
+            string body = (PostTemplate ?? "")
+                .Replace("$event_type$", eventType).Replace("$mac_address$", Mac).Replace("$uuid$", Guid.NewGuid().ToString())
+                .Replace("$utctime$", DateTime.UtcNow.ToString("yyyy-MM-ddTHH:mm:ssZ"))
+                .Replace("$license_plate$", plate).Replace("$plate_confidence$", confidence);
+            if (extra != null)
+            {
+                var o = JObject.Parse(body);
+                foreach (var kv in extra)
+                    o[kv.Key] = kv.Value;
+                body = o.ToString(Formatting.None);
+            }
+            var req = (HttpWebRequest)WebRequest.Create(url);
+            req.Method = "POST";
+            req.ContentType = "application/json";
+            req.KeepAlive = false;
+            req.ServicePoint.Expect100Continue = false;
+            req.ServerCertificateValidationCallback = (s, c, ch, e) => true;
+            string user = (string)http["user"];
+            if (!string.IsNullOrEmpty(user))
+                req.Headers["Authorization"] = "Basic " + Convert.ToBase64String(Encoding.UTF8.GetBytes(user + ":" + (string)http["password"]));
+            byte[] bytes = Encoding.UTF8.GetBytes(body);
+            try
+            {
+                using (var s = req.GetRequestStream())
+                    s.Write(bytes, 0, bytes.Length);
+                using (var resp = (HttpWebResponse)req.GetResponse())
+                    return (int)resp.StatusCode;
+            }
+            catch (WebException ex) when (ex.Response is HttpWebResponse r)
+            {
+                return (int)r.StatusCode;
+            }
+            catch (Exception)
+            {
+                return 0;
+            }
+        }
+
+        /// <summary>
         /// Starts one camera for each hardware of the site file whose address is http://127.0.0.1:PORT/,
         /// on that port, with the hardware's UserName, Password (or DevicePassword, the camera's own when
         /// it differs from the one the host stores), Model, Mac, Firmware, and the optional fields
