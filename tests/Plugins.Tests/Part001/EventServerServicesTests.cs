@@ -4,6 +4,7 @@ using System.Collections.ObjectModel;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
+using System.Security.Cryptography;
 using Newtonsoft.Json.Linq;
 using RalvaRio;
 using VideoOS.Platform;
@@ -21,13 +22,35 @@ namespace Plugins.Tests.Part001
             catch (SocketException) { return false; }
         }
 
-        static int FreePort()
+        internal static int FreePort()
         {
             var l = new TcpListener(IPAddress.Loopback, 0);
             l.Start();
             int port = ((IPEndPoint)l.LocalEndpoint).Port;
             l.Stop();
             return port;
+        }
+
+        [Fact]
+        public void KeyExchangeWrapsTheSameMasterKeyForAdministrationOnly()
+        {
+            using (var es = new EventServer())
+            using (var client = new RSACng(2048))
+            {
+                string body = "{\"publicKeyXml\":\"" + client.ToXmlString(false) + "\"}";
+                var first = EventServer.Send("KeyExchange", body);
+                Assert.Equal(200, first.StatusCode);
+                byte[] key = client.Decrypt(Convert.FromBase64String((string)JObject.Parse(first.Body)["wrappedKey"]), RSAEncryptionPadding.OaepSHA256);
+                Assert.Equal(32, key.Length);
+
+                es.Stop();
+                es.Start();
+                var again = EventServer.Send("KeyExchange", body);
+                Assert.Equal(key, client.Decrypt(Convert.FromBase64String((string)JObject.Parse(again.Body)["wrappedKey"]), RSAEncryptionPadding.OaepSHA256));
+
+                Assert.Equal(403, EventServer.Send("KeyExchange", body, EnvironmentType.SmartClient).StatusCode);
+                Assert.Equal(400, EventServer.Send("KeyExchange", "{}").StatusCode);
+            }
         }
 
         [Fact]
@@ -52,15 +75,15 @@ namespace Plugins.Tests.Part001
         {
             using (var es = new EventServer())
             {
-                int port = Common.MsPluginPropItem.Load().Port;
+                // Moved twice: away from the default port, which another run may hold, then on.
+                int saved = Common.MsPluginPropItem.Load().Port, port = FreePort(), moved = FreePort();
+                Assert.Equal(200, EventServer.Send("SetLpr", "{\"port\":\"" + port + "\",\"useHttps\":\"True\",\"enable\":\"True\"}").StatusCode);
                 Assert.True(Listening(port));
-
-                int moved = FreePort();
                 var r = EventServer.Send("SetLpr", "{\"port\":\"" + moved + "\",\"useHttps\":\"False\",\"enable\":\"True\",\"user\":\"\",\"pass\":\"\"}");
                 Assert.Equal(200, r.StatusCode);
                 Assert.True(Listening(moved));
                 Assert.False(Listening(port));
-                Assert.Equal(port, Common.MsPluginPropItem.Load().Port);
+                Assert.Equal(saved, Common.MsPluginPropItem.Load().Port);
 
                 var blocker = new TcpListener(IPAddress.Any, 0);
                 blocker.Start();

@@ -13,7 +13,7 @@ namespace Plugins.Tests.Part001
 {
     public class LprReceiverTests
     {
-        /// <summary>Cameras, two enabled watch lists and LPR credentials, as the admin side sets them; returns the listener's port.</summary>
+        /// <summary>Cameras, two enabled watch lists and LPR credentials, as the admin side sets them; returns the listener's port (a free one: another run may hold the default).</summary>
         static int SetUp(EventServer es)
         {
             es.SaveCameras();
@@ -25,7 +25,7 @@ namespace Plugins.Tests.Part001
                 w.Save();
             }
             EventServer.ConfigChanged();
-            int port = Common.MsPluginPropItem.Load().Port;
+            int port = EventServerServicesTests.FreePort();
             var r = EventServer.Send("SetLpr", "{\"port\":\"" + port + "\",\"useHttps\":\"True\",\"enable\":\"True\",\"user\":\"lpr\",\"pass\":\"secret\"}");
             Assert.Equal(200, r.StatusCode);
             return port;
