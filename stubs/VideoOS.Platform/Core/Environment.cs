@@ -12,9 +12,8 @@ namespace VideoOS.Platform
 
     public partial class EnvironmentManager
     {
-        public static EnvironmentManager Instance { get; } = new EnvironmentManager();
-
         private static readonly ServerId MasterServerId = new ServerId("XPCO", "localhost", 80, new Guid("5e1f0b7a-0000-4000-8000-000000000001"));
+        public static EnvironmentManager Instance { get; } = new EnvironmentManager();
         private readonly List<KeyValuePair<MessageReceiver, MessageIdFilter>> _receivers = new List<KeyValuePair<MessageReceiver, MessageIdFilter>>();
 
         /// <summary>The environment this process plays; set by the host (example or test).</summary>
