@@ -5,7 +5,7 @@ using System.Linq;
 using System.Text;
 using System.Threading.Tasks;
 using System.Windows.Forms;
-using RalvaRio.Common;
+using static RalvaRio.Common;
 using ObjectMetadata.Background;
 using ObjectMetadata.Common;
 using VideoOS.Platform;

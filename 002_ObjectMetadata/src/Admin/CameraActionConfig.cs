@@ -2,7 +2,6 @@ using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Drawing;
-using System.Reflection.Emit;
 using System.Threading.Tasks;
 using System.Windows.Forms;
 using static RalvaRio.Common;

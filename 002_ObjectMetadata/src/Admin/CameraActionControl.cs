@@ -4,7 +4,7 @@ using System.ComponentModel;
 using System.Drawing;
 using System.Linq;
 using System.Windows.Forms;
-using RalvaRio.Common;
+using static RalvaRio.Common;
 using ObjectMetadata.Background;
 using ObjectMetadata.Common;
 

@@ -77,8 +77,8 @@ namespace ObjectMetadata.Background
             {
                 // The provider returns a new clear copy on every call, so its consumers receive
                 // arrays they own.
-                Common.RegisterMasterKeyProvider(() => GetMasterKey());
-                try { Common.MigrateLegacyPasswords(); }
+                RalvaRio.Common.RegisterMasterKeyProvider(() => GetMasterKey());
+                try { RalvaRio.Common.MigrateLegacyPasswords(); }
                 catch (Exception ex) {
                     EnvironmentManager.Instance.Log(nameof(PasswordKeyClient), true,
                         nameof(EnsureBootstrap),
