@@ -290,7 +290,7 @@ namespace ObjectMetadata.Admin
               // therefore maps cameras and these extra devices alike, which GetCamName and the
               // edit dialog rely on.
               dicCams.Add(micFQID.ObjectId, itemMic);
-              itemMic.HasChildren = HasChildren.Yes;
+              itemMic.HasChildren = VideoOS.Platform.HasChildren.Yes;
               itemMic.HasRelated = HasRelated.Yes;
 
               addEvent(Kind.Microphone, events, micFQID.ObjectId, microphone.HardwareDeviceEventFolder);
@@ -309,7 +309,7 @@ namespace ObjectMetadata.Admin
                 inputEvent.Name);
               inputs.Add(itemInput);
               dicCams.Add(inputFQID.ObjectId, itemInput);
-              itemInput.HasChildren = HasChildren.Yes;
+              itemInput.HasChildren = VideoOS.Platform.HasChildren.Yes;
               itemInput.HasRelated = HasRelated.Yes;
 
               addEvent(Kind.InputEvent, events, inputFQID.ObjectId, inputEvent.HardwareDeviceEventFolder);
@@ -328,7 +328,7 @@ namespace ObjectMetadata.Admin
                 output.Name);
               outputs.Add(itemOutput);
               dicCams.Add(outputFQID.ObjectId, itemOutput);
-              itemOutput.HasChildren = HasChildren.Yes;
+              itemOutput.HasChildren = VideoOS.Platform.HasChildren.Yes;
               itemOutput.HasRelated = HasRelated.Yes;
 
               addEvent(Kind.Output, events, outputFQID.ObjectId, output.HardwareDeviceEventFolder);

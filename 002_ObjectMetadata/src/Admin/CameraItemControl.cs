@@ -616,7 +616,7 @@ namespace ObjectMetadata.Admin
             textMain = new TextBox();
             panelMain = new Panel();
             panelSearch.SuspendLayout();
-            picSearchCancel.BeginInit();
+            ((System.ComponentModel.ISupportInitialize)picSearchCancel).BeginInit();
             SuspendLayout();
             // 
             // label1
@@ -733,7 +733,7 @@ namespace ObjectMetadata.Admin
             Size = new System.Drawing.Size(1108, 616);
             panelSearch.ResumeLayout(false);
             panelSearch.PerformLayout();
-            picSearchCancel.EndInit();
+            ((System.ComponentModel.ISupportInitialize)picSearchCancel).EndInit();
             ResumeLayout(false);
             PerformLayout();
         }

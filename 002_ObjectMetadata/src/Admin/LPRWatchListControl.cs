@@ -197,7 +197,7 @@ namespace ObjectMetadata.Admin
                 fqid.Kind = Kind.TriggerEvent;
                 Item tmp = new Item(fqid, item.Name)
                 {
-                    HasChildren = HasChildren.Yes
+                    HasChildren = VideoOS.Platform.HasChildren.Yes
                 };
                 itemList.Add(tmp);
             }

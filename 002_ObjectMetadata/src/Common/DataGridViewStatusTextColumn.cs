@@ -5,6 +5,65 @@ using System.Windows.Forms;
 namespace ObjectMetadata.Common
 {
     /// <summary>
+    /// 状态文本点击事件参数
+    /// </summary>
+    public class StatusTextClickEventArgs : EventArgs
+    {
+        public int RowIndex { get; set; }
+        public int ColumnIndex { get; set; }
+
+        public StatusTextClickEventArgs(int rowIndex, int columnIndex)
+        {
+            RowIndex = rowIndex;
+            ColumnIndex = columnIndex;
+        }
+    }
+
+    /// <summary>
+    /// 状态文本显示数据
+    /// 包含状态（0 正常，2 可点击刷新）、状态文本和主文本
+    /// </summary>
+    public class StatusTextDisplayData
+    {
+        public int StatusCheck { get; set; }
+        public string StatusText { get; set; }
+        public string MainText { get; set; }
+
+        public StatusTextDisplayData(int statusCheck, string statusText, string mainText)
+        {
+            StatusCheck = statusCheck;
+            StatusText = statusText;
+            MainText = mainText;
+        }
+
+        /// <summary>
+        /// Status text and main text joined with no separator, in the order they are drawn.
+        /// </summary>
+        public string GetFullText()
+        {
+            return (StatusText ?? "") + (MainText ?? "");
+        }
+
+        /// <summary>
+        /// Orders by the main text, then by the status text.
+        /// </summary>
+        public int CompareTo(StatusTextDisplayData other)
+        {
+            if (other == null)
+                return 1;
+            int ret = string.Compare(MainText, other.MainText, StringComparison.CurrentCulture);
+            if (ret != 0)
+                return ret;
+            return string.Compare(StatusText, other.StatusText, StringComparison.CurrentCulture);
+        }
+
+        public override string ToString()
+        {
+            return GetFullText();
+        }
+    }
+
+    /// <summary>
     /// 状态与文本显示列
     /// </summary>
     public class DataGridViewStatusTextColumn : DataGridViewColumn
