@@ -16,7 +16,7 @@ namespace VideoOS.Platform
         public override string ToString() => ServerType + "/" + ServerHostname + ":" + Serverport;
     }
 
-    public enum FolderType { No, SystemDefined, UserDefined }
+    public enum FolderType { No, SystemDefined, UserDefined, ItemType }
 
     public static partial class Kind
     {

@@ -35,7 +35,7 @@ namespace VideoOS.Platform.Background
 
 namespace VideoOS.Platform.Admin
 {
-    public enum Category { Unknown, Text, VideoIn, VideoOut, AccessControl, Layout }
+    public enum Category { Unknown, Text, VideoIn, VideoOut, AccessControl, Layout, CustomItems }
     public enum ItemsAllowed { None, One, Many }
 
     public abstract partial class ItemManager
