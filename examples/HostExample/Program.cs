@@ -12,12 +12,14 @@ namespace HostExample
     {
         public static int Main(string[] args)
         {
-            if (args.Length < 2 || args[0] != "event-server")
+            if (args.Length < 2 || (args[0] != "event-server" && args[0] != "admin"))
             {
-                Console.WriteLine("usage: HostExample.exe event-server <site.json>");
+                Console.WriteLine("usage: HostExample.exe event-server|admin <site.json>");
                 return 2;
             }
             Configuration.Instance.LoadSite(args[1]);
+            if (args[0] == "admin")
+                return AdminClient.Run();
 
             EnvironmentManager.Instance.EnvironmentType = EnvironmentType.Service;
             var loaded = new List<PluginDefinition>();
