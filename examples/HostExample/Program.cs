@@ -18,6 +18,7 @@ namespace HostExample
                 return 2;
             }
             Configuration.Instance.LoadSite(args[1]);
+            Configuration.Instance.LoadSiteItemConfigurations();
             if (args[0] == "admin")
                 return AdminClient.Run();
 

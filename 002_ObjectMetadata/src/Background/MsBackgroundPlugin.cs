@@ -28,7 +28,7 @@ namespace ObjectMetadata.Background
 
         public override Guid Id => ObjectMetadataPluginDef.BackgroundPluginId;
         public override string Name => "Device BackgroundPlugin";
-        public override List<EnvironmentType> TargetEnvironments => new List<EnvironmentType> { EnvironmentType.SmartClient };
+        public override List<EnvironmentType> TargetEnvironments => new List<EnvironmentType> { EnvironmentType.Administration };
 
         public override void Init()
         {
