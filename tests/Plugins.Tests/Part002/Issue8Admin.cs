@@ -1,0 +1,172 @@
+// Test host for issue 8: a site with two LPR camera stand-ins and an administrator login, the
+// event-server plug-in (001) and the admin plug-in (002) started from their definitions in one process
+// as the example host's admin mode does, and the page of a node shown in a window. Ui drives a page
+// as a user would: clicks, and answers to the modal dialogs (the plug-in's own, and file dialogs).
+extern alias om;
+using System;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Threading;
+using System.Windows.Forms;
+using CameraStandIn;
+using Newtonsoft.Json;
+using VideoOS.Platform;
+using VideoOS.Platform.StandIn;
+using Plugins.Tests.Part001;
+
+namespace Plugins.Tests.Part002
+{
+    internal sealed class Issue8Admin : IDisposable
+    {
+        public readonly Camera[] Cams;
+        private readonly PluginDefinition _server;
+        private readonly PluginDefinition _admin;
+
+        public Issue8Admin()
+        {
+            Cams = new[] { Cam("LPR Cam 1", "pw1", "00:11:22:33:44:01"), Cam("LPR Cam 2", "pw2", "00:11:22:33:44:02") };
+            var rs = new SiteRecordingServer();
+            foreach (var c in Cams)
+                rs.Hardware.Add(new SiteHardware { Name = c.Name, Address = c.Address, UserName = c.UserName, Password = c.Password, Model = c.Model, Mac = c.Mac, Cameras = { new SiteDevice { Name = c.Name } } });
+            var role = new SiteRole { Name = "Administrators", RoleType = "Adminstrative" };
+            var site = new SiteFile { RecordingServers = { rs }, Roles = { role }, Login = { Groups = { role.Id.ToString() } } };
+            string path = Path.Combine(Path.GetTempPath(), "p008-site-" + Guid.NewGuid().ToString("N") + ".json");
+            File.WriteAllText(path, JsonConvert.SerializeObject(site));
+            Configuration.Instance.LoadSite(path);
+
+            var env = EnvironmentManager.Instance;
+            _server = Load(new ObjectBackground.ObjectBackgroundPluginDef(), EnvironmentType.Service);
+            _admin = Load(new om::ObjectMetadata.ObjectMetadataPluginDef(), EnvironmentType.Administration);
+            // The background plug-in finds the LPR cameras (Device Assistant) after the key exchange.
+            Wait(() => LprCams() == 2, 30000);
+        }
+
+        /// <summary>How many LPR cameras the Device Assistant knows (it is internal to 002).</summary>
+        private static int LprCams()
+        {
+            var da = typeof(om::ObjectMetadata.ObjectMetadataPluginDef).Assembly.GetType("ObjectMetadata.Background.DeviceAssistant");
+            var instance = da.GetField("Instance").GetValue(null);
+            var cams = (System.Collections.IDictionary)da.GetProperty("AllMsCams").GetValue(instance);
+            return cams?.Values.Cast<om::ObjectMetadata.Background.MsCam>().Count(c => c.MsType == "LPR") ?? 0;
+        }
+
+        private static Camera Cam(string name, string password, string mac) =>
+            new Camera { Name = name, Password = password, Mac = mac, Model = "Torvonix LPR", LprSupport = 1 }.Start();
+
+        private static PluginDefinition Load(PluginDefinition def, EnvironmentType environment)
+        {
+            EnvironmentManager.Instance.EnvironmentType = environment;
+            def.Init();
+            foreach (var bp in def.BackgroundPlugins.Where(b => b.TargetEnvironments.Contains(environment)))
+                bp.Init();
+            return def;
+        }
+
+        private static void Close(PluginDefinition def, EnvironmentType environment)
+        {
+            EnvironmentManager.Instance.EnvironmentType = environment;
+            foreach (var bp in def.BackgroundPlugins.Where(b => b.TargetEnvironments.Contains(environment)))
+                bp.Close();
+            def.Close();
+        }
+
+        /// <summary>The page of the node named so, made, shown in a window and filled as the admin client does.</summary>
+        public T Page<T>(string nodeName) where T : Control
+        {
+            var node = _admin.ItemNodes.First(n => n.NodeText == nodeName);
+            var page = (T)(Control)node.ItemManager.GenerateDetailUserControl();
+            page.Dock = DockStyle.Fill;
+            var window = new Form { ClientSize = new System.Drawing.Size(1200, 800) };
+            window.Controls.Add(page);
+            window.Show();
+            node.ItemManager.FillUserControl(new Item(new FQID(EnvironmentManager.Instance.MasterSite.ServerId, Guid.Empty, node.Kind, FolderType.No, node.Kind), nodeName));
+            return page;
+        }
+
+        public void Dispose()
+        {
+            foreach (var node in _admin.ItemNodes)
+                node.ItemManager.Close();
+            Close(_admin, EnvironmentType.Administration);
+            Close(_server, EnvironmentType.Service);
+            foreach (var c in Cams) c.Dispose();
+        }
+
+        /// <summary>Pumps the window messages until done (false after the timeout).</summary>
+        public static bool Wait(Func<bool> done, int ms = 10000)
+        {
+            var end = DateTime.Now.AddMilliseconds(ms);
+            while (!done())
+            {
+                if (DateTime.Now > end) return false;
+                Application.DoEvents();
+                Thread.Sleep(20);
+            }
+            return true;
+        }
+    }
+
+    internal static class Ui
+    {
+        /// <summary>Runs a test body on its own UI thread and rethrows what it threw.</summary>
+        public static void Run(Action body)
+        {
+            Exception error = null;
+            var t = new Thread(() => { try { body(); } catch (Exception e) { error = e; } });
+            t.SetApartmentState(ApartmentState.STA);
+            t.Start();
+            t.Join();
+            if (error != null) throw new Exception(error.Message, error);
+        }
+
+        /// <summary>A field of the object, private ones of its base classes too.</summary>
+        public static T Get<T>(object o, string field)
+        {
+            for (var t = o.GetType(); ; t = t.BaseType)
+            {
+                var f = t.GetField(field, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public);
+                if (f != null) return (T)f.GetValue(o);
+            }
+        }
+
+        /// <summary>A user's click: Click and MouseClick, as Windows Forms raises them.</summary>
+        public static void Click(Control c)
+        {
+            Call(c, "OnClick", EventArgs.Empty);
+            Call(c, "OnMouseClick", new MouseEventArgs(MouseButtons.Left, 1, 1, 1, 0));
+        }
+
+        public static void Click(object o, string field) => Click(Get<Control>(o, field));
+
+        public static void ClickCell(DataGridView grid, int column, int row) =>
+            Call(grid, "OnCellMouseClick", new DataGridViewCellMouseEventArgs(column, row, 1, 1, new MouseEventArgs(MouseButtons.Left, 1, 1, 1, 0)));
+
+        private static void Call(object o, string method, params object[] args) =>
+            o.GetType().GetMethod(method, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public, null, args.Select(a => a.GetType()).ToArray(), null).Invoke(o, args);
+
+        /// <summary>Answers the next modal form of type T when it shows (the timer runs in its modal loop).</summary>
+        public static void OnModal<T>(Action<T> answer) where T : Form => OnModal(f => f is T, f => answer((T)f));
+
+        /// <summary>Answers the next file dialog with the path, as a user types it and presses Open/Save.</summary>
+        public static void OnFileDialog(string path) => OnModal(f => f.GetType().Name == "DialogForm", f =>
+        {
+            var dialog = Get<object>(f, "owner");
+            Get<ComboBox>(dialog, "fileNameComboBox").Text = path;
+            Get<Button>(dialog, "openSaveButton").PerformClick();
+        });
+
+        private static void OnModal(Func<Form, bool> match, Action<Form> answer)
+        {
+            var timer = new System.Windows.Forms.Timer { Interval = 50 };
+            timer.Tick += (s, e) =>
+            {
+                var form = Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.Visible && f.Modal && match(f));
+                if (form == null) return;
+                timer.Dispose();
+                answer(form);
+            };
+            timer.Start();
+        }
+    }
+}

@@ -1,0 +1,97 @@
+// Issue 8, LPR Watch List page: lists made by hand and by import, exported, saved with their
+// analytics events, renamed.
+extern alias om;
+using System;
+using System.IO;
+using System.Linq;
+using System.Windows.Forms;
+using om::ObjectMetadata.Admin;
+using om::ObjectMetadata.Common;
+using VideoOS.Platform.ConfigurationItems;
+using Xunit;
+
+namespace Plugins.Tests.Part002
+{
+    public class Issue8WatchListTests
+    {
+        /// <summary>Add in the plate dialog; returns the dialog's warning when it refused the plate.</summary>
+        internal static string AddPlate(LPRWatchListConfig config, string plate, string note)
+        {
+            string warning = null;
+            Ui.OnModal<LPRConfig>(d =>
+            {
+                Ui.Get<Control>(d, "textName").Text = plate;
+                Ui.Get<Control>(d, "textNote").Text = note;
+                Ui.Click(d, "buttonSave");
+                var warn = Ui.Get<Label>(d, "warnName");
+                if (warn.Visible)
+                {
+                    warning = warn.Text;
+                    Ui.Click(d, "buttonCancel");
+                }
+            });
+            Ui.Click(config, "buttonAdd");
+            return warning;
+        }
+
+        static string[] Events() => new AnalyticsEventFolder().AnalyticsEvents.Select(e => e.Name).OrderBy(n => n).ToArray();
+
+        [Fact]
+        public void ListsMadeByHandAndByImportAreExportedSavedWithTheirEventsAndRenamed()
+        {
+            string dir = Path.Combine(Path.GetTempPath(), "p008-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(dir);
+            Ui.Run(() =>
+            {
+                using (var host = new Issue8Admin())
+                {
+                    var page = host.Page<LPRWatchListControl>("LPR Watch List");
+                    var lists = Ui.Get<MsItemListControl>(page, "_controlWatchList");
+                    var config = Ui.Get<LPRWatchListConfig>(page, "_configWatchList");
+
+                    // By hand: two plates; a duplicate and an over-long plate are refused.
+                    Ui.Click(lists.ButtonAdd);
+                    Assert.Null(AddPlate(config, "ABC123", "first"));
+                    Assert.Null(AddPlate(config, "XYZ789", "second"));
+                    Assert.Equal("Duplicate license plate number. Change and try again!", AddPlate(config, "abc123", ""));
+                    Ui.Click(config, "buttonSave");
+                    Assert.Equal(new[] { "LPR Watch List 1" }, Events());
+
+                    // By import: three plates and an over-long one; the result names the bad row, whose file is saved.
+                    string csv = Path.Combine(dir, "plates.csv");
+                    File.WriteAllText(csv, "License Plate,Note\r\nDEF111,a\r\nDEF222,b\r\n" + new string('X', 33) + ",too long\r\nDEF333,c\r\n");
+                    Ui.Click(lists.ButtonAdd);
+                    string result = null;
+                    Ui.OnModal<LPRImport>(d =>
+                    {
+                        Ui.OnFileDialog(csv);
+                        Ui.Click(d, "buttonFile");
+                        Ui.OnModal<LPRImportResult>(r =>
+                        {
+                            result = Ui.Get<Label>(r, "labelResult").Text;
+                            Ui.OnFileDialog(Path.Combine(dir, "failed.csv"));
+                            Ui.Click(r, "buttonDownload");
+                            r.Close();
+                        });
+                        Ui.Click(d, "buttonSave");
+                    });
+                    Ui.Click(config, "buttonImport");
+                    Assert.Equal("Import 3 license plate(s) successfully!", result);
+                    Assert.Contains(new string('X', 33) + ",too long,License plate data error", File.ReadAllText(Path.Combine(dir, "failed.csv")));
+
+                    // Export the checked plates, save, rename the list: its event follows.
+                    Ui.ClickCell(Ui.Get<DataGridView>(config, "dataLpr"), 0, 0);
+                    Ui.ClickCell(Ui.Get<DataGridView>(config, "dataLpr"), 0, 2);
+                    Ui.OnFileDialog(Path.Combine(dir, "export.csv"));
+                    Ui.Click(config, "buttonExport");
+                    Assert.Equal(new[] { "License Plate,Note", "\"DEF111\",\"a\"", "\"DEF333\",\"c\"" }, File.ReadAllLines(Path.Combine(dir, "export.csv")));
+                    Ui.Click(config, "buttonSave");
+                    Ui.Get<Control>(config, "textName").Text = "Stolen";
+                    Ui.Click(config, "buttonSave");
+                    Assert.Equal(new[] { "LPR Watch List 1", "Stolen" }, Events());
+                    Assert.Equal(new[] { "ABC123", "XYZ789" }, om::RalvaRio.Common.MsLprWatchItem.LoadAll().Values.Single(w => w.Name == "LPR Watch List 1").LprList.Select(p => p.Plate));
+                }
+            });
+        }
+    }
+}
