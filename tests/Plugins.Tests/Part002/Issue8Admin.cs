@@ -4,6 +4,7 @@
 // as a user would: clicks, and answers to the modal dialogs (the plug-in's own, and file dialogs).
 extern alias om;
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -38,8 +39,11 @@ namespace Plugins.Tests.Part002
             var env = EnvironmentManager.Instance;
             _server = Load(new ObjectBackground.ObjectBackgroundPluginDef(), EnvironmentType.Service);
             _admin = Load(new om::ObjectMetadata.ObjectMetadataPluginDef(), EnvironmentType.Administration);
-            // The background plug-in finds the LPR cameras (Device Assistant) after the key exchange.
-            Wait(() => LprCams() == 2, 30000);
+            // The Device Assistant learns the cameras' types when it checks them, on the host's
+            // configuration-changed message (or when its page is opened).
+            EventServer.ConfigChanged();
+            if (!Wait(() => LprCams() == 2, 30000))
+                throw new TimeoutException("The Device Assistant found no LPR cameras");
         }
 
         /// <summary>How many LPR cameras the Device Assistant knows (it is internal to 002).</summary>
@@ -116,7 +120,8 @@ namespace Plugins.Tests.Part002
             var t = new Thread(() => { try { body(); } catch (Exception e) { error = e; } });
             t.SetApartmentState(ApartmentState.STA);
             t.Start();
-            t.Join();
+            if (!t.Join(120000))
+                throw new TimeoutException("open: " + string.Join(", ", Application.OpenForms.Cast<Form>().Select(f => f.GetType().Name + " '" + f.Text + "' " + string.Join("|", All(f).OfType<Label>().Select(l => l.Text)))));
             if (error != null) throw new Exception(error.Message, error);
         }
 
@@ -125,7 +130,7 @@ namespace Plugins.Tests.Part002
         {
             for (var t = o.GetType(); ; t = t.BaseType)
             {
-                var f = t.GetField(field, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public);
+                var f = t.GetField(field, BindingFlags.Instance | BindingFlags.Static | BindingFlags.NonPublic | BindingFlags.Public);
                 if (f != null) return (T)f.GetValue(o);
             }
         }
@@ -144,6 +149,20 @@ namespace Plugins.Tests.Part002
 
         private static void Call(object o, string method, params object[] args) =>
             o.GetType().GetMethod(method, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public, null, args.Select(a => a.GetType()).ToArray(), null).Invoke(o, args);
+
+        /// <summary>In a picker dialog: checks the items so named in its first tree, then OK.</summary>
+        public static void Pick(Form dialog, params string[] names)
+        {
+            var tree = All(dialog).OfType<TreeView>().First();
+            var nodes = Nodes(tree.Nodes).Where(n => names.Contains(n.Text)).ToList();
+            foreach (var node in nodes)
+                node.Checked = true;
+            All(dialog).OfType<Button>().First(b => b.DialogResult == DialogResult.OK).PerformClick();
+        }
+
+        private static IEnumerable<Control> All(Control c) => c.Controls.Cast<Control>().SelectMany(x => new[] { x }.Concat(All(x)));
+
+        private static IEnumerable<TreeNode> Nodes(TreeNodeCollection nodes) => nodes.Cast<TreeNode>().SelectMany(n => new[] { n }.Concat(Nodes(n.Nodes)));
 
         /// <summary>Answers the next modal form of type T when it shows (the timer runs in its modal loop).</summary>
         public static void OnModal<T>(Action<T> answer) where T : Form => OnModal(f => f is T, f => answer((T)f));

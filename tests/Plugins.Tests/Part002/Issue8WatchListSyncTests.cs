@@ -1,0 +1,47 @@
+// Issue 8, LPR Watch List page, List Synchronization: the chosen lists go to the chosen LPR cameras.
+extern alias om;
+using System;
+using System.Linq;
+using System.Windows.Forms;
+using om::ObjectMetadata.Admin;
+using Xunit;
+using static om::RalvaRio.Common;
+
+namespace Plugins.Tests.Part002
+{
+    public class Issue8WatchListSyncTests
+    {
+        [Fact]
+        public void ListsAreSynchronizedToTheChosenLprCameras()
+        {
+            Ui.Run(() =>
+            {
+                using (var host = new Issue8Admin())
+                {
+                    foreach (var (name, plate) in new[] { ("Stolen", "ABC123"), ("Wanted", "XYZ789") })
+                    {
+                        var w = MsLprWatchItem.NewItem(name);
+                        w.Enable = "True";
+                        w.LprList.Add(new MsLprItem { Id = Guid.NewGuid(), Plate = plate, Note = "n" });
+                        w.Save();
+                    }
+                    var page = host.Page<LPRWatchListControl>("LPR Watch List");
+                    var sync = Ui.Get<LPRWatchListSync>(page, "_syncWatchList");
+                    Ui.Click(page, "labelSync");
+                    Ui.OnModal<SelectItem>(d => Ui.Pick(d, "Stolen", "Wanted"));
+                    Ui.Click(sync, "buttonList");
+                    Ui.Get<ComboBox>(sync, "comboPlateType").SelectedItem = "White List";
+                    Ui.OnModal<SelectItem>(d => Ui.Pick(d, "LPR Cam 1", "LPR Cam 2"));
+                    Ui.Click(sync, "buttonDevice");
+                    Ui.Click(sync, "buttonSync");
+
+                    var rows = Ui.Get<DataGridView>(sync, "dataCamera").Rows.Cast<DataGridViewRow>();
+                    Assert.True(Issue8Admin.Wait(() => rows.Count() == 2 && rows.All(r => (string)r.Cells[2].Value == "Synchronize succeed"), 20000),
+                        string.Join("; ", rows.Select(r => r.Cells[2].Value)));
+                    foreach (var cam in host.Cams)
+                        Assert.Equal(new[] { "White,ABC123,,Always,n", "White,XYZ789,,Always,n" }, cam.LprList);
+                }
+            });
+        }
+    }
+}
