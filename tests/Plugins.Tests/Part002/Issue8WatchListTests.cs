@@ -1,5 +1,5 @@
 // Issue 8, LPR Watch List page: lists made by hand and by import, exported, saved with their
-// analytics events, renamed.
+// analytics events, renamed (the event follows), deleted with their event.
 extern alias om;
 using System;
 using System.IO;
@@ -37,7 +37,7 @@ namespace Plugins.Tests.Part002
         static string[] Events() => new AnalyticsEventFolder().AnalyticsEvents.Select(e => e.Name).OrderBy(n => n).ToArray();
 
         [Fact]
-        public void ListsMadeByHandAndByImportAreExportedSavedWithTheirEventsAndRenamed()
+        public void ListsMadeByHandAndByImportAreExportedSavedRenamedAndDeletedWithTheirEvents()
         {
             string dir = Path.Combine(Path.GetTempPath(), "p008-" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(dir);
@@ -90,6 +90,14 @@ namespace Plugins.Tests.Part002
                     Ui.Click(config, "buttonSave");
                     Assert.Equal(new[] { "LPR Watch List 1", "Stolen" }, Events());
                     Assert.Equal(new[] { "ABC123", "XYZ789" }, om::RalvaRio.Common.MsLprWatchItem.LoadAll().Values.Single(w => w.Name == "LPR Watch List 1").LprList.Select(p => p.Plate));
+
+                    // Deleting a list offers to delete its event too (checked at first).
+                    Ui.OnModal<Prompt>(p => Ui.Click(p.Controls.OfType<MsButtonMain>().Single()));
+                    var stolen = lists.ListView.Items.Cast<ListViewItem>().Single(i => i.Text == "Stolen");
+                    page.GetType().GetMethod("WatchListView_OperateButtonClick", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic)
+                        .Invoke(page, new object[] { lists.ListView, new ListViewItemMouseClickEventArgs(stolen, null) });
+                    Assert.Equal(new[] { "LPR Watch List 1" }, Events());
+                    Assert.Equal(new[] { "LPR Watch List 1" }, om::RalvaRio.Common.MsLprWatchItem.LoadAll().Values.Select(w => w.Name));
                 }
             });
         }
