@@ -136,12 +136,12 @@ namespace ObjectMetadata.Background
             if (_allSvrs == null)
                 return;
 
-            if (_task != null)
+            if (_task != null && !_task.IsCompleted)
                 return;
 
-            // Only one check runs at a time: later calls return at once while _task is set, and it
-            // is cleared at the end of the run, so a call made during a run is dropped rather than
-            // queued.
+            // Only one check runs at a time: later calls return at once while _task runs (a run
+            // that ends before _task is assigned, or throws, leaves it set but completed), so a call
+            // made during a run is dropped rather than queued.
             _task = Task.Run(async () =>
             {
                 List<Item> allSvrs = _allSvrs;

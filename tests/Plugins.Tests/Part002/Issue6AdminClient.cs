@@ -1,0 +1,190 @@
+// Test host for 002's admin client (issue 6): a site with two of the manufacturer's cameras and one of
+// another maker, a camera item saved earlier with a legacy (v1) password, the event server's plug-in
+// and the admin client's plug-in started from their definitions in one process as the example host
+// does, and a UI thread that shows the plug-in's pages.
+extern alias om;
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Security.Cryptography;
+using System.Text;
+using System.Threading;
+using System.Windows.Forms;
+using CameraStandIn;
+using Newtonsoft.Json;
+using VideoOS.Platform;
+using VideoOS.Platform.StandIn;
+using Common = om::RalvaRio.Common;
+
+namespace Plugins.Tests.Part002
+{
+    internal sealed class Issue6AdminClient : IDisposable
+    {
+        static Issue6AdminClient()
+        {
+            if (Environment.GetEnvironmentVariable("MONO_REGISTRY_PATH") == null)
+                Environment.SetEnvironmentVariable("MONO_REGISTRY_PATH", Path.Combine(Path.GetTempPath(), "p006-registry-" + Guid.NewGuid().ToString("N")));
+        }
+
+        public readonly Camera[] Cams;
+        public readonly Guid[] CameraIds;
+        public readonly Guid LegacyItemId = Guid.NewGuid();
+        private ObjectBackground.ObjectBackgroundPluginDef _server;
+        public om::ObjectMetadata.ObjectMetadataPluginDef Def;
+        private static Form _form;
+        private bool _shown;
+
+        /// <summary>The site; with wrongPassword the second camera's own password is not the one the host stores.</summary>
+        public Issue6AdminClient(bool wrongPassword = false)
+        {
+            Common.Init();
+            Cams = new[]
+            {
+                new Camera { Name = "Gate", UserName = "admin", Password = "pw1", Model = "Torvonix TC-2040", Firmware = "V1.2.0", NewFirmware = "V1.3.0", Mac = "00:11:22:33:44:01", LprSupport = 1, RebootSeconds = 1 }.Start(),
+                new Camera { Name = "Lobby", UserName = "root", Password = wrongPassword ? "changed" : "pw2", Model = "Torvonix TC-3120", Firmware = "V2.0.1", NewFirmware = "V2.1.0", Mac = "00:11:22:33:44:02", VcaSupport = 1, AuthScheme = "Digest", RebootSeconds = 1 }.Start(),
+                new Camera { Name = "Yard", UserName = "admin", Password = "pw3", Model = "Othermaker OM-100", Firmware = "5.0", Mac = "00:11:22:33:44:03", VcaSupport = 1 }.Start(),
+            };
+            var rs = new SiteRecordingServer();
+            foreach (var c in Cams)
+                rs.Hardware.Add(new SiteHardware { Name = c.Name, Address = c.Address, UserName = c.UserName, Password = c.Name == "Lobby" ? "pw2" : c.Password, Model = c.Model, Mac = c.Mac, Cameras = { new SiteDevice { Name = c.Name } } });
+            CameraIds = rs.Hardware.Select(h => h.Cameras[0].Id).ToArray();
+            var admins = new SiteRole { Name = "Administrators", RoleType = "Adminstrative" };
+            var site = new SiteFile { RecordingServers = { rs }, Roles = { admins }, Login = { Groups = { admins.Id.ToString() } } };
+            site.ItemConfigurations.Add(new SiteItemConfiguration
+            {
+                PluginId = Common.ItemPluginId, Kind = Common.ItemCamKindId, Id = LegacyItemId, Name = "Gate",
+                Properties = { [Common.CamPropId] = CameraIds[0].ToString(), [Common.CamPropModel] = Cams[0].Model, [Common.CamPropAddr] = Cams[0].Address,
+                               [Common.CamPropUser] = "admin", [Common.CamPropPass] = LegacyV1("pw1"), ["MacAddress"] = Cams[0].Mac, ["MsType"] = Common.TypeLPR },
+            });
+            string path = Path.Combine(Path.GetTempPath(), "p006-site-" + Guid.NewGuid().ToString("N") + ".json");
+            File.WriteAllText(path, JsonConvert.SerializeObject(site));
+            Configuration.Instance.LoadSite(path);
+            Configuration.Instance.LoadSiteItemConfigurations();
+
+            // A new admin client process holds no master key yet.
+            typeof(om::ObjectMetadata.Background.PasswordKeyClient).GetField("_bootstrapped", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(om::ObjectMetadata.Background.PasswordKeyClient.Instance, 0);
+            om::ObjectMetadata.Background.PasswordKeyClient.Instance.Close();
+
+            var env = EnvironmentManager.Instance;
+            env.EnvironmentType = EnvironmentType.Service;
+            _server = new ObjectBackground.ObjectBackgroundPluginDef();
+            Start(_server, EnvironmentType.Service);
+            env.EnvironmentType = EnvironmentType.Administration;
+            Def = new om::ObjectMetadata.ObjectMetadataPluginDef();
+            Start(Def, EnvironmentType.Administration);
+        }
+
+        /// <summary>A password as the plug-in's first version stored it (AES-CBC with the v1 key, Base64).</summary>
+        private static string LegacyV1(string plain)
+        {
+            using (var aes = Aes.Create())
+            using (var enc = aes.CreateEncryptor(Encoding.UTF8.GetBytes("LEGACY_V1_KEY_PLACEHOLDER_32CHRS"), Encoding.UTF8.GetBytes("V1_IV_PLACEHOLDR")))
+            {
+                byte[] b = Encoding.UTF8.GetBytes(plain);
+                return Convert.ToBase64String(enc.TransformFinalBlock(b, 0, b.Length));
+            }
+        }
+
+        private static void Start(PluginDefinition def, EnvironmentType env)
+        {
+            def.Init();
+            foreach (var bp in def.BackgroundPlugins.Where(b => b.TargetEnvironments.Contains(env)))
+                bp.Init();
+        }
+
+        private static void Stop(PluginDefinition def, EnvironmentType env)
+        {
+            EnvironmentManager.Instance.EnvironmentType = env;
+            foreach (var bp in def.BackgroundPlugins.Where(b => b.TargetEnvironments.Contains(env)))
+                bp.Close();
+            def.Close();
+        }
+
+        /// <summary>The stored password property of the legacy item.</summary>
+        public string StoredPassword(Guid itemId) =>
+            Configuration.Instance.GetItemConfiguration(Common.ItemPluginId, Common.ItemCamKindId, itemId)?.Properties[Common.CamPropPass];
+
+        /// <summary>
+        /// Shows the Device Assistant node's page in the window, filled as the admin client fills it. One
+        /// window on one UI thread serves every test, as the admin client has one.
+        /// </summary>
+        public UserControl ShowDeviceAssistant()
+        {
+            lock (typeof(Issue6AdminClient))
+                if (_form == null)
+                {
+                    var shown = new ManualResetEventSlim();
+                    var ui = new Thread(() =>
+                    {
+                        _form = new Form { ClientSize = new System.Drawing.Size(1300, 700) };
+                        _form.Shown += (s, e) => shown.Set();
+                        Application.Run(_form);
+                    });
+                    ui.SetApartmentState(ApartmentState.STA);
+                    ui.IsBackground = true;
+                    ui.Start();
+                    shown.Wait(20000);
+                }
+            var node = Def.ItemNodes.First(n => n.NodeText == "Device Assistant");
+            _shown = true;
+            return Ui(() =>
+            {
+                var page = node.ItemManager.GenerateDetailUserControl();
+                page.Dock = DockStyle.Fill;
+                _form.Controls.Add(page);
+                node.ItemManager.FillUserControl(new Item());
+                return page;
+            });
+        }
+
+        /// <summary>The cameras the page's tree lists, once this site's cameras are loaded and probed (the page is filled again as they are).</summary>
+        public List<om::ObjectMetadata.Background.MsCam> ProbedCameras(UserControl page)
+        {
+            List<om::ObjectMetadata.Background.MsCam> listed = null;
+            Xunit.Assert.True(Wait(() =>
+            {
+                Def.ItemNodes[0].ItemManager.FillUserControl(null);
+                listed = Listed(page);
+                return listed.Count > 0 && listed.All(c => CameraIds.Contains(c.CameraId) && (c.Status == "online" || c.Status == "unauthorized"));
+            }), "the site's cameras were not probed");
+            return listed;
+        }
+
+        /// <summary>The cameras the page's tree lists (under the root and its groups).</summary>
+        public static List<om::ObjectMetadata.Background.MsCam> Listed(UserControl page)
+        {
+            var nodes = Find<TreeView>(page, "treeIpcList").Nodes[0].Nodes.Cast<TreeNode>();
+            return nodes.Concat(nodes.SelectMany(n => n.Nodes.Cast<TreeNode>())).Select(n => n.Tag as om::ObjectMetadata.Background.MsCam).Where(c => c != null).ToList();
+        }
+
+        public T Ui<T>(Func<T> f) => (T)_form.Invoke(f);
+        public void Ui(Action a) => _form.Invoke(a);
+        public static T Find<T>(Control c, string name) where T : Control => (T)c.Controls.Find(name, true)[0];
+        public static object Call(object o, string method, params object[] args) =>
+            o.GetType().GetMethod(method, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(o, args);
+
+        /// <summary>Polls until the condition holds (on the UI thread when the window is up), up to the timeout.</summary>
+        public bool Wait(Func<bool> cond, int seconds = 20)
+        {
+            for (int i = 0; i < seconds * 10; i++)
+            {
+                if (_shown ? Ui(cond) : cond())
+                    return true;
+                Thread.Sleep(100);
+            }
+            return false;
+        }
+
+        public void Dispose()
+        {
+            // As the admin window closes the pages.
+            Action close = () => { foreach (var n in Def.ItemNodes) n.ItemManager.Close(); _form?.Controls.Clear(); };
+            if (_shown) Ui(close); else close();
+            Stop(Def, EnvironmentType.Administration);
+            Stop(_server, EnvironmentType.Service);
+            foreach (var c in Cams) c.Dispose();
+        }
+    }
+}
