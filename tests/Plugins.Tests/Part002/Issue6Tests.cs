@@ -25,6 +25,19 @@ namespace Plugins.Tests.Part002
         }
 
         [Fact]
+        public void ConfigurationChangeReloadsAndStoresTheMenuDirsEachCameraSupports()
+        {
+            using (var admin = new Issue6AdminClient())
+            {
+                admin.Cams[0].SupportInfo = "{\"dayNight\":1}";
+                Assert.True(admin.Wait(() => admin.StoredPassword(admin.LegacyItemId).StartsWith("v2:")));
+                Plugins.Tests.Part001.EventServer.ConfigChanged();
+                Assert.True(admin.Wait(() => Common.MsCamItem.LoadAll()[admin.CameraIds[0]].MenuDirs == "Day/Night;"));
+                Assert.Equal("", Common.MsCamItem.LoadAll()[admin.CameraIds[1]].MenuDirs);
+            }
+        }
+
+        [Fact]
         public void DeviceAssistantTreeListsTheManufacturersCamerasAndFindsOneByMac()
         {
             using (var admin = new Issue6AdminClient())
