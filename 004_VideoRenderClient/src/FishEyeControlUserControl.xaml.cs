@@ -1,4 +1,4 @@
-using Torvonix.Player.Render;
+using static Torvonix.Player.Render;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Linq;

@@ -1,4 +1,4 @@
-using Torvonix.Player.Render;
+using static Torvonix.Player.Render;
 using System;
 using System.Drawing;
 using VideoOS.Platform;
@@ -95,7 +95,7 @@ namespace VideoRender.Client
             get
             {
                 // Always shown in the overflow menu rather than on the toolbar itself.
-                return ToolbarPluginOverflowMode.AlwaysOverflow;
+                return ToolbarPluginOverflowMode.AlwaysInOverflow;
             }
         }
 
@@ -225,7 +225,7 @@ namespace VideoRender.Client
         {
             get
             {
-                return ToolbarPluginOverflowMode.AlwaysOverflow;
+                return ToolbarPluginOverflowMode.AlwaysInOverflow;
             }
         }
 

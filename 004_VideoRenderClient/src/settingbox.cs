@@ -1,4 +1,4 @@
-using Torvonix.Player.Render;
+using static Torvonix.Player.Render;
 using System;
 
 namespace VideoRender.Client
