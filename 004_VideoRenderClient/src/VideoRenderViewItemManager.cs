@@ -31,7 +31,7 @@ namespace VideoRender.Client
             mSelectedCamera = null;
             if (Guid.TryParse(GetProperty("SelectedGUID"), out cameraId))
             {
-                mSelectedCamera = Configuration.Instance.GetItem(new FQID(EnvironmentManager.Instance.MasterSite.FQID.ServerId, Guid.Empty, cameraId, FolderType.No, Kind.Camera));
+                mSelectedCamera = Configuration.Instance.GetItem(new FQID(EnvironmentManager.Instance.MasterSite.ServerId, Guid.Empty, cameraId, FolderType.No, Kind.Camera));
             }
             PropertyChangedEvent?.Invoke(this, EventArgs.Empty);
         }

@@ -34,7 +34,7 @@ namespace VideoOS.Platform
                 foreach (var hw in rs.Hardware)
                     foreach (var cam in hw.Cameras)
                         if (cam.Id == fqid.ObjectId)
-                            return new Item(new FQID(EnvironmentManager.Instance.MasterSite.FQID.ServerId, hw.Id, cam.Id, FolderType.No, Kind.Camera), cam.Name);
+                            return new Item(new FQID(EnvironmentManager.Instance.MasterSite.ServerId, hw.Id, cam.Id, FolderType.No, Kind.Camera), cam.Name);
             return null;
         }
     }
