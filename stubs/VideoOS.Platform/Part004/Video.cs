@@ -8,11 +8,9 @@ using VideoOS.Platform.Messaging;
 
 namespace VideoOS.Platform
 {
+    /// <summary>The host's "connection to the server lost"; nothing here loses its connection.</summary>
     public class CommunicationMIPException : Exception
     {
-        public CommunicationMIPException(string message) : base(message)
-        {
-        }
     }
 
     public partial class FQID
@@ -164,7 +162,10 @@ namespace VideoOS.Platform.Messaging
         public DateTime PreviousTime { get; set; }
     }
 
-    /// <summary>Messages of one playback controller; the host's controller is the window's.</summary>
+    /// <summary>
+    /// Messages of the window's playback controller. The host keeps one per window; the in-process
+    /// bus here has one window, so it matches by message id.
+    /// </summary>
     public class PlaybackControllerFilter : MessageIdFilter
     {
         public PlaybackControllerFilter(string messageId, WindowInformation windowInformation) : base(messageId)
@@ -175,7 +176,7 @@ namespace VideoOS.Platform.Messaging
         public WindowInformation WindowInformation { get; }
     }
 
-    /// <summary>Messages of one window.</summary>
+    /// <summary>Messages of one window; matched by message id on the one-window bus here.</summary>
     public class WindowFilter : MessageIdFilter
     {
         public WindowFilter(string messageId, WindowInformation windowInformation) : base(messageId)
