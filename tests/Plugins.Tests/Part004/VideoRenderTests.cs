@@ -1,10 +1,11 @@
+extern alias VideoRender;
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using VideoOS.Platform;
 using VideoOS.Platform.Client;
 using VideoOS.Platform.Messaging;
-using VideoRender.Client;
+using VideoRender::VideoRender.Client;
 using Xunit;
 using static Torvonix.Player.Render;
 
@@ -46,7 +47,7 @@ namespace Plugins.Tests.Part004
         {
             var definition = StartDefinition();
 
-            Assert.StartsWith(RalvaRio.Common.SharedNodeName, definition.Name);
+            Assert.StartsWith(VideoRender::RalvaRio.Common.SharedNodeName, definition.Name);
             var viewItemPlugin = Assert.Single(definition.ViewItemPlugins);
             Assert.Equal(VideoRenderDefinition.ViewItemPluginId, viewItemPlugin.Id);
             Assert.Equal(new[] { VideoRenderDefinition.ToolbarCopyPluginId, VideoRenderDefinition.ToolbarSettingPluginId },
