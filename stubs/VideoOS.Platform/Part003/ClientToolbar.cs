@@ -104,3 +104,12 @@ namespace VideoOS.Platform.UI.Controls
         public Icons Icon { get; set; }
     }
 }
+
+namespace VideoOS.Platform
+{
+    public abstract partial class PluginDefinition
+    {
+        /// <summary>The smart client asks each definition for its view-item toolbar plug-ins after Init.</summary>
+        public virtual List<Client.ViewItemToolbarPlugin> ViewItemToolbarPlugins => new List<Client.ViewItemToolbarPlugin>();
+    }
+}
