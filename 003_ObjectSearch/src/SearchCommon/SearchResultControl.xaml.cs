@@ -12,6 +12,7 @@ using System.Windows.Controls;
 using System.Windows.Media;
 using System.Windows.Media.Imaging;
 using VideoOS.Platform;
+using VideoOS.Platform.Client;
 using VideoOS.Platform.Search;
 using Size = System.Windows.Size;
 

@@ -12,7 +12,6 @@ using VideoOS.Platform.Search;
 using System.Collections;
 using ObjectSearch.SearchCommon.Metadata;
 using ObjectSearch.SearchCommon.Common;
-using Status = ObjectSearch.SearchCommon.Metadata.ObjectData.PlateInfo.Status;
 using ObjectSearch.SearchCommon.ImageDownload;
 
 namespace ObjectSearch.Human.SearchAgent

@@ -21,7 +21,7 @@ namespace ObjectSearch.Human.SearchAgent
         /// </summary>
         public override string Name { get; protected set; } = ObjectSearchPluginDef.HumanSearchPluginName.Replace("AgentPlugin", "UserControlPlugin");
 
-        public override IEnumerable<Type> SearchFilterConfigurationTypes { get; protected set; }
+        public override IEnumerable<Type> SearchFilterConfigurationTypes { get; protected set; } = new Type[0];
 
         public override IEnumerable<Guid> SearchResultUserControlTypes { get; protected set; } = new[] {
             HumanSearchResultData.HumanSearchResultType

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.Xml;
-using ObjectSearch.SearchCommon.Utils;
 using VideoOS.Platform.Data;
 
 namespace ObjectSearch.SearchCommon.Metadata
@@ -294,13 +293,13 @@ namespace ObjectSearch.SearchCommon.Metadata
                     // Visitor order wins; other texts leave the plate type unchanged.
                     if (strType.IndexOf("Black", StringComparison.Ordinal) >= 0)
                     {
-                        metadata.vehicle.plateType = Data.PlateType.Black;
+                        metadata.vehicle.plateType = PlateType.Black;
                     } else if (strType.IndexOf("White", StringComparison.Ordinal) >= 0)
                     {
-                        metadata.vehicle.plateType = Data.PlateType.White;
+                        metadata.vehicle.plateType = PlateType.White;
                     } else if (strType.IndexOf("Visitor", StringComparison.Ordinal) >= 0)
                     {
-                        metadata.vehicle.plateType = Data.PlateType.Visitor;
+                        metadata.vehicle.plateType = PlateType.Visitor;
                     }
                 }
             }
@@ -400,11 +399,11 @@ namespace ObjectSearch.SearchCommon.Metadata
                             {
                                 if (val == "Approach")
                                 {
-                                    metadata.vehicle.direction = Data.VehicleDirection.Approach;
+                                    metadata.vehicle.direction = VehicleDirection.Approach;
                                 }
                                 else if (val == "Away")
                                 {
-                                    metadata.vehicle.direction = Data.VehicleDirection.Away;
+                                    metadata.vehicle.direction = VehicleDirection.Away;
                                 }
                             }
                         }

@@ -25,7 +25,7 @@ namespace ObjectSearch.SearchCommon.Metadata
         public delegate void DealSearchResult(Guid sessionId, IEnumerable<SearchResultData> searchResults);
         public delegate bool SearchFilterMethod(SearchMetadata metadata);
 
-        ObjType _searchType = ObjType.ObjType_Invalid;
+        ObjType _searchType = ObjType.ObjType_None;
         bool _metadataParsing = false;
         long _metadataDataTimeTicks = 0;
         MetadataParser _metadataParser = null;

@@ -18,11 +18,14 @@ namespace ObjectSearch.Vehicle.SearchAgent
     public class VehicleSearchResultData : SearchResultData
     {
         /// <summary>
-        /// Static and not set in this file, so it must be assigned before any instance is created,
-        /// or every result gets whatever value it holds at that point.
+        /// Unique type identifier for search results of a plugin. Shall be unique across all plugin!
         /// </summary>
-        public static Guid VehicleSearchResultType;
-        public static Guid VehicleSearchUserControlPlugin;
+        public static Guid VehicleSearchResultType = new Guid("3C9E5A18-7B2D-4F06-A8E1-5D4B0C7F2E69");
+
+        /// <summary>
+        /// Unique type identifier for search result plugins (user controls). Shall be unique across all plugin!
+        /// </summary>
+        public static Guid VehicleSearchUserControlPlugin = new Guid("8F1B3D6E-2A4C-4E97-B5D0-9C7A1E3F6B42");
 
         public string Image { get; set; }
 
