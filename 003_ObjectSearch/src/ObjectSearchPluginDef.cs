@@ -49,12 +49,26 @@ namespace ObjectSearch
 
         public override List<SearchAgentPlugin> SearchAgentPlugins => _searchAgentPlugins;
 
-        public override List<SearchUserControlsPlugin> SearchUserControlsPlugins => _searchUserControlsPlugins;
-
         /// <summary>
-        /// Built on first read, like the other plugins' item nodes; the toolbar button recolours its
-        /// WPF icon when it is made.
+        /// The result controls and the toolbar button are WPF; both lists are built on first read,
+        /// like the other plugins' item nodes.
         /// </summary>
+        public override List<SearchUserControlsPlugin> SearchUserControlsPlugins
+        {
+            get
+            {
+                if (_searchUserControlsPlugins == null)
+                {
+                    _searchUserControlsPlugins = new List<SearchUserControlsPlugin>
+                    {
+                        new Human.SearchAgent.HumanSearchUserControl(),
+                        new Vehicle.SearchUserControl.VehicleSearchUserControl(),
+                    };
+                }
+                return _searchUserControlsPlugins;
+            }
+        }
+
         public override List<ViewItemToolbarPlugin> ViewItemToolbarPlugins
         {
             get
@@ -84,11 +98,6 @@ namespace ObjectSearch
             {
                 new Human.SearchAgent.HumanSearchAgent(),
                 new Vehicle.SearchAgent.VehicleSearchAgent(),
-            };
-            _searchUserControlsPlugins = new List<SearchUserControlsPlugin>
-            {
-                new Human.SearchAgent.HumanSearchUserControl(),
-                new Vehicle.SearchUserControl.VehicleSearchUserControl(),
             };
         }
 

@@ -136,7 +136,8 @@ namespace Plugins.Tests.Part003
             Assert.Equal(0.9, human.likelihood, 6);
             Assert.Equal(new[] { "Red", "Blue", "Present", "Absent", "Male", "Middle-aged" },
                 new[] { human.human.topColorName, human.human.bottomColorName, human.human.hat, human.human.mask, human.human.gender, human.human.age });
-            Assert.Equal(new System.Windows.Rect(0.1, 0.2, 0.2, 0.4), ObjectData.GetBoundingBox(human));
+            var box = ObjectData.GetBoundingBox(human);
+            Assert.Equal(new[] { 0.1, 0.2, 0.2, 0.4 }, new[] { box.X, box.Y, box.Width, box.Height }.Select(v => Math.Round(v, 6)));
 
             var vehicle = parser.ParseMetadata(Vehicle(T0, V1, 0.1, "AB1234", "SUV", "White", "Away", "72")).Single();
             Assert.Equal(ObjType.ObjType_Vehicle, vehicle.objType);
