@@ -20,18 +20,16 @@ namespace ObjectSearch.Toolbar
     /// </summary>
     internal class ViewItemMenuToolbarPluginInstance : ViewItemToolbarPluginInstance
     {
-        private System.Windows.Media.Imaging.BitmapImage _ico;
         private Guid _cameraId;
 
         public ViewItemMenuToolbarPluginInstance(System.Windows.Media.Imaging.BitmapImage ico)
         {
-            _ico = ico;
+            IconSource = new VideoOSIconBitmapSource { BitmapSource = ico };
         }
 
         public override void Init(Item viewItemInstance, Item window)
         {
             Tooltip = Title = "Show view item menu";
-            IconSource = new VideoOSIconBitmapSource { BitmapSource = _ico };
             // A camera view item names its camera in its properties.
             if (viewItemInstance.Properties.TryGetValue("CameraId", out var cameraId))
             {
