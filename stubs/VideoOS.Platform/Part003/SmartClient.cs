@@ -1,6 +1,6 @@
-// Stands in for the smart client's side of the host SDK that 003 calls: ClientControl (UI thread),
-// the smart client's message bar (SmartClientMessageData, sent as "SmartClient.SmartClientMessageCommand"),
-// and the short EnvironmentManager.Log overload.
+// Stands in for the smart client's side of the host SDK that 003 calls: ClientControl (UI thread)
+// and the smart client's message bar (SmartClientMessageData, sent as "SmartClient.SmartClientMessageCommand").
+// The short EnvironmentManager.Log(bool, string, string) is in Part004/EnvironmentLog.cs.
 using System;
 
 namespace VideoOS.Platform.Client
@@ -37,16 +37,5 @@ namespace VideoOS.Platform.Messaging
         public string Message { get; set; }
         public SmartClientMessageDataType MessageType { get; set; }
         public bool IsClosable { get; set; }
-    }
-}
-
-namespace VideoOS.Platform
-{
-    public partial class EnvironmentManager
-    {
-        public void Log(bool isError, string where, string message)
-        {
-            Log("", isError, where, message);
-        }
     }
 }
