@@ -74,7 +74,7 @@ namespace Plugins.Tests.Part002
         private static T Load<T>(T def, EnvironmentType env) where T : PluginDefinition
         {
             def.Init();
-            foreach (var bp in def.BackgroundPlugins.Where(b => b.TargetEnvironments.Contains(env) || def is ObjectMetadataPluginDef /*TEMP until p006*/))
+            foreach (var bp in def.BackgroundPlugins.Where(b => b.TargetEnvironments.Contains(env)))
                 bp.Init();
             return def;
         }
@@ -82,7 +82,7 @@ namespace Plugins.Tests.Part002
         private static void Close(PluginDefinition def, EnvironmentType env)
         {
             EnvironmentManager.Instance.EnvironmentType = env;
-            foreach (var bp in def.BackgroundPlugins.Where(b => b.TargetEnvironments.Contains(env) || def is ObjectMetadataPluginDef /*TEMP until p006*/))
+            foreach (var bp in def.BackgroundPlugins.Where(b => b.TargetEnvironments.Contains(env)))
                 bp.Close();
             def.Close();
         }
