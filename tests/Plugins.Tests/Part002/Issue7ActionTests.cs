@@ -50,6 +50,7 @@ namespace Plugins.Tests.Part002
 
                 AdminHost.Click(config, "buttonSave");
                 host.Saw("Save Action data successfully!");
+                Assert.Contains(host.Server.ActionManager.GetActionDefinitions(), d => d.Name.EndsWith(" Wiper"));
                 page = host.Page<CameraActionControl>("Action Management");
                 Select(page, "_controlActon", "Wiper");
                 Assert.Equal("/cgi-bin/wiper.cgi?run=1", AdminHost.Field<TextBox>(AdminHost.Field<CameraActionConfig>(page, "_configAction"), "textUrl").Text);

@@ -34,7 +34,7 @@ namespace Plugins.Tests.Part002
         public readonly List<string> Shown = new List<string>();
         /// <summary>What the user does at the next dialogs: Prompt gets OK or Cancel; the picker gets the names to check.</summary>
         public readonly Queue<object> Answers = new Queue<object>();
-        private readonly ObjectBackgroundPluginDef _server;
+        public readonly ObjectBackgroundPluginDef Server;
         private readonly ObjectMetadataPluginDef _admin;
         private readonly System.Windows.Forms.Timer _user = new System.Windows.Forms.Timer { Interval = 100 };
         private readonly HashSet<Form> _seen = new HashSet<Form>();
@@ -61,7 +61,7 @@ namespace Plugins.Tests.Part002
 
             var env = EnvironmentManager.Instance;
             env.EnvironmentType = EnvironmentType.Service;
-            _server = Load(new ObjectBackgroundPluginDef(), EnvironmentType.Service);
+            Server = Load(new ObjectBackgroundPluginDef(), EnvironmentType.Service);
             env.EnvironmentType = EnvironmentType.Administration;
             _admin = Load(new ObjectMetadataPluginDef(), EnvironmentType.Administration);
             Wait(() => Assistant("AllMsCams") is System.Collections.ICollection c && c.Count == Cams.Length, "DeviceAssistant's cameras");
@@ -181,7 +181,7 @@ namespace Plugins.Tests.Part002
             Window.Close();
             Window.Dispose();
             Close(_admin, EnvironmentType.Administration);
-            Close(_server, EnvironmentType.Service);
+            Close(Server, EnvironmentType.Service);
             foreach (var c in Cams) c.Dispose();
         }
     }
