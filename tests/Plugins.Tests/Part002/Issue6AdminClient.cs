@@ -2,7 +2,7 @@
 // another maker, a camera item saved earlier with a legacy (v1) password, the event server's plug-in
 // and the admin client's plug-in started from their definitions in one process as the example host
 // does, and a UI thread that shows the plug-in's pages.
-extern alias om;
+extern alias ObjectMetadata;
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -16,7 +16,7 @@ using CameraStandIn;
 using Newtonsoft.Json;
 using VideoOS.Platform;
 using VideoOS.Platform.StandIn;
-using Common = om::RalvaRio.Common;
+using Common = ObjectMetadata::RalvaRio.Common;
 
 namespace Plugins.Tests.Part002
 {
@@ -32,7 +32,7 @@ namespace Plugins.Tests.Part002
         public readonly Guid[] CameraIds;
         public readonly Guid LegacyItemId = Guid.NewGuid();
         private ObjectBackground.ObjectBackgroundPluginDef _server;
-        public om::ObjectMetadata.ObjectMetadataPluginDef Def;
+        public ObjectMetadata::ObjectMetadata.ObjectMetadataPluginDef Def;
         private static Form _form;
         private bool _shown;
 
@@ -64,15 +64,15 @@ namespace Plugins.Tests.Part002
             Configuration.Instance.LoadSiteItemConfigurations();
 
             // A new admin client process holds no master key yet.
-            typeof(om::ObjectMetadata.Background.PasswordKeyClient).GetField("_bootstrapped", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(om::ObjectMetadata.Background.PasswordKeyClient.Instance, 0);
-            om::ObjectMetadata.Background.PasswordKeyClient.Instance.Close();
+            typeof(ObjectMetadata::ObjectMetadata.Background.PasswordKeyClient).GetField("_bootstrapped", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(ObjectMetadata::ObjectMetadata.Background.PasswordKeyClient.Instance, 0);
+            ObjectMetadata::ObjectMetadata.Background.PasswordKeyClient.Instance.Close();
 
             var env = EnvironmentManager.Instance;
             env.EnvironmentType = EnvironmentType.Service;
             _server = new ObjectBackground.ObjectBackgroundPluginDef();
             Start(_server, EnvironmentType.Service);
             env.EnvironmentType = EnvironmentType.Administration;
-            Def = new om::ObjectMetadata.ObjectMetadataPluginDef();
+            Def = new ObjectMetadata::ObjectMetadata.ObjectMetadataPluginDef();
             Start(Def, EnvironmentType.Administration);
         }
 
@@ -140,9 +140,9 @@ namespace Plugins.Tests.Part002
         }
 
         /// <summary>The cameras the page's tree lists, once this site's cameras are loaded and probed (the page is filled again as they are).</summary>
-        public List<om::ObjectMetadata.Background.MsCam> ProbedCameras(UserControl page)
+        public List<ObjectMetadata::ObjectMetadata.Background.MsCam> ProbedCameras(UserControl page)
         {
-            List<om::ObjectMetadata.Background.MsCam> listed = null;
+            List<ObjectMetadata::ObjectMetadata.Background.MsCam> listed = null;
             Xunit.Assert.True(Wait(() =>
             {
                 Def.ItemNodes[0].ItemManager.FillUserControl(null);
@@ -153,10 +153,10 @@ namespace Plugins.Tests.Part002
         }
 
         /// <summary>The cameras the page's tree lists (under the root and its groups).</summary>
-        public static List<om::ObjectMetadata.Background.MsCam> Listed(UserControl page)
+        public static List<ObjectMetadata::ObjectMetadata.Background.MsCam> Listed(UserControl page)
         {
             var nodes = Find<TreeView>(page, "treeIpcList").Nodes[0].Nodes.Cast<TreeNode>();
-            return nodes.Concat(nodes.SelectMany(n => n.Nodes.Cast<TreeNode>())).Select(n => n.Tag as om::ObjectMetadata.Background.MsCam).Where(c => c != null).ToList();
+            return nodes.Concat(nodes.SelectMany(n => n.Nodes.Cast<TreeNode>())).Select(n => n.Tag as ObjectMetadata::ObjectMetadata.Background.MsCam).Where(c => c != null).ToList();
         }
 
         public T Ui<T>(Func<T> f) => (T)_form.Invoke(f);

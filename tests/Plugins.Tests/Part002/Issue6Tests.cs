@@ -1,14 +1,14 @@
 // 002's admin client background work and Device Assistant page (issue 6), started as the example host starts them.
-extern alias om;
+extern alias ObjectMetadata;
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Windows.Forms;
 using System.Windows.Forms.VisualStyles;
-using om::ObjectMetadata.Background;
-using om::ObjectMetadata.Common;
+using ObjectMetadata::ObjectMetadata.Background;
+using ObjectMetadata::ObjectMetadata.Common;
 using Xunit;
-using Common = om::RalvaRio.Common;
+using Common = ObjectMetadata::RalvaRio.Common;
 
 namespace Plugins.Tests.Part002
 {
@@ -64,7 +64,7 @@ namespace Plugins.Tests.Part002
                 var tree = Issue6AdminClient.Find<TreeView>(page, "treeIpcList");
                 Assert.Equal(2, admin.ProbedCameras(page).Count);
                 admin.Ui(() => tree.SelectedNode = tree.Nodes[0]);
-                var upgrade = admin.Ui(() => Issue6AdminClient.Find<om::ObjectMetadata.Admin.CameraUpgradeControl>(page, "CameraUpgradeControl"));
+                var upgrade = admin.Ui(() => Issue6AdminClient.Find<ObjectMetadata::ObjectMetadata.Admin.CameraUpgradeControl>(page, "CameraUpgradeControl"));
                 var grid = Issue6AdminClient.Find<DataGridView>(upgrade, "dataCamera");
                 var progress = new Dictionary<string, List<string>>();
                 admin.Ui(() =>
