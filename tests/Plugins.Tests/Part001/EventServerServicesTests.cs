@@ -32,6 +32,21 @@ namespace Plugins.Tests.Part001
         }
 
         [Fact]
+        public void StartRegistersTheServicesSavesTheBuiltinActionsAndBindsTheListener()
+        {
+            using (var es = new EventServer())
+            {
+                var builtins = Common.MsActionItem.LoadAll().Values.Where(a => a.Builtin == "Builtin").Select(a => a.Name).OrderBy(n => n);
+                Assert.Equal(new[] { "Day Mode", "Night Mode", "Reboot" }, builtins);
+                Assert.Equal(41443, Common.MsPluginPropItem.Load().Port);
+                Assert.True(Listening(41443));
+                foreach (var service in new[] { "ActionProxy", "KeyExchange", "GetAddresses", "SetLpr" })
+                    Assert.NotEqual(404, EventServer.Send(service, "").StatusCode);
+                Assert.Equal(404, EventServer.Send("NoSuchService", "").StatusCode);
+            }
+        }
+
+        [Fact]
         public void KeyExchangeWrapsTheSameMasterKeyForAdministrationOnly()
         {
             using (var es = new EventServer())
