@@ -5,63 +5,6 @@ using System.Windows.Forms;
 namespace ObjectMetadata.Common
 {
     /// <summary>
-    /// Filled button for a page's main command (blue with white text as the designers set it).
-    /// Enable only changes how it looks: the click handlers check it themselves.
-    /// </summary>
-    public class MsButtonMain : MsBorderedLabel
-    {
-        private bool _enable = true;
-        private bool _isMouseOver = false;
-
-        public MsButtonMain()
-        {
-            this.Cursor = Cursors.Hand;
-        }
-
-        public bool Enable
-        {
-            get { return _enable; }
-            set
-            {
-                _enable = value;
-                this.Cursor = value ? Cursors.Hand : Cursors.Default;
-                this.Invalidate();
-            }
-        }
-
-        protected override void OnPaint(PaintEventArgs e)
-        {
-            Color back = this.BackColor;
-            if (!_enable)
-                back = MsColor.MsBorderGray;
-            else if (_isMouseOver)
-                back = ControlPaint.Light(back, 0.3f);
-
-            using (Brush brush = new SolidBrush(back))
-            {
-                e.Graphics.FillRectangle(brush, this.ClientRectangle);
-            }
-            TextRenderer.DrawText(e.Graphics, this.Text, this.Font, this.ClientRectangle, this.ForeColor,
-                TextFormatFlags.HorizontalCenter | TextFormatFlags.VerticalCenter | TextFormatFlags.EndEllipsis);
-            DrawBorder(e);
-        }
-
-        protected override void OnMouseEnter(EventArgs e)
-        {
-            _isMouseOver = true;
-            this.Invalidate();
-            base.OnMouseEnter(e);
-        }
-
-        protected override void OnMouseLeave(EventArgs e)
-        {
-            _isMouseOver = false;
-            this.Invalidate();
-            base.OnMouseLeave(e);
-        }
-    }
-
-    /// <summary>
     /// Outlined button for a page's other commands (white with a gray border as the designers set
     /// it); hovering turns the text blue. Enable only changes how it looks.
     /// </summary>
@@ -74,6 +17,8 @@ namespace ObjectMetadata.Common
         {
             this.Cursor = Cursors.Hand;
         }
+
+        protected bool IsMouseOver => _isMouseOver;
 
         public bool Enable
         {
@@ -115,6 +60,30 @@ namespace ObjectMetadata.Common
             _isMouseOver = false;
             this.Invalidate();
             base.OnMouseLeave(e);
+        }
+    }
+
+    /// <summary>
+    /// Filled button for a page's main command (blue with white text as the designers set it);
+    /// hovering lightens it. Enable only changes how it looks: the click handlers check it themselves.
+    /// </summary>
+    public class MsButtonMain : MsButtonSecond
+    {
+        protected override void OnPaint(PaintEventArgs e)
+        {
+            Color back = this.BackColor;
+            if (!Enable)
+                back = MsColor.MsBorderGray;
+            else if (IsMouseOver)
+                back = ControlPaint.Light(back, 0.3f);
+
+            using (Brush brush = new SolidBrush(back))
+            {
+                e.Graphics.FillRectangle(brush, this.ClientRectangle);
+            }
+            TextRenderer.DrawText(e.Graphics, this.Text, this.Font, this.ClientRectangle, this.ForeColor,
+                TextFormatFlags.HorizontalCenter | TextFormatFlags.VerticalCenter | TextFormatFlags.EndEllipsis);
+            DrawBorder(e);
         }
     }
 }

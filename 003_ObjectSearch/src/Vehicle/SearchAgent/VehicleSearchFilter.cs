@@ -100,27 +100,9 @@ namespace ObjectSearch.Vehicle.SearchAgent
 
     public class SearchFilter_VehicleColor : SearchFilter_MultiCheck_Base
     {
-        /// <summary>
-        /// Shared with the plate colour filter. The labels go through GuidPool, so "Red" here has
-        /// the same id as "Red" in the clothing colour filters.
-        /// </summary>
-        public static Dictionary<Guid, string> Colors = new Dictionary<Guid, string>
-        {
-            {GuidPool.guid("Black"), "Black"},
-            {GuidPool.guid("Blue"), "Blue"},
-            {GuidPool.guid("Brown"), "Brown"},
-            {GuidPool.guid("Gray"), "Gray"},
-            {GuidPool.guid("Green"), "Green"},
-            {GuidPool.guid("Orange"), "Orange"},
-            {GuidPool.guid("Purple"), "Purple"},
-            {GuidPool.guid("Red"), "Red"},
-            {GuidPool.guid("White"), "White"},
-            {GuidPool.guid("Yellow"), "Yellow"},
-        };
-
         public SearchFilter_VehicleColor()
         {
-            Init("Vehicle color", Colors);
+            Init("Vehicle color", Human.SearchAgent.SearchFilter_ClothingColorUpper.Colors);
         }
     }
 
@@ -128,7 +110,7 @@ namespace ObjectSearch.Vehicle.SearchAgent
     {
         public SearchFilter_PlateColor()
         {
-            Init("Plate color", SearchFilter_VehicleColor.Colors);
+            Init("Plate color", Human.SearchAgent.SearchFilter_ClothingColorUpper.Colors);
         }
     }
 
