@@ -2,7 +2,7 @@
 // event-server plug-in (001) and the admin plug-in (002) started from their definitions in one process
 // as the example host's admin mode does, and the page of a node shown in a window. Ui drives a page
 // as a user would: clicks, and answers to the modal dialogs (the plug-in's own, and file dialogs).
-extern alias om;
+extern alias ObjectMetadata;
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -38,7 +38,7 @@ namespace Plugins.Tests.Part002
 
             var env = EnvironmentManager.Instance;
             _server = Load(new ObjectBackground.ObjectBackgroundPluginDef(), EnvironmentType.Service);
-            _admin = Load(new om::ObjectMetadata.ObjectMetadataPluginDef(), EnvironmentType.Administration);
+            _admin = Load(new ObjectMetadata::ObjectMetadata.ObjectMetadataPluginDef(), EnvironmentType.Administration);
             // The Device Assistant learns the cameras' types when it checks them, on the host's
             // configuration-changed message (or when its page is opened).
             EventServer.ConfigChanged();
@@ -49,10 +49,10 @@ namespace Plugins.Tests.Part002
         /// <summary>How many LPR cameras the Device Assistant knows (it is internal to 002).</summary>
         private static int LprCams()
         {
-            var da = typeof(om::ObjectMetadata.ObjectMetadataPluginDef).Assembly.GetType("ObjectMetadata.Background.DeviceAssistant");
+            var da = typeof(ObjectMetadata::ObjectMetadata.ObjectMetadataPluginDef).Assembly.GetType("ObjectMetadata.Background.DeviceAssistant");
             var instance = da.GetField("Instance").GetValue(null);
             var cams = (System.Collections.IDictionary)da.GetProperty("AllMsCams").GetValue(instance);
-            return cams?.Values.Cast<om::ObjectMetadata.Background.MsCam>().Count(c => c.MsType == "LPR") ?? 0;
+            return cams?.Values.Cast<ObjectMetadata::ObjectMetadata.Background.MsCam>().Count(c => c.MsType == "LPR") ?? 0;
         }
 
         private static Camera Cam(string name, string password, string mac) =>

@@ -1,14 +1,14 @@
 // Issue 8, Plugin Properties page: this machine's addresses, a new LPR port saved through the event
 // server (its listener moves), a port in use refused with the server's message, post settings synced.
-extern alias om;
+extern alias ObjectMetadata;
 using System;
 using System.Linq;
 using System.Net;
 using System.Net.NetworkInformation;
 using System.Net.Sockets;
 using System.Windows.Forms;
-using om::ObjectMetadata.Admin;
-using om::ObjectMetadata.Common;
+using ObjectMetadata::ObjectMetadata.Admin;
+using ObjectMetadata::ObjectMetadata.Common;
 using Plugins.Tests.Part001;
 using Xunit;
 
@@ -25,10 +25,11 @@ namespace Plugins.Tests.Part002
         /// <summary>Types the port and presses Save; returns the text of the notice the page shows.</summary>
         static string SavePort(PluginPropConfig config, int port)
         {
+            var shown = Application.OpenForms.OfType<Notify>().ToList();
             Ui.Get<Control>(config, "textHttpsPort").Text = port.ToString();
             Ui.Click(config, "buttonSave");
             Notify notice = null;
-            Issue8Admin.Wait(() => (notice = Application.OpenForms.OfType<Notify>().LastOrDefault()) != null);
+            Issue8Admin.Wait(() => (notice = Application.OpenForms.OfType<Notify>().Except(shown).LastOrDefault()) != null);
             string text = notice?.Controls.OfType<Label>().Single().Text;
             notice?.Close();
             return text;
@@ -53,14 +54,14 @@ namespace Plugins.Tests.Part002
                     int port = EventServerServicesTests.FreePort();
                     Assert.Equal("Success\nSave Configuration successful!", SavePort(config, port));
                     Assert.True(Listening(port));
-                    Assert.Equal(port, om::RalvaRio.Common.MsPluginPropItem.Load().Port);
+                    Assert.Equal(port, ObjectMetadata::RalvaRio.Common.MsPluginPropItem.Load().Port);
 
                     var blocker = new TcpListener(IPAddress.Any, 0);
                     blocker.Start();
                     try
                     {
                         Assert.Equal("Error\nPort is already in use.", SavePort(config, ((IPEndPoint)blocker.LocalEndpoint).Port));
-                        Assert.Equal(port, om::RalvaRio.Common.MsPluginPropItem.Load().Port);
+                        Assert.Equal(port, ObjectMetadata::RalvaRio.Common.MsPluginPropItem.Load().Port);
                     }
                     finally { blocker.Stop(); }
 

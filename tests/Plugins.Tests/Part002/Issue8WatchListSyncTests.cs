@@ -1,11 +1,11 @@
 // Issue 8, LPR Watch List page, List Synchronization: the chosen lists go to the chosen LPR cameras.
-extern alias om;
+extern alias ObjectMetadata;
 using System;
 using System.Linq;
 using System.Windows.Forms;
-using om::ObjectMetadata.Admin;
+using ObjectMetadata::ObjectMetadata.Admin;
 using Xunit;
-using static om::RalvaRio.Common;
+using static ObjectMetadata::RalvaRio.Common;
 
 namespace Plugins.Tests.Part002
 {

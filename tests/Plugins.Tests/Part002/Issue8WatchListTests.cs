@@ -1,12 +1,12 @@
 // Issue 8, LPR Watch List page: lists made by hand and by import, exported, saved with their
 // analytics events, renamed (the event follows), deleted with their event.
-extern alias om;
+extern alias ObjectMetadata;
 using System;
 using System.IO;
 using System.Linq;
 using System.Windows.Forms;
-using om::ObjectMetadata.Admin;
-using om::ObjectMetadata.Common;
+using ObjectMetadata::ObjectMetadata.Admin;
+using ObjectMetadata::ObjectMetadata.Common;
 using VideoOS.Platform.ConfigurationItems;
 using Xunit;
 
@@ -89,7 +89,7 @@ namespace Plugins.Tests.Part002
                     Ui.Get<Control>(config, "textName").Text = "Stolen";
                     Ui.Click(config, "buttonSave");
                     Assert.Equal(new[] { "LPR Watch List 1", "Stolen" }, Events());
-                    Assert.Equal(new[] { "ABC123", "XYZ789" }, om::RalvaRio.Common.MsLprWatchItem.LoadAll().Values.Single(w => w.Name == "LPR Watch List 1").LprList.Select(p => p.Plate));
+                    Assert.Equal(new[] { "ABC123", "XYZ789" }, ObjectMetadata::RalvaRio.Common.MsLprWatchItem.LoadAll().Values.Single(w => w.Name == "LPR Watch List 1").LprList.Select(p => p.Plate));
 
                     // Deleting a list offers to delete its event too (checked at first).
                     Ui.OnModal<Prompt>(p => Ui.Click(p.Controls.OfType<MsButtonMain>().Single()));
@@ -97,7 +97,7 @@ namespace Plugins.Tests.Part002
                     page.GetType().GetMethod("WatchListView_OperateButtonClick", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic)
                         .Invoke(page, new object[] { lists.ListView, new ListViewItemMouseClickEventArgs(stolen, null) });
                     Assert.Equal(new[] { "LPR Watch List 1" }, Events());
-                    Assert.Equal(new[] { "LPR Watch List 1" }, om::RalvaRio.Common.MsLprWatchItem.LoadAll().Values.Select(w => w.Name));
+                    Assert.Equal(new[] { "LPR Watch List 1" }, ObjectMetadata::RalvaRio.Common.MsLprWatchItem.LoadAll().Values.Select(w => w.Name));
                 }
             });
         }
