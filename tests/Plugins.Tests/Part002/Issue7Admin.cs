@@ -64,7 +64,9 @@ namespace Plugins.Tests.Part002
             Server = Load(new ObjectBackgroundPluginDef(), EnvironmentType.Service);
             env.EnvironmentType = EnvironmentType.Administration;
             _admin = Load(new ObjectMetadataPluginDef(), EnvironmentType.Administration);
-            Wait(() => Assistant("AllMsCams") is System.Collections.ICollection c && c.Count == Cams.Length, "DeviceAssistant's cameras");
+            // The DeviceAssistant outlives a test: wait for this site's cameras, not an earlier one's.
+            var ids = Hardware.Select(h => h.Cameras[0].Id).OrderBy(g => g);
+            Wait(() => Assistant("AllMsCams") is System.Collections.IDictionary c && c.Keys.Cast<Guid>().OrderBy(g => g).SequenceEqual(ids), "DeviceAssistant's cameras");
 
             _user.Tick += (s, e) => User();
             _user.Start();

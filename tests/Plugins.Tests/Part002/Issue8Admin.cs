@@ -52,7 +52,9 @@ namespace Plugins.Tests.Part002
             var da = typeof(ObjectMetadata::ObjectMetadata.ObjectMetadataPluginDef).Assembly.GetType("ObjectMetadata.Background.DeviceAssistant");
             var instance = da.GetField("Instance").GetValue(null);
             var cams = (System.Collections.IDictionary)da.GetProperty("AllMsCams").GetValue(instance);
-            return cams?.Values.Cast<ObjectMetadata::ObjectMetadata.Background.MsCam>().Count(c => c.MsType == "LPR") ?? 0;
+            // The DeviceAssistant outlives a test: count this site's cameras only.
+            var site = Configuration.Instance.Site.RecordingServers.SelectMany(r => r.Hardware).SelectMany(h => h.Cameras).Select(c => c.Id).ToList();
+            return cams?.Values.Cast<ObjectMetadata::ObjectMetadata.Background.MsCam>().Count(c => c.MsType == "LPR" && site.Contains(c.FQID.ObjectId)) ?? 0;
         }
 
         private static Camera Cam(string name, string password, string mac) =>
