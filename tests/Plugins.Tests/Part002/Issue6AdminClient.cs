@@ -67,13 +67,8 @@ namespace Plugins.Tests.Part002
             typeof(ObjectMetadata::ObjectMetadata.Background.PasswordKeyClient).GetField("_bootstrapped", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(ObjectMetadata::ObjectMetadata.Background.PasswordKeyClient.Instance, 0);
             ObjectMetadata::ObjectMetadata.Background.PasswordKeyClient.Instance.Close();
 
-            var env = EnvironmentManager.Instance;
-            env.EnvironmentType = EnvironmentType.Service;
-            _server = new ObjectBackground.ObjectBackgroundPluginDef();
-            Start(_server, EnvironmentType.Service);
-            env.EnvironmentType = EnvironmentType.Administration;
-            Def = new ObjectMetadata::ObjectMetadata.ObjectMetadataPluginDef();
-            Start(Def, EnvironmentType.Administration);
+            _server = AdminHost.Load(new ObjectBackground.ObjectBackgroundPluginDef(), EnvironmentType.Service);
+            Def = AdminHost.Load(new ObjectMetadata::ObjectMetadata.ObjectMetadataPluginDef(), EnvironmentType.Administration);
         }
 
         /// <summary>A password as the plug-in's first version stored it (AES-CBC with the v1 key, Base64).</summary>
@@ -85,21 +80,6 @@ namespace Plugins.Tests.Part002
                 byte[] b = Encoding.UTF8.GetBytes(plain);
                 return Convert.ToBase64String(enc.TransformFinalBlock(b, 0, b.Length));
             }
-        }
-
-        private static void Start(PluginDefinition def, EnvironmentType env)
-        {
-            def.Init();
-            foreach (var bp in def.BackgroundPlugins.Where(b => b.TargetEnvironments.Contains(env)))
-                bp.Init();
-        }
-
-        private static void Stop(PluginDefinition def, EnvironmentType env)
-        {
-            EnvironmentManager.Instance.EnvironmentType = env;
-            foreach (var bp in def.BackgroundPlugins.Where(b => b.TargetEnvironments.Contains(env)))
-                bp.Close();
-            def.Close();
         }
 
         /// <summary>The stored password property of the legacy item.</summary>
@@ -182,8 +162,8 @@ namespace Plugins.Tests.Part002
             // As the admin window closes the pages.
             Action close = () => { foreach (var n in Def.ItemNodes) n.ItemManager.Close(); _form?.Controls.Clear(); };
             if (_shown) Ui(close); else close();
-            Stop(Def, EnvironmentType.Administration);
-            Stop(_server, EnvironmentType.Service);
+            AdminHost.Close(Def, EnvironmentType.Administration);
+            AdminHost.Close(_server, EnvironmentType.Service);
             foreach (var c in Cams) c.Dispose();
         }
     }

@@ -59,10 +59,7 @@ namespace Plugins.Tests.Part002
             File.WriteAllText(path, JsonConvert.SerializeObject(site));
             Configuration.Instance.LoadSite(path);
 
-            var env = EnvironmentManager.Instance;
-            env.EnvironmentType = EnvironmentType.Service;
             Server = Load(new ObjectBackgroundPluginDef(), EnvironmentType.Service);
-            env.EnvironmentType = EnvironmentType.Administration;
             _admin = Load(new ObjectMetadataPluginDef(), EnvironmentType.Administration);
             // The DeviceAssistant outlives a test: wait for this site's cameras, not an earlier one's.
             var ids = Hardware.Select(h => h.Cameras[0].Id).OrderBy(g => g);
@@ -73,15 +70,17 @@ namespace Plugins.Tests.Part002
             Window.Show();
         }
 
-        private static T Load<T>(T def, EnvironmentType env) where T : PluginDefinition
+        /// <summary>A plug-in started as the host starts it in the given environment.</summary>
+        internal static T Load<T>(T def, EnvironmentType env) where T : PluginDefinition
         {
+            EnvironmentManager.Instance.EnvironmentType = env;
             def.Init();
             foreach (var bp in def.BackgroundPlugins.Where(b => b.TargetEnvironments.Contains(env)))
                 bp.Init();
             return def;
         }
 
-        private static void Close(PluginDefinition def, EnvironmentType env)
+        internal static void Close(PluginDefinition def, EnvironmentType env)
         {
             EnvironmentManager.Instance.EnvironmentType = env;
             foreach (var bp in def.BackgroundPlugins.Where(b => b.TargetEnvironments.Contains(env)))

@@ -37,8 +37,8 @@ namespace Plugins.Tests.Part002
             Configuration.Instance.LoadSite(path);
 
             var env = EnvironmentManager.Instance;
-            _server = Load(new ObjectBackground.ObjectBackgroundPluginDef(), EnvironmentType.Service);
-            _admin = Load(new ObjectMetadata::ObjectMetadata.ObjectMetadataPluginDef(), EnvironmentType.Administration);
+            _server = AdminHost.Load(new ObjectBackground.ObjectBackgroundPluginDef(), EnvironmentType.Service);
+            _admin = AdminHost.Load(new ObjectMetadata::ObjectMetadata.ObjectMetadataPluginDef(), EnvironmentType.Administration);
             // The Device Assistant learns the cameras' types when it checks them, on the host's
             // configuration-changed message (or when its page is opened).
             EventServer.ConfigChanged();
@@ -60,23 +60,6 @@ namespace Plugins.Tests.Part002
         private static Camera Cam(string name, string password, string mac) =>
             new Camera { Name = name, Password = password, Mac = mac, Model = "Torvonix LPR", LprSupport = 1 }.Start();
 
-        private static PluginDefinition Load(PluginDefinition def, EnvironmentType environment)
-        {
-            EnvironmentManager.Instance.EnvironmentType = environment;
-            def.Init();
-            foreach (var bp in def.BackgroundPlugins.Where(b => b.TargetEnvironments.Contains(environment)))
-                bp.Init();
-            return def;
-        }
-
-        private static void Close(PluginDefinition def, EnvironmentType environment)
-        {
-            EnvironmentManager.Instance.EnvironmentType = environment;
-            foreach (var bp in def.BackgroundPlugins.Where(b => b.TargetEnvironments.Contains(environment)))
-                bp.Close();
-            def.Close();
-        }
-
         /// <summary>The page of the node named so, made, shown in a window and filled as the admin client does.</summary>
         public T Page<T>(string nodeName) where T : Control
         {
@@ -94,8 +77,8 @@ namespace Plugins.Tests.Part002
         {
             foreach (var node in _admin.ItemNodes)
                 node.ItemManager.Close();
-            Close(_admin, EnvironmentType.Administration);
-            Close(_server, EnvironmentType.Service);
+            AdminHost.Close(_admin, EnvironmentType.Administration);
+            AdminHost.Close(_server, EnvironmentType.Service);
             foreach (var c in Cams) c.Dispose();
         }
 
