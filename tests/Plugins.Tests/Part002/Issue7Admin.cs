@@ -66,8 +66,9 @@ namespace Plugins.Tests.Part002
             Wait(() => Assistant("AllMsCams") is System.Collections.IDictionary c && c.Keys.Cast<Guid>().OrderBy(g => g).SequenceEqual(ids), "DeviceAssistant's cameras");
 
             _user.Tick += (s, e) => User();
-            _user.Start();
+            // Mono starts a timer only on a thread that already has a message queue: show first.
             Window.Show();
+            _user.Start();
         }
 
         /// <summary>A plug-in started as the host starts it in the given environment.</summary>
