@@ -1,4 +1,4 @@
-// 001's event-server services over the bus (issue 3) and its rule actions through the rule engine's entry points.
+// 001's event-server services over the bus and its rule actions through the rule engine's entry points.
 using System;
 using System.Collections.ObjectModel;
 using System.Linq;

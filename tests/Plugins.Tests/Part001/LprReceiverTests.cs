@@ -1,4 +1,4 @@
-// 001's LPR receiver (issue 4): cameras' plate posts over HTTPS with Basic auth raise the watch lists' analytics events.
+// 001's LPR receiver: cameras' plate posts over HTTPS with Basic auth raise the watch lists' analytics events.
 using System;
 using System.IO;
 using System.Linq;

@@ -1,4 +1,4 @@
-// Issue 8, Plugin Properties page: this machine's addresses, a new LPR port saved through the event
+// 002's Plugin Properties page: this machine's addresses, a new LPR port saved through the event
 // server (its listener moves), a port in use refused with the server's message, post settings synced.
 extern alias ObjectMetadata;
 using System;
@@ -14,7 +14,7 @@ using Xunit;
 
 namespace Plugins.Tests.Part002
 {
-    public class Issue8PluginPropertiesTests
+    public class PluginPropertiesTests
     {
         static bool Listening(int port)
         {
@@ -29,7 +29,7 @@ namespace Plugins.Tests.Part002
             Ui.Get<Control>(config, "textHttpsPort").Text = port.ToString();
             Ui.Click(config, "buttonSave");
             Notify notice = null;
-            Issue8Admin.Wait(() => (notice = Application.OpenForms.OfType<Notify>().Except(shown).LastOrDefault()) != null);
+            AdminHost.Wait(() => (notice = Application.OpenForms.OfType<Notify>().Except(shown).LastOrDefault()) != null, "a notice", 10000);
             string text = notice?.Controls.OfType<Label>().Single().Text;
             notice?.Close();
             return text;
@@ -40,12 +40,12 @@ namespace Plugins.Tests.Part002
         {
             Ui.Run(() =>
             {
-                using (var host = new Issue8Admin())
+                using (var host = new LprAdminHost())
                 {
                     var page = host.Page<PulginConfigControl>("Plugin Properties");
                     var config = Ui.Get<PluginPropConfig>(page, "_config");
                     var addresses = Ui.Get<ComboBox>(config, "comboLprAddr");
-                    Assert.True(Issue8Admin.Wait(() => addresses.Items.Count > 0));
+                    AdminHost.Wait(() => addresses.Items.Count > 0, "addresses", 10000);
                     var mine = NetworkInterface.GetAllNetworkInterfaces().SelectMany(n => n.GetIPProperties().UnicastAddresses).Select(a => a.Address.ToString()).ToList();
                     Assert.All(addresses.Items.Cast<string>(), a => Assert.Contains(a, mine));
 
@@ -68,7 +68,7 @@ namespace Plugins.Tests.Part002
                     Assert.Equal("Success\nSave Configuration successful!", SavePort(config, port));
                     Ui.Click(config, "buttonSync");
                     var result = Ui.Get<Control>(config, "textSyncResult");
-                    Assert.True(Issue8Admin.Wait(() => result.Text.Contains("LPR Cam 1")), result.Text);
+                    AdminHost.Wait(() => result.Text.Contains("LPR Cam 1"), "the sync result", 10000);
                     Assert.Equal("LPR Cam 1: Synchronize succeed.", result.Text.Trim());
                     Assert.Contains(":" + port + "/lpr", host.Cams[0].LprPost);
                     Assert.NotNull(host.Cams[0].PostTemplate);

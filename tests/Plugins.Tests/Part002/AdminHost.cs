@@ -1,4 +1,4 @@
-// Test host for 002's admin pages (issue 7): two camera stand-ins of the manufacturer (Basic and
+// Test host for 002's admin pages: two camera stand-ins of the manufacturer (Basic and
 // Digest) with device events, the event server's plug-in and the admin plug-in started from their
 // definitions as the example host's admin mode does, one window showing a node's page, and a
 // user at the modal dialogs (Prompt, the camera picker) who answers them.
@@ -24,7 +24,7 @@ namespace Plugins.Tests.Part002
     {
         static AdminHost()
         {
-            Environment.SetEnvironmentVariable("MONO_REGISTRY_PATH", Path.Combine(Path.GetTempPath(), "p007-registry-" + Guid.NewGuid().ToString("N")));
+            Environment.SetEnvironmentVariable("MONO_REGISTRY_PATH", Path.Combine(Path.GetTempPath(), "p002-admin-registry-" + Guid.NewGuid().ToString("N")));
         }
 
         public readonly Camera[] Cams;
@@ -55,7 +55,7 @@ namespace Plugins.Tests.Part002
             var role = new SiteRole { Name = "Administrators", RoleType = "Adminstrative" };
             var site = new SiteFile { Roles = { role }, Login = { Groups = { role.Id.ToString() } }, RecordingServers = { new SiteRecordingServer() } };
             site.RecordingServers[0].Hardware.AddRange(Hardware);
-            string path = Path.Combine(Path.GetTempPath(), "p007-site-" + Guid.NewGuid().ToString("N") + ".json");
+            string path = Path.Combine(Path.GetTempPath(), "p002-admin-site-" + Guid.NewGuid().ToString("N") + ".json");
             File.WriteAllText(path, JsonConvert.SerializeObject(site));
             Configuration.Instance.LoadSite(path);
 
@@ -140,16 +140,14 @@ namespace Plugins.Tests.Part002
         /// <summary>Waits until a Prompt or Notify holding text has been shown.</summary>
         public void Saw(string text) => Wait(() => Shown.Any(s => s.Contains(text)), text);
 
-        /// <summary>Pumps the window's messages until cond holds (at most 20 s).</summary>
-        public static void Wait(Func<bool> cond, string what)
+        /// <summary>Pumps the window's messages until cond holds (at most ms, 20 s unless told).</summary>
+        public static void Wait(Func<bool> cond, string what, int ms = 20000)
         {
-            for (int i = 0; i < 1000; i++)
+            for (var end = DateTime.Now.AddMilliseconds(ms); !cond(); Thread.Sleep(20))
             {
-                if (cond()) return;
+                if (DateTime.Now > end) throw new TimeoutException(what);
                 Application.DoEvents();
-                Thread.Sleep(20);
             }
-            throw new TimeoutException(what);
         }
 
         public static T Field<T>(object o, string name) =>

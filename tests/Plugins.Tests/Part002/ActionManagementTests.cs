@@ -1,4 +1,4 @@
-// 002's Action Management page (issue 7): actions and presets made, tested on the camera stand-ins and
+// 002's Action Management page: actions and presets made, tested on the camera stand-ins and
 // saved through the page's own controls, and its refusals.
 extern alias ObjectMetadata;
 using System;
@@ -13,7 +13,7 @@ using static RalvaRio.Common;
 
 namespace Plugins.Tests.Part002
 {
-    public class Issue7ActionTests
+    public class ActionManagementTests
     {
         static ListViewItem Row(CameraActionControl page, string list, string name) =>
             AdminHost.Field<MsItemListControl>(page, list).ListView.Items.Cast<ListViewItem>().SingleOrDefault(i => i.Text == name);

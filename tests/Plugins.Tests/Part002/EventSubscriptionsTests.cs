@@ -1,4 +1,4 @@
-// 002's Event Subscriptions page (issue 7): device events subscribed and removed through the page,
+// 002's Event Subscriptions page: device events subscribed and removed through the page,
 // saved as the host's hardware device events.
 extern alias ObjectMetadata;
 using System.Linq;
@@ -10,7 +10,7 @@ using Xunit;
 
 namespace Plugins.Tests.Part002
 {
-    public class Issue7EventTests
+    public class EventSubscriptionsTests
     {
         /// <summary>The saved state: for each camera, its events that are enabled and used.</summary>
         static string Saved() => string.Join("; ", Configuration.Instance.Site.RecordingServers[0].Hardware.Select(h =>

@@ -1,4 +1,4 @@
-// Test host for 002's admin client (issue 6): a site with two of the manufacturer's cameras and one of
+// Test host for 002's admin client: a site with two of the manufacturer's cameras and one of
 // another maker, a camera item saved earlier with a legacy (v1) password, the event server's plug-in
 // and the admin client's plug-in started from their definitions in one process as the example host
 // does, and a UI thread that shows the plug-in's pages.
@@ -20,12 +20,12 @@ using Common = ObjectMetadata::RalvaRio.Common;
 
 namespace Plugins.Tests.Part002
 {
-    internal sealed class Issue6AdminClient : IDisposable
+    internal sealed class DeviceAssistantHost : IDisposable
     {
-        static Issue6AdminClient()
+        static DeviceAssistantHost()
         {
             if (Environment.GetEnvironmentVariable("MONO_REGISTRY_PATH") == null)
-                Environment.SetEnvironmentVariable("MONO_REGISTRY_PATH", Path.Combine(Path.GetTempPath(), "p006-registry-" + Guid.NewGuid().ToString("N")));
+                Environment.SetEnvironmentVariable("MONO_REGISTRY_PATH", Path.Combine(Path.GetTempPath(), "p002-assistant-registry-" + Guid.NewGuid().ToString("N")));
         }
 
         public readonly Camera[] Cams;
@@ -37,7 +37,7 @@ namespace Plugins.Tests.Part002
         private bool _shown;
 
         /// <summary>The site; with wrongPassword the second camera's own password is not the one the host stores.</summary>
-        public Issue6AdminClient(bool wrongPassword = false)
+        public DeviceAssistantHost(bool wrongPassword = false)
         {
             Common.Init();
             Cams = new[]
@@ -58,7 +58,7 @@ namespace Plugins.Tests.Part002
                 Properties = { [Common.CamPropId] = CameraIds[0].ToString(), [Common.CamPropModel] = Cams[0].Model, [Common.CamPropAddr] = Cams[0].Address,
                                [Common.CamPropUser] = "admin", [Common.CamPropPass] = LegacyV1("pw1"), ["MacAddress"] = Cams[0].Mac, ["MsType"] = Common.TypeLPR },
             });
-            string path = Path.Combine(Path.GetTempPath(), "p006-site-" + Guid.NewGuid().ToString("N") + ".json");
+            string path = Path.Combine(Path.GetTempPath(), "p002-assistant-site-" + Guid.NewGuid().ToString("N") + ".json");
             File.WriteAllText(path, JsonConvert.SerializeObject(site));
             Configuration.Instance.LoadSite(path);
             Configuration.Instance.LoadSiteItemConfigurations();
@@ -92,7 +92,7 @@ namespace Plugins.Tests.Part002
         /// </summary>
         public UserControl ShowDeviceAssistant()
         {
-            lock (typeof(Issue6AdminClient))
+            lock (typeof(DeviceAssistantHost))
                 if (_form == null)
                 {
                     var shown = new ManualResetEventSlim();

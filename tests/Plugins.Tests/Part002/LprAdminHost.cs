@@ -1,4 +1,4 @@
-// Test host for issue 8: a site with two LPR camera stand-ins and an administrator login, the
+// Test host for 002's LPR pages: a site with two LPR camera stand-ins and an administrator login, the
 // event-server plug-in (001) and the admin plug-in (002) started from their definitions in one process
 // as the example host's admin mode does, and the page of a node shown in a window. Ui drives a page
 // as a user would: clicks, and answers to the modal dialogs (the plug-in's own, and file dialogs).
@@ -18,13 +18,13 @@ using Plugins.Tests.Part001;
 
 namespace Plugins.Tests.Part002
 {
-    internal sealed class Issue8Admin : IDisposable
+    internal sealed class LprAdminHost : IDisposable
     {
         public readonly Camera[] Cams;
         private readonly PluginDefinition _server;
         private readonly PluginDefinition _admin;
 
-        public Issue8Admin()
+        public LprAdminHost()
         {
             Cams = new[] { Cam("LPR Cam 1", "pw1", "00:11:22:33:44:01"), Cam("LPR Cam 2", "pw2", "00:11:22:33:44:02") };
             var rs = new SiteRecordingServer();
@@ -32,7 +32,7 @@ namespace Plugins.Tests.Part002
                 rs.Hardware.Add(new SiteHardware { Name = c.Name, Address = c.Address, UserName = c.UserName, Password = c.Password, Model = c.Model, Mac = c.Mac, Cameras = { new SiteDevice { Name = c.Name } } });
             var role = new SiteRole { Name = "Administrators", RoleType = "Adminstrative" };
             var site = new SiteFile { RecordingServers = { rs }, Roles = { role }, Login = { Groups = { role.Id.ToString() } } };
-            string path = Path.Combine(Path.GetTempPath(), "p008-site-" + Guid.NewGuid().ToString("N") + ".json");
+            string path = Path.Combine(Path.GetTempPath(), "p002-lpr-site-" + Guid.NewGuid().ToString("N") + ".json");
             File.WriteAllText(path, JsonConvert.SerializeObject(site));
             Configuration.Instance.LoadSite(path);
 
@@ -42,16 +42,13 @@ namespace Plugins.Tests.Part002
             // The Device Assistant learns the cameras' types when it checks them, on the host's
             // configuration-changed message (or when its page is opened).
             EventServer.ConfigChanged();
-            if (!Wait(() => LprCams() == 2, 30000))
-                throw new TimeoutException("The Device Assistant found no LPR cameras");
+            AdminHost.Wait(() => LprCams() == 2, "The Device Assistant found no LPR cameras", 30000);
         }
 
         /// <summary>How many LPR cameras the Device Assistant knows (it is internal to 002).</summary>
         private static int LprCams()
         {
-            var da = typeof(ObjectMetadata::ObjectMetadata.ObjectMetadataPluginDef).Assembly.GetType("ObjectMetadata.Background.DeviceAssistant");
-            var instance = da.GetField("Instance").GetValue(null);
-            var cams = (System.Collections.IDictionary)da.GetProperty("AllMsCams").GetValue(instance);
+            var cams = (System.Collections.IDictionary)AdminHost.Assistant("AllMsCams");
             // The DeviceAssistant outlives a test: count this site's cameras only.
             var site = Configuration.Instance.Site.RecordingServers.SelectMany(r => r.Hardware).SelectMany(h => h.Cameras).Select(c => c.Id).ToList();
             return cams?.Values.Cast<ObjectMetadata::ObjectMetadata.Background.MsCam>().Count(c => c.MsType == "LPR" && site.Contains(c.FQID.ObjectId)) ?? 0;
@@ -82,18 +79,6 @@ namespace Plugins.Tests.Part002
             foreach (var c in Cams) c.Dispose();
         }
 
-        /// <summary>Pumps the window messages until done (false after the timeout).</summary>
-        public static bool Wait(Func<bool> done, int ms = 10000)
-        {
-            var end = DateTime.Now.AddMilliseconds(ms);
-            while (!done())
-            {
-                if (DateTime.Now > end) return false;
-                Application.DoEvents();
-                Thread.Sleep(20);
-            }
-            return true;
-        }
     }
 
     internal static class Ui

@@ -1,4 +1,4 @@
-// Issue 8, LPR Watch List page: lists made by hand and by import, exported, saved with their
+// 002's LPR Watch List page: lists made by hand and by import, exported, saved with their
 // analytics events, renamed (the event follows), deleted with their event.
 extern alias ObjectMetadata;
 using System;
@@ -12,7 +12,7 @@ using Xunit;
 
 namespace Plugins.Tests.Part002
 {
-    public class Issue8WatchListTests
+    public class WatchListTests
     {
         /// <summary>Add in the plate dialog; returns the dialog's warning when it refused the plate.</summary>
         internal static string AddPlate(LPRWatchListConfig config, string plate, string note)
@@ -39,11 +39,11 @@ namespace Plugins.Tests.Part002
         [Fact]
         public void ListsMadeByHandAndByImportAreExportedSavedRenamedAndDeletedWithTheirEvents()
         {
-            string dir = Path.Combine(Path.GetTempPath(), "p008-" + Guid.NewGuid().ToString("N"));
+            string dir = Path.Combine(Path.GetTempPath(), "p002-lpr-" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(dir);
             Ui.Run(() =>
             {
-                using (var host = new Issue8Admin())
+                using (var host = new LprAdminHost())
                 {
                     var page = host.Page<LPRWatchListControl>("LPR Watch List");
                     var lists = Ui.Get<MsItemListControl>(page, "_controlWatchList");

@@ -1,4 +1,4 @@
-// Issue 8, LPR Watch List page, List Synchronization: the chosen lists go to the chosen LPR cameras.
+// 002's LPR Watch List page, List Synchronization: the chosen lists go to the chosen LPR cameras.
 extern alias ObjectMetadata;
 using System;
 using System.Linq;
@@ -9,14 +9,14 @@ using static ObjectMetadata::RalvaRio.Common;
 
 namespace Plugins.Tests.Part002
 {
-    public class Issue8WatchListSyncTests
+    public class WatchListSyncTests
     {
         [Fact]
         public void ListsAreSynchronizedToTheChosenLprCameras()
         {
             Ui.Run(() =>
             {
-                using (var host = new Issue8Admin())
+                using (var host = new LprAdminHost())
                 {
                     foreach (var (name, plate) in new[] { ("Stolen", "ABC123"), ("Wanted", "XYZ789") })
                     {
@@ -36,8 +36,7 @@ namespace Plugins.Tests.Part002
                     Ui.Click(sync, "buttonSync");
 
                     var rows = Ui.Get<DataGridView>(sync, "dataCamera").Rows.Cast<DataGridViewRow>();
-                    Assert.True(Issue8Admin.Wait(() => rows.Count() == 2 && rows.All(r => (string)r.Cells[2].Value == "Synchronize succeed"), 20000),
-                        string.Join("; ", rows.Select(r => r.Cells[2].Value)));
+                    AdminHost.Wait(() => rows.Count() == 2 && rows.All(r => (string)r.Cells[2].Value == "Synchronize succeed"), "both cameras synchronized");
                     foreach (var cam in host.Cams)
                         Assert.Equal(new[] { "White,ABC123,,Always,n", "White,XYZ789,,Always,n" }, cam.LprList);
                 }
