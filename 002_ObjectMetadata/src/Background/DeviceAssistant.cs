@@ -282,7 +282,8 @@ namespace ObjectMetadata.Background
                                     msCam.Password = cfgItem.Password;
                                 
                                 msCam.MenuDirs = cfgItem.MenuDirs ?? string.Empty;
-                                msCam.MsType = cfgItem.MsType ?? string.Empty;
+                                lock (_allMsCamsLock)
+                                    msCam.MsType = cfgItem.MsType ?? string.Empty;
                                 if (!IsItemSame(msCam, cfgItem))
                                 {
                                     hasChg = true;
@@ -459,12 +460,14 @@ namespace ObjectMetadata.Background
 
         private bool SyncCamValid(MsCam cam, string ipcType)
         {
-            cam.MsType = ipcType;
             cam.Status = "online";
 
             bool hasChg = false;
             lock (_allMsCamsLock)
             {
+                // Set under the lock, where a reload sets it from the stored item, so the type saved
+                // below is the one the camera reported.
+                cam.MsType = ipcType;
                 if (_allMsCamItems.TryGetValue(cam.FQID.ObjectId, out MsCamItem cfgItem))
                 {
                     // When the stored type is unchanged, returns early without saving, so the

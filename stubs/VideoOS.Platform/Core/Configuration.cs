@@ -1,5 +1,6 @@
 // Stand-in for the host SDK's Configuration: plug-in item configurations kept in memory (copies, as
-// the host keeps them in its database), and the site read from the JSON site file.
+// the host keeps them in its database), and the site read from the JSON site file. Each change a
+// plug-in makes is followed by the host's configuration-changed message.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -45,6 +46,12 @@ namespace VideoOS.Platform
 
         public void SaveItemConfiguration(Guid pluginId, Item item)
         {
+            Store(pluginId, item);
+            EnvironmentManager.Instance.ConfigurationChanged();
+        }
+
+        private void Store(Guid pluginId, Item item)
+        {
             lock (_items)
             {
                 _items.RemoveAll(kv => kv.Key == pluginId && kv.Value.FQID.ObjectId == item.FQID.ObjectId);
@@ -55,6 +62,7 @@ namespace VideoOS.Platform
         public void DeleteItemConfiguration(Guid pluginId, Item item)
         {
             lock (_items) _items.RemoveAll(kv => kv.Key == pluginId && kv.Value.FQID.ObjectId == item.FQID.ObjectId);
+            EnvironmentManager.Instance.ConfigurationChanged();
         }
 
         private static Item Copy(Item item)

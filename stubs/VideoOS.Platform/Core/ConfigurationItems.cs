@@ -133,6 +133,7 @@ namespace VideoOS.Platform.ConfigurationItems
         {
             lock (SiteLookup.Site)
                 SiteLookup.Site.AnalyticsEvents.Add(new SiteAnalyticsEvent { Name = name, Description = description });
+            EnvironmentManager.Instance.ConfigurationChanged();
         }
     }
 

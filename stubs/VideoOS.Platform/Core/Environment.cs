@@ -3,7 +3,7 @@
 // events are logged and kept in RaisedEvents, where a test can read them.
 using System;
 using System.Collections.Generic;
-using System.Threading;
+using System.Threading.Tasks;
 using VideoOS.Platform.Messaging;
 
 namespace VideoOS.Platform
@@ -15,6 +15,7 @@ namespace VideoOS.Platform
         private static readonly ServerId MasterServerId = new ServerId("XPCO", "localhost", 80, new Guid("5e1f0b7a-0000-4000-8000-000000000001"));
         public static EnvironmentManager Instance { get; } = new EnvironmentManager();
         private readonly List<KeyValuePair<MessageReceiver, MessageIdFilter>> _receivers = new List<KeyValuePair<MessageReceiver, MessageIdFilter>>();
+        private Task _posted = Task.FromResult(0);
 
         /// <summary>The environment this process plays; set by the host (example or test).</summary>
         public EnvironmentType EnvironmentType { get; set; } = EnvironmentType.Service;
@@ -64,10 +65,22 @@ namespace VideoOS.Platform
 
         public void PostMessage(Message message, FQID destination) => PostMessage(message, destination, null);
 
+        /// <summary>Delivered later from the host's side, one posted message after another in the order posted; a receiver's exception is logged.</summary>
         public void PostMessage(Message message, FQID destination, FQID sender)
         {
-            ThreadPool.QueueUserWorkItem(_ => SendMessage(message, destination, sender));
+            lock (_receivers)
+                _posted = _posted.ContinueWith(_ =>
+                {
+                    try { SendMessage(message, destination, sender); }
+                    catch (Exception e) { Log("Host", true, "PostMessage", message.MessageId + ": " + e); }
+                }, TaskScheduler.Default);
         }
+
+        /// <summary>
+        /// After a change of its configuration the host tells every receiver in the process with
+        /// SystemConfigurationChangedIndication, from its own thread once the change is made.
+        /// </summary>
+        internal void ConfigurationChanged() => PostMessage(new Message(MessageId.System.SystemConfigurationChangedIndication));
 
         internal void KeepEvent(object evt, string text)
         {

@@ -58,7 +58,7 @@ namespace VideoOS.Platform.JsonHandling
 
         public IElement Element(string key) => Elements.Find(e => e.Key == key);
 
-        /// <summary>A string value, or the text of a number or boolean; null when absent.</summary>
+        /// <summary>A string value, or the text of a number or boolean; empty when absent, as a stored item reads back.</summary>
         public string GetStringElementValue(string key)
         {
             switch (Element(key))
@@ -67,7 +67,7 @@ namespace VideoOS.Platform.JsonHandling
                 case IntElement i: return i.Value.ToString();
                 case DoubleElement d: return d.Value.ToString(System.Globalization.CultureInfo.InvariantCulture);
                 case BooleanElement b: return b.Value.ToString();
-                default: return null;
+                default: return "";
             }
         }
 

@@ -190,6 +190,7 @@ namespace VideoOS.Platform.ConfigurationItems
                     ci.Data.EventUsed = ci.EventUsed;
                 }
             EnvironmentManager.Instance.Log("Host", false, "HardwareDeviceEvent.Save", _device.Name);
+            EnvironmentManager.Instance.ConfigurationChanged();
         }
     }
 
@@ -242,10 +243,11 @@ namespace VideoOS.Platform.ConfigurationItems
 {
     public partial class AnalyticsEvent
     {
-        /// <summary>The stand-in's properties write to the site at once; Save only reports it.</summary>
+        /// <summary>The stand-in's properties write to the site at once; Save reports it and tells the plug-ins.</summary>
         public void Save()
         {
             EnvironmentManager.Instance.Log("Host", false, "AnalyticsEvent.Save", Name);
+            EnvironmentManager.Instance.ConfigurationChanged();
         }
     }
 
@@ -272,6 +274,7 @@ namespace VideoOS.Platform.ConfigurationItems
             lock (SiteLookup.Site)
                 SiteLookup.Site.AnalyticsEvents.RemoveAll(e => "AnalyticsEvent[" + e.Id + "]" == ItemSelection);
             EnvironmentManager.Instance.Log("Host", false, "RemoveAnalyticsEvent", ItemSelection);
+            EnvironmentManager.Instance.ConfigurationChanged();
         }
     }
 }

@@ -30,7 +30,7 @@ namespace VideoOS.Platform
         public void LoadSiteItemConfigurations()
         {
             foreach (var c in Site.ItemConfigurations)
-                SaveItemConfiguration(c.PluginId, new Item(new FQID(EnvironmentManager.Instance.MasterSite.ServerId, Guid.Empty, c.Id, FolderType.No, c.Kind), c.Name) { Properties = c.Properties });
+                Store(c.PluginId, new Item(new FQID(EnvironmentManager.Instance.MasterSite.ServerId, Guid.Empty, c.Id, FolderType.No, c.Kind), c.Name) { Properties = c.Properties });
         }
     }
 }

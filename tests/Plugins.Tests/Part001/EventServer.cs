@@ -67,7 +67,7 @@ namespace Plugins.Tests.Part001
             foreach (var c in Cams) c.Dispose();
         }
 
-        /// <summary>The camera items as the admin side saves them, then the host's configuration-changed message.</summary>
+        /// <summary>The camera items as the admin side saves them, once the event server has taken them.</summary>
         public void SaveCameras()
         {
             for (int i = 0; i < Cams.Length; i++)
@@ -81,11 +81,21 @@ namespace Plugins.Tests.Part001
                 item.MsType = Common.TypeLPR;
                 item.Save();
             }
-            ConfigChanged();
+            Delivered();
         }
 
-        public static void ConfigChanged() =>
-            EnvironmentManager.Instance.SendMessage(new Message(MessageId.System.SystemConfigurationChangedIndication));
+        /// <summary>
+        /// Waits until the host has delivered what it posted so far (it posts in order), such as its
+        /// configuration-changed message after each save, which the event server reloads on.
+        /// </summary>
+        public static void Delivered()
+        {
+            var done = new ManualResetEventSlim();
+            var mark = EnvironmentManager.Instance.RegisterReceiver((m, d, s) => { done.Set(); return null; }, new MessageIdFilter("Tests.Delivered"));
+            EnvironmentManager.Instance.PostMessage(new Message("Tests.Delivered"));
+            done.Wait(20000);
+            EnvironmentManager.Instance.UnRegisterReceiver(mark);
+        }
 
         public static Common.MsActionItem SaveAction(string name, string isRule, string url2 = null)
         {

@@ -122,7 +122,7 @@ namespace Plugins.Tests.Part001
                 es.SaveCameras();
                 var one = EventServer.SaveAction("one", "False");
                 var two = EventServer.SaveAction("two", "False", "/cgi-bin/second.cgi");
-                EventServer.ConfigChanged();
+                EventServer.Delivered();
                 string Body(Guid cam, Guid action) => "{\"cameraId\":\"" + cam + "\",\"actionId\":\"" + action + "\"}";
 
                 Assert.Equal(200, EventServer.Send("ActionProxy", Body(es.CameraIds[0], one.FQID.ObjectId), EnvironmentType.SmartClient).StatusCode);

@@ -24,18 +24,18 @@ namespace Plugins.Tests.Part001
                 w.LprList.Add(new Common.MsLprItem { Plate = plate, Note = "note " + plate });
                 w.Save();
             }
-            EventServer.ConfigChanged();
+            EventServer.Delivered();
             int port = EventServerServicesTests.FreePort();
             var r = EventServer.Send("SetLpr", "{\"port\":\"" + port + "\",\"useHttps\":\"True\",\"enable\":\"True\",\"user\":\"lpr\",\"pass\":\"secret\"}");
             Assert.Equal(200, r.StatusCode);
             return port;
         }
 
-        static string Post(string eventType, string mac, string plate, string image = "") =>
+        internal static string Post(string eventType, string mac, string plate, string image = "") =>
             "{\"event_type\":\"" + eventType + "\",\"mac_address\":\"" + mac + "\",\"uuid\":\"u1\",\"utctime\":\"2026-01-02T03:04:05Z\"," +
             "\"license_plate\":\"" + plate + "\",\"plate_confidence\":\"97\",\"plate_image\":\"" + image + "\"}";
 
-        static int Send(int port, string body, string password = "secret")
+        internal static int Send(int port, string body, string password = "secret")
         {
             var req = (HttpWebRequest)WebRequest.Create("https://127.0.0.1:" + port + "/lpr");
             req.Method = "POST";

@@ -9,11 +9,13 @@ using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Threading;
+using System.Threading.Tasks;
 using System.Windows.Forms;
 using CameraStandIn;
 using Newtonsoft.Json;
 using ObjectBackground;
 using ObjectMetadata::ObjectMetadata;
+using Plugins.Tests.Part001;
 using VideoOS.Platform;
 using VideoOS.Platform.Admin;
 using VideoOS.Platform.StandIn;
@@ -37,14 +39,15 @@ namespace Plugins.Tests.Part002
         public readonly ObjectBackgroundPluginDef Server;
         private readonly ObjectMetadataPluginDef _admin;
         private readonly System.Windows.Forms.Timer _user = new System.Windows.Forms.Timer { Interval = 100 };
-        private readonly HashSet<Form> _seen = new HashSet<Form>();
+        /// <summary>The dialogs read; one an earlier test left open is not this test's.</summary>
+        private readonly HashSet<Form> _seen = new HashSet<Form>(Application.OpenForms.Cast<Form>());
 
         public AdminHost()
         {
             Cams = new[]
             {
-                new Camera { Name = "Gate", UserName = "admin", Password = "pw1", Model = "Torvonix TV-200", Mac = "00:11:22:33:44:01" }.Start(),
-                new Camera { Name = "Lobby", UserName = "root", Password = "pw2", Model = "Torvonix TV-300", Mac = "00:11:22:33:44:02", AuthScheme = "Digest" }.Start()
+                new Camera { Name = "Gate", UserName = "admin", Password = "pw1", Model = "Torvonix TV-200", Mac = "00:11:22:33:44:01", VcaSupport = 1 }.Start(),
+                new Camera { Name = "Lobby", UserName = "root", Password = "pw2", Model = "Torvonix TV-300", Mac = "00:11:22:33:44:02", AuthScheme = "Digest", VcaSupport = 1 }.Start()
             };
             Hardware = Cams.Select(c => new SiteHardware
             {
@@ -87,6 +90,25 @@ namespace Plugins.Tests.Part002
             foreach (var bp in def.BackgroundPlugins.Where(b => b.TargetEnvironments.Contains(env)))
                 bp.Close();
             def.Close();
+        }
+
+        /// <summary>
+        /// Waits until what this site's changes started is done (the host's messages delivered, the
+        /// admin plug-in's reloads and camera checks run, until no new message comes), so that none
+        /// of it reaches the next test's site: the plug-ins' singletons outlive a test.
+        /// </summary>
+        internal static void Settle()
+        {
+            var bp = typeof(ObjectMetadataPluginDef).Assembly.GetType("ObjectMetadata.Background.MsBackgroundPlugin");
+            for (int sent = -1; sent != EnvironmentManager.Instance.SentMessages.Count;)
+            {
+                sent = EnvironmentManager.Instance.SentMessages.Count + 1;
+                EventServer.Delivered();
+                var runner = bp.GetField("TaskRunner", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null);
+                (runner == null ? null : Field<Task>(runner, "_last"))?.Wait(30000);
+                var da = typeof(ObjectMetadataPluginDef).Assembly.GetType("ObjectMetadata.Background.DeviceAssistant").GetField("Instance").GetValue(null);
+                (da == null ? null : Field<Task>(da, "_task"))?.Wait(30000);
+            }
         }
 
         /// <summary>A member of the admin plug-in's DeviceAssistant.</summary>
@@ -177,6 +199,7 @@ namespace Plugins.Tests.Part002
 
         public void Dispose()
         {
+            Settle();
             _user.Dispose();
             Window.Close();
             Window.Dispose();

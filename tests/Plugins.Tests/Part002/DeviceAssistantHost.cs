@@ -159,6 +159,7 @@ namespace Plugins.Tests.Part002
 
         public void Dispose()
         {
+            AdminHost.Settle();
             // As the admin window closes the pages.
             Action close = () => { foreach (var n in Def.ItemNodes) n.ItemManager.Close(); _form?.Controls.Clear(); };
             if (_shown) Ui(close); else close();

@@ -31,7 +31,6 @@ namespace Plugins.Tests.Part002
             {
                 admin.Cams[0].SupportInfo = "{\"dayNight\":1}";
                 Assert.True(admin.Wait(() => admin.StoredPassword(admin.LegacyItemId).StartsWith("v2:")));
-                Plugins.Tests.Part001.EventServer.ConfigChanged();
                 Assert.True(admin.Wait(() => Common.MsCamItem.LoadAll()[admin.CameraIds[0]].MenuDirs == "Day/Night;"));
                 Assert.Equal("", Common.MsCamItem.LoadAll()[admin.CameraIds[1]].MenuDirs);
             }

@@ -14,7 +14,6 @@ using CameraStandIn;
 using Newtonsoft.Json;
 using VideoOS.Platform;
 using VideoOS.Platform.StandIn;
-using Plugins.Tests.Part001;
 
 namespace Plugins.Tests.Part002
 {
@@ -40,8 +39,7 @@ namespace Plugins.Tests.Part002
             _server = AdminHost.Load(new ObjectBackground.ObjectBackgroundPluginDef(), EnvironmentType.Service);
             _admin = AdminHost.Load(new ObjectMetadata::ObjectMetadata.ObjectMetadataPluginDef(), EnvironmentType.Administration);
             // The Device Assistant learns the cameras' types when it checks them, on the host's
-            // configuration-changed message (or when its page is opened).
-            EventServer.ConfigChanged();
+            // configuration-changed message after it saved their items (or when its page is opened).
             AdminHost.Wait(() => LprCams() == 2, "The Device Assistant found no LPR cameras", 30000);
         }
 
@@ -72,6 +70,7 @@ namespace Plugins.Tests.Part002
 
         public void Dispose()
         {
+            AdminHost.Settle();
             foreach (var node in _admin.ItemNodes)
                 node.ItemManager.Close();
             AdminHost.Close(_admin, EnvironmentType.Administration);

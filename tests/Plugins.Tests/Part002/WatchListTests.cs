@@ -7,6 +7,8 @@ using System.Linq;
 using System.Windows.Forms;
 using ObjectMetadata::ObjectMetadata.Admin;
 using ObjectMetadata::ObjectMetadata.Common;
+using Plugins.Tests.Part001;
+using VideoOS.Platform;
 using VideoOS.Platform.ConfigurationItems;
 using Xunit;
 
@@ -98,6 +100,30 @@ namespace Plugins.Tests.Part002
                         .Invoke(page, new object[] { lists.ListView, new ListViewItemMouseClickEventArgs(stolen, null) });
                     Assert.Equal(new[] { "LPR Watch List 1" }, Events());
                     Assert.Equal(new[] { "LPR Watch List 1" }, ObjectMetadata::RalvaRio.Common.MsLprWatchItem.LoadAll().Values.Select(w => w.Name));
+                }
+            });
+        }
+
+        [Fact]
+        public void AListSavedOnThePageIsMatchedByTheRunningListener()
+        {
+            Ui.Run(() =>
+            {
+                using (var host = new LprAdminHost())
+                {
+                    int port = EventServerServicesTests.FreePort();
+                    Assert.Equal(200, EventServer.Send("SetLpr", "{\"port\":\"" + port + "\",\"useHttps\":\"True\",\"enable\":\"True\",\"user\":\"lpr\",\"pass\":\"secret\"}").StatusCode);
+                    var page = host.Page<LPRWatchListControl>("LPR Watch List");
+                    var config = Ui.Get<LPRWatchListConfig>(page, "_configWatchList");
+                    Ui.Click(Ui.Get<MsItemListControl>(page, "_controlWatchList").ButtonAdd);
+                    AddPlate(config, "KLM456", "blocked");
+                    Ui.Click(config, "buttonSave");
+
+                    EventServer.Delivered();
+                    int before = EnvironmentManager.Instance.RaisedEvents.Count;
+                    Assert.Equal(200, LprReceiverTests.Send(port, LprReceiverTests.Post("LPR", host.Cams[1].Mac, "KLM456")));
+                    var raised = (VideoOS.Platform.Data.AnalyticsEvent)EnvironmentManager.Instance.RaisedEvents.Skip(before).Single();
+                    Assert.Equal(("LPR Watch List 1", host.Cams[1].Name), (raised.EventHeader.Name, raised.EventHeader.Source.Name));
                 }
             });
         }

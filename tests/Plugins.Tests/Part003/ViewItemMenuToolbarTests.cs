@@ -47,7 +47,7 @@ namespace Plugins.Tests.Part003
                 // The built-in actions (Day/Night, Reboot) are configured too; this camera supports neither.
                 cam.MenuDirs = "Light;Restart;";
                 cam.Save();
-                EventServer.ConfigChanged();
+                EventServer.Delivered();
 
                 EnvironmentManager.Instance.EnvironmentType = EnvironmentType.SmartClient;
                 var definition = new ObjectSearchPluginDef();

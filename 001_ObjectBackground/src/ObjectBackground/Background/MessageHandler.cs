@@ -24,7 +24,7 @@ namespace ObjectBackground.Background
                 foreach (var field in typeof(HttpMessage).GetFields())
                 {
                     string value = post.GetStringElementValue(field.Name);
-                    if (value != null)
+                    if (value != "")
                         field.SetValue(msg, value);
                 }
             }
