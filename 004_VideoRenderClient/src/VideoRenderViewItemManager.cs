@@ -36,9 +36,17 @@ namespace VideoRender.Client
             PropertyChangedEvent?.Invoke(this, EventArgs.Empty);
         }
 
+        /// <summary>
+        /// Set by the properties control; the view item takes the camera on PropertiesLoaded.
+        /// </summary>
         public Item SelectedCamera
         {
             get { return mSelectedCamera; }
+            set
+            {
+                SetProperty("SelectedGUID", value.FQID.ObjectId.ToString());
+                SaveProperties();
+            }
         }
 
         /// <summary>
@@ -100,6 +108,11 @@ namespace VideoRender.Client
                 InstallType installType;
                 return Enum.TryParse(GetProperty("FisheyeMode"), out installType) ? installType : InstallType._Ceiling;
             }
+            set
+            {
+                SetProperty("FisheyeMode", value.ToString());
+                SaveProperties();
+            }
         }
 
         public int FishEyeFOVAngle
@@ -109,12 +122,22 @@ namespace VideoRender.Client
                 int angle;
                 return int.TryParse(GetProperty("FishEyeFOVAngle"), out angle) ? angle : 180;
             }
+            set
+            {
+                SetProperty("FishEyeFOVAngle", value.ToString());
+                SaveProperties();
+            }
         }
 
         public override ViewItemWpfUserControl GenerateViewItemWpfUserControl()
         {
             FishEyeControlUserControl fe = new FishEyeControlUserControl(this);
             return new VideoRenderViewItemWpfUserControl(this, fe);
+        }
+
+        public override PropertiesUserControl GeneratePropertiesUserControl()
+        {
+            return new VideoRenderPropertiesUserControl(this);
         }
     }
 }

@@ -2,6 +2,7 @@
 // plug-in a definition hands the host, the manager the host makes for each view item and whose
 // properties it keeps in the view's definition, the WPF control the manager builds, and the window
 // and mode the host gives that control. The WPF controls compile here and are not run.
+// In setup mode the host shows the manager's Windows Forms properties control in its properties pane.
 using System;
 using System.Collections.Generic;
 
@@ -64,6 +65,27 @@ namespace VideoOS.Platform.Client
         public virtual ViewItemWpfUserControl GenerateViewItemWpfUserControl()
         {
             return null;
+        }
+
+        /// <summary>Called by the host in setup mode for the view item's control in the properties pane.</summary>
+        public virtual PropertiesUserControl GeneratePropertiesUserControl()
+        {
+            return null;
+        }
+    }
+
+    /// <summary>
+    /// The view item's settings in the properties pane: the host calls Init once it has generated
+    /// the control, and Save when the user leaves setup mode.
+    /// </summary>
+    public class PropertiesUserControl : System.Windows.Forms.UserControl
+    {
+        public virtual void Init()
+        {
+        }
+
+        public virtual void Save()
+        {
         }
     }
 

@@ -2,6 +2,7 @@ extern alias VideoRender;
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Windows.Forms;
 using VideoOS.Platform;
 using VideoOS.Platform.Client;
 using VideoOS.Platform.Messaging;
@@ -121,6 +122,31 @@ namespace Plugins.Tests.Part004
             manager.DisplayType = DisplayType.OnePtzRectifys4R;
 
             Assert.Equal(DisplayType.OnePtzRectifys4R, manager.FisheyeDisplayType);
+        }
+
+        [Fact]
+        public void Properties_control_sets_the_camera_install_mode_and_lens_angle_the_manager_hands_the_view()
+        {
+            var site = new Part003.SearchSite();
+            site.Load();
+            var manager = (VideoRenderViewItemManager)StartDefinition().ViewItemPlugins[0].GenerateViewItemManager();
+            int changes = 0;
+            manager.PropertyChangedEvent += (sender, e) => changes++;
+
+            // What the host does in setup mode, and the user's picks in the properties pane.
+            var properties = manager.GeneratePropertiesUserControl();
+            properties.Init();
+            IEnumerable<Control> All(Control c) => c.Controls.Cast<Control>().SelectMany(x => new[] { x }.Concat(All(x)));
+            var controls = All(properties).ToList();
+            controls.OfType<TreeView>().Single().Nodes.Cast<TreeNode>().Single(n => n.Text == "Cam 2").Checked = true;
+            controls.OfType<ComboBox>().Single().SelectedItem = InstallType._Panoram;
+            controls.OfType<NumericUpDown>().Single().Value = 200;
+            properties.Save();
+
+            Assert.Equal(site.Cam2.Id, manager.SelectedCamera.FQID.ObjectId);
+            Assert.Equal(InstallType._Panoram, manager.FisheyeMode);
+            Assert.Equal(200, manager.FishEyeFOVAngle);
+            Assert.Equal(1, changes);
         }
     }
 }
