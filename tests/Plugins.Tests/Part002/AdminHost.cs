@@ -106,7 +106,7 @@ namespace Plugins.Tests.Part002
                 EventServer.Delivered();
                 var runner = bp.GetField("TaskRunner", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null);
                 (runner == null ? null : Field<Task>(runner, "_last"))?.Wait(30000);
-                var da = typeof(ObjectMetadataPluginDef).Assembly.GetType("ObjectMetadata.Background.DeviceAssistant").GetField("Instance").GetValue(null);
+                var da = DeviceAssistant();
                 (da == null ? null : Field<Task>(da, "_task"))?.Wait(30000);
             }
         }
@@ -114,10 +114,13 @@ namespace Plugins.Tests.Part002
         /// <summary>A member of the admin plug-in's DeviceAssistant.</summary>
         public static object Assistant(string property)
         {
-            var t = typeof(ObjectMetadataPluginDef).Assembly.GetType("ObjectMetadata.Background.DeviceAssistant");
-            var da = t.GetField("Instance").GetValue(null);
-            return da == null ? null : t.GetProperty(property).GetValue(da);
+            var da = DeviceAssistant();
+            return da == null ? null : da.GetType().GetProperty(property).GetValue(da);
         }
+
+        /// <summary>The admin plug-in's DeviceAssistant (it is internal to 002); null before its first Init.</summary>
+        private static object DeviceAssistant() =>
+            typeof(ObjectMetadataPluginDef).Assembly.GetType("ObjectMetadata.Background.DeviceAssistant").GetField("Instance").GetValue(null);
 
         /// <summary>The page of the node named text, as the host shows it: generated, placed, filled.</summary>
         public T Page<T>(string text) where T : Control
