@@ -274,7 +274,10 @@ namespace ObjectBackground.Background
                 _simpleServerHttp = new SimpleHttp.SimpleHttpServer(_currentPort, handlePostData);
             _simpleServerHttp.StartListener(_currentUseHttps);
 
-            _threadHttp = new System.Threading.Thread(new System.Threading.ThreadStart(RunHttp));
+            // The thread runs the server it was started for: a stop right after this start nulls
+            // the field before the thread may have read it.
+            var server = _simpleServerHttp;
+            _threadHttp = new System.Threading.Thread(new System.Threading.ThreadStart(() => RunHttp(server)));
             _threadHttp.Name = "CameraLPR Background Thread";
             _threadHttp.IsBackground = true;
             _threadHttp.Start();
@@ -295,11 +298,11 @@ namespace ObjectBackground.Background
             StopListeners();
         }
 
-        void RunHttp()
+        void RunHttp(SimpleHttp.SimpleHttpServer server)
         {
             VideoOS.Platform.EnvironmentManager.Instance.Log(nameof(CameraLPR), false, "RunHttp", "Now starting...", null);
 
-            _simpleServerHttp.RunLoop();
+            server.RunLoop();
 
             VideoOS.Platform.EnvironmentManager.Instance.Log(nameof(CameraLPR), false, "RunHttp", "Now stopping...", null);
             // Clears the field after RunLoop returns; a newer thread started in the meantime would
