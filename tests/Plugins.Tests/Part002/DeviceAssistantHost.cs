@@ -34,6 +34,9 @@ namespace Plugins.Tests.Part002
         private ObjectBackground.ObjectBackgroundPluginDef _server;
         public ObjectMetadata::ObjectMetadata.ObjectMetadataPluginDef Def;
         private static Form _form;
+        private static Thread _ui;
+        /// <summary>The windows the UI thread is to run, one after another: each is shown, then run until closed.</summary>
+        private static readonly System.Collections.Concurrent.BlockingCollection<ManualResetEventSlim> Runs = new System.Collections.Concurrent.BlockingCollection<ManualResetEventSlim>();
         private bool _shown;
 
         /// <summary>The site; with wrongPassword the second camera's own password is not the one the host stores.</summary>
@@ -88,23 +91,33 @@ namespace Plugins.Tests.Part002
 
         /// <summary>
         /// Shows the Device Assistant node's page in the window, filled as the admin client fills it. One
-        /// window on one UI thread serves every test, as the admin client has one.
+        /// UI thread serves every test, as the admin client has one (the page keeps a control in a static).
+        /// It runs a window only until the test that showed it ends: Windows Forms under Mono crashes
+        /// natively (in libX11's input-method calls) when two threads drive it at once, as a later
+        /// test's own UI thread would.
         /// </summary>
         public UserControl ShowDeviceAssistant()
         {
             lock (typeof(DeviceAssistantHost))
                 if (_form == null)
                 {
-                    var shown = new ManualResetEventSlim();
-                    var ui = new Thread(() =>
+                    if (_ui == null)
                     {
-                        _form = new Form { ClientSize = new System.Drawing.Size(1300, 700) };
-                        _form.Shown += (s, e) => shown.Set();
-                        Application.Run(_form);
-                    });
-                    ui.SetApartmentState(ApartmentState.STA);
-                    ui.IsBackground = true;
-                    ui.Start();
+                        _ui = new Thread(() =>
+                        {
+                            foreach (var run in Runs.GetConsumingEnumerable())
+                            {
+                                _form = new Form { ClientSize = new System.Drawing.Size(1300, 700) };
+                                _form.Shown += (s, e) => run.Set();
+                                Application.Run(_form);
+                            }
+                        });
+                        _ui.SetApartmentState(ApartmentState.STA);
+                        _ui.IsBackground = true;
+                        _ui.Start();
+                    }
+                    var shown = new ManualResetEventSlim();
+                    Runs.Add(shown);
                     shown.Wait(20000);
                 }
             var node = Def.ItemNodes.First(n => n.NodeText == "Device Assistant");
@@ -161,8 +174,9 @@ namespace Plugins.Tests.Part002
         {
             AdminHost.Settle();
             // As the admin window closes the pages.
-            Action close = () => { foreach (var n in Def.ItemNodes) n.ItemManager.Close(); _form?.Controls.Clear(); };
+            Action close = () => { foreach (var n in Def.ItemNodes) n.ItemManager.Close(); _form?.Controls.Clear(); _form?.Close(); };
             if (_shown) Ui(close); else close();
+            _form = null;
             AdminHost.Close(Def, EnvironmentType.Administration);
             AdminHost.Close(_server, EnvironmentType.Service);
             foreach (var c in Cams) c.Dispose();
