@@ -230,12 +230,12 @@ namespace ObjectMetadata.Admin
             _process = processDoing;
             dataCamera.SuspendLayout();
             dataCamera.Rows.Clear();
-            // One entry per selected camera, all starting as processInit; the tasks below change
-            // them under _processInfoLock.
-            _processInfo = new List<int>(_camsSelected.Count);
+            // One entry per selected camera, all starting as processInit and all made before the
+            // first task starts, since each task counts the whole list; the tasks change the
+            // entries under _processInfoLock.
+            _processInfo = _camsSelected.Select(c => processInit).ToList();
             foreach (var cam in _camsSelected)
             {
-                _processInfo.Add(processInit);
                 int rawRowIdx = dataCamera.Rows.Add();
                 cam.RawIdx = rawRowIdx;
                 var row = dataCamera.Rows[rawRowIdx];
