@@ -322,13 +322,15 @@ namespace VideoRender.Client
             CloseLiveSession();
             ClosePlaybackSession();
 
-            // Properly wait for thread to terminate
-            if (mFetchThread != null && mFetchThread.IsAlive)
+            // Properly wait for thread to terminate. The thread clears mFetchThread as it exits,
+            // so it is read once.
+            Thread fetchThread = mFetchThread;
+            if (fetchThread != null && fetchThread.IsAlive)
             {
                 EnvironmentManager.Instance.Log(false, "VideoRenderViewItemWpfUserControl", "Waiting for fetch thread...");
 
                 // Use a timeout to ensure UI doesn't freeze forever
-                if (!mFetchThread.Join(TimeSpan.FromSeconds(5)))
+                if (!fetchThread.Join(TimeSpan.FromSeconds(5)))
                 {
                     // Thread didn't terminate in time - log it
                     EnvironmentManager.Instance.Log(false, "VideoRenderViewItemWpfUserControl", "Warning: BitmapFetchThread did not terminate within timeout period");
