@@ -6,6 +6,7 @@ using System.Windows;
 using System.Windows.Input;
 using System.Windows.Interop;
 using System.Windows.Media.Animation;
+using System.Windows.Threading;
 using VideoOS.Platform;
 using VideoOS.Platform.Client;
 using VideoOS.Platform.Data;
@@ -800,9 +801,9 @@ namespace VideoRender.Client
                                     // Posting Goto with the frame's time makes the client's
                                     // playback time follow the step that was taken.
                                     EnvironmentManager.Instance.PostMessage(new Message("SmartClient.PlaybackCommand", new PlaybackCommandData() { Command = "Goto", DateTime = bitmapData.DateTime }));
-                                    // ShowBitmap draws through Dispatcher.Invoke, which waits for
-                                    // the UI thread. The frame is therefore no longer in use when
-                                    // it is disposed here.
+                                    // ShowBitmap waits until the UI thread has drawn the frame, or
+                                    // until the drawing is aborted unbegun. The frame is therefore
+                                    // no longer in use when it is disposed here.
                                     bitmapData.Dispose();
                                 }
                             }
@@ -925,14 +926,15 @@ namespace VideoRender.Client
 
         private delegate void ShowErrorDelegate(string errorText);
         /// <summary>
-        /// ShowError always runs on the UI thread and waits for it. Non-empty text gets the camera
-        /// name appended and blanks the renderer. Empty text hides the label.
+        /// ShowError always runs on the UI thread; another thread queues it there without waiting,
+        /// as Close may hold the UI thread while it waits for the fetch thread. Non-empty text gets
+        /// the camera name appended and blanks the renderer. Empty text hides the label.
         /// </summary>
         private void ShowError(string errorText)
         {
             if (!Dispatcher.CheckAccess())
             {
-                Dispatcher.Invoke(new ShowErrorDelegate(ShowError), errorText);
+                Dispatcher.BeginInvoke(new ShowErrorDelegate(ShowError), errorText);
                 return;
             }
             if (!string.IsNullOrEmpty(errorText) && mViewItemManager.SelectedCamera != null)
@@ -984,9 +986,17 @@ namespace VideoRender.Client
             mRequestInProgress = true;
             if (!Dispatcher.CheckAccess())
             {
-                // Invoke is synchronous, so the frame's plane pointer stays valid until drawing is
-                // done.
-                Dispatcher.Invoke(new ShowBitmapDelegate(ShowBitmap2), bitmapData);
+                // The wait is synchronous, so the frame's plane pointer stays valid until drawing
+                // is done. Once Close has set mStop, a drawing not yet begun is aborted, as Close
+                // then holds the UI thread while it waits for this thread.
+                DispatcherOperation operation = Dispatcher.BeginInvoke(new ShowBitmapDelegate(ShowBitmap2), bitmapData);
+                while (operation.Wait(TimeSpan.FromMilliseconds(100)) != DispatcherOperationStatus.Completed && operation.Status != DispatcherOperationStatus.Aborted)
+                {
+                    if (mStop)
+                    {
+                        operation.Abort();
+                    }
+                }
                 return;
             }
             ShowBitmap2(bitmapData);
