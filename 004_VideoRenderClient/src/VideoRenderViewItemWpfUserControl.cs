@@ -583,12 +583,14 @@ namespace VideoRender.Client
                 mSelectedCameraItem = Configuration.Instance.GetItem(mViewItemManager.SelectedCamera.FQID);
                 if (mSelectedCameraItem != null)
                 {
-                    // The fetch thread takes mBitmapVideoSourceNext under the same lock. A thread
-                    // is started only if none exists.
+                    // The fetch thread takes mBitmapVideoSourceNext under the same lock, and gives
+                    // itself up under it while mStopPlayback is set. A thread is started only if
+                    // none exists.
                     lock (mBitmapVideoSourceNextLock)
                     {
                         mBitmapVideoSourceNext = new BitmapVideoSource(mSelectedCameraItem);
                         mBitmapVideoSourceNext.SetKeepAspectRatio(true, true);
+                        mStopPlayback = false;
 
                         if (mFetchThread == null)
                         {
@@ -603,7 +605,6 @@ namespace VideoRender.Client
                     {
                         mNextToFetchTime = DateTime.UtcNow.AddHours(-1);
                     }
-                    mStopPlayback = false;
                 }
             }
         }
@@ -684,8 +685,8 @@ namespace VideoRender.Client
         #region main
         /// <summary>
         /// The fetch thread serves playback only. It exits when mStop is set, and also when
-        /// mStopPlayback is set. On exit it clears mFetchThread, so the next OpenPlaybackSession
-        /// starts a fresh thread.
+        /// mStopPlayback is set and no session has been opened since. On exit it clears
+        /// mFetchThread, so the next OpenPlaybackSession starts a fresh thread.
         /// </summary>
         private void BitmapFetchThread()
         {
@@ -704,7 +705,17 @@ namespace VideoRender.Client
                             }
                             mBitmapVideoSource = null;
                             mNextCommand = MyPlayCommand.None;
-                            break;
+                            // A session reopened meanwhile keeps this thread. Otherwise mFetchThread
+                            // is cleared under the lock OpenPlaybackSession checks it under.
+                            lock (mBitmapVideoSourceNextLock)
+                            {
+                                if (!mStopPlayback)
+                                {
+                                    continue;
+                                }
+                                mFetchThread = null;
+                            }
+                            return;
                         }
 
                         // mBitmapVideoSourceNext is checked without the lock, but the swap itself
