@@ -620,11 +620,11 @@ namespace VideoRender.Client
                     mBitmapVideoSourceNext.Close();
                     mBitmapVideoSourceNext = null;
                 }
-            }
-            if (mBitmapVideoSource != null)
-            {
-                mBitmapVideoSource.Close();
-                mBitmapVideoSource = null;
+                if (mBitmapVideoSource != null)
+                {
+                    mBitmapVideoSource.Close();
+                    mBitmapVideoSource = null;
+                }
             }
         }
         #endregion
@@ -758,10 +758,10 @@ namespace VideoRender.Client
                         }
 
                         addError = true;
-                        // On failure the current source becomes the pending one again. The next
-                        // loop pass re-initialises it after a three-second pause.
-                        mBitmapVideoSourceNext = mBitmapVideoSource;
-                        mBitmapVideoSource = null;
+                        // On failure the current source becomes the pending one again, unless a
+                        // new one is pending. The next loop pass initialises the pending one after
+                        // a three-second pause.
+                        RequeueFailedSource();
                         mNextCommand = MyPlayCommand.None;
                         // Resetting mNextToFetchTime to MinValue suspends time-driven fetching
                         // below until ShowBitmap sets it again.
@@ -830,8 +830,7 @@ namespace VideoRender.Client
                                 }
 
                                 addError = true;
-                                mBitmapVideoSourceNext = mBitmapVideoSource;
-                                mBitmapVideoSource = null;
+                                RequeueFailedSource();
                                 // continue skips the reset of mNextCommand, so the failed command
                                 // runs again once the source has recovered.
                                 continue;
@@ -907,8 +906,7 @@ namespace VideoRender.Client
                                             }
 
                                             addError = true;
-                                            mBitmapVideoSourceNext = mBitmapVideoSource;
-                                            mBitmapVideoSource = null;
+                                            RequeueFailedSource();
                                         }
                                     }
                                 }
@@ -930,6 +928,23 @@ namespace VideoRender.Client
             }
 
             mFetchThread = null; // used to determine if a thread exist
+        }
+
+        /// <summary>
+        /// After a source error the current source becomes the pending one again, to be
+        /// initialised anew. A source that a new session has left pending meanwhile is kept
+        /// instead, and the swap closes the failed one.
+        /// </summary>
+        private void RequeueFailedSource()
+        {
+            lock (mBitmapVideoSourceNextLock)
+            {
+                if (mBitmapVideoSourceNext == null)
+                {
+                    mBitmapVideoSourceNext = mBitmapVideoSource;
+                    mBitmapVideoSource = null;
+                }
+            }
         }
 
 
