@@ -527,8 +527,9 @@ namespace VideoRender.Client
         }
         private void ModeHandler(Mode newMode)
         {
-            // Both sessions are always closed before the session for the new mode is opened.
-            if (mBitmapVideoSource != null)
+            // Both sessions are always closed before the session for the new mode is opened. After
+            // a source error the playback source is the pending one.
+            if (mBitmapVideoSource != null || mBitmapVideoSourceNext != null)
             {
                 ClosePlaybackSession();
             }
