@@ -719,13 +719,17 @@ namespace VideoRender.Client
                             return;
                         }
 
-                        // mBitmapVideoSourceNext is checked without the lock, but the swap itself
-                        // runs under it. The old source is closed before the new one takes its
-                        // place.
+                        // mBitmapVideoSourceNext is checked without the lock, and again under it,
+                        // where the swap runs. The old source is closed before the new one takes
+                        // its place.
                         if (mBitmapVideoSourceNext != null)
                         {
                             lock (mBitmapVideoSourceNextLock)
                             {
+                                if (mBitmapVideoSourceNext == null)
+                                {
+                                    continue;
+                                }
                                 if (mBitmapVideoSource != null)
                                 {
                                     mBitmapVideoSource.Close();
