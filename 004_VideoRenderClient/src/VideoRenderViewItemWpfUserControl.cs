@@ -1250,7 +1250,7 @@ namespace VideoRender.Client
 
         private void OnMouseDoubleClick(object sender, MouseButtonEventArgs e)
         {
-            var position = e.GetPosition(mFisheyeUserControl);
+            var position = e.GetPosition(this);
             // Double clicks on the visible fisheye panel do not raise the view item's double
             // click.
             if (!IsClickInsideChildControl(position))
@@ -1261,7 +1261,7 @@ namespace VideoRender.Client
 
         private void OnMouseLeftUp(object sender, MouseButtonEventArgs e)
         {
-            var position = e.GetPosition(mFisheyeUserControl);
+            var position = e.GetPosition(this);
             if (!IsClickInsideChildControl(position))
             {
                 Focus();
