@@ -187,6 +187,7 @@ namespace VideoRender.Client
                             if (bitmap != null)
                             {
                                 System.Windows.Forms.Clipboard.SetImage(bitmap);
+                                bitmap.Dispose();
                             }
                         }
                     }
