@@ -413,9 +413,6 @@ namespace RalvaRio {
             SharedNodeName = ManufacturerName + " Plugin";
             ManufacturerNameLower = ManufacturerName.ToLower();
 
-            // no certificate check
-            ServicePointManager.ServerCertificateValidationCallback += (sndr, cert, chain, sslPolicyErrors) => true;
-
             // also accept TLS 1.1/ 1.2
             ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls | SecurityProtocolType.Tls11 | SecurityProtocolType.Tls12;
 
@@ -538,7 +535,9 @@ namespace RalvaRio {
             }
 
             using (Stream stream = resourceInfo.Stream) {
-                return System.Drawing.Image.FromStream(stream);
+                using (var image = System.Drawing.Image.FromStream(stream)) {
+                    return new System.Drawing.Bitmap(image);
+                }
             }
         }
 
@@ -682,6 +681,8 @@ namespace RalvaRio {
 
                 var webReq = (HttpWebRequest)WebRequest.Create(validatedUri);
                 webReq.Credentials = new NetworkCredential(call.Username, call.Password);
+                // no certificate check on the camera's own request: cameras answer with self-signed certificates
+                webReq.ServerCertificateValidationCallback = (sndr, cert, chain, sslPolicyErrors) => true;
 
                 if (call.Timeout <= 0) {
                     webReq.Timeout = 2000;

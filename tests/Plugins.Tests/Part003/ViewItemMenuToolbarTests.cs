@@ -1,6 +1,8 @@
 extern alias objsearch;
 using System;
 using System.Linq;
+using System.Net;
+using System.Net.Security;
 using objsearch::ObjectSearch;
 using objsearch::ObjectSearch.Toolbar;
 using Plugins.Tests.Part001;
@@ -23,6 +25,27 @@ namespace Plugins.Tests.Part003
             a.Expected = "OK";
             a.Save();
             return a;
+        }
+
+        /// <summary>
+        /// The plug-in's start (Common.Init, run by its definition's static constructor) leaves the
+        /// certificate check of the process's other connections as the host set it.
+        /// </summary>
+        [Fact]
+        public void PluginStartLeavesTheProcessCertificateCheckAlone()
+        {
+            var before = ServicePointManager.ServerCertificateValidationCallback;
+            RemoteCertificateValidationCallback host = (s, c, ch, e) => e == SslPolicyErrors.None;
+            ServicePointManager.ServerCertificateValidationCallback = host;
+            try
+            {
+                objsearch::RalvaRio.Common.Init();
+                Assert.Same(host, ServicePointManager.ServerCertificateValidationCallback);
+            }
+            finally
+            {
+                ServicePointManager.ServerCertificateValidationCallback = before;
+            }
         }
 
         /// <summary>
