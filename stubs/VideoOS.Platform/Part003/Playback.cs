@@ -1,9 +1,10 @@
 // Stands in for the host SDK's playback data sources (VideoOS.Platform.Data): MetadataPlaybackSource
 // reads the recorded packets of a metadata device from the site file (SiteDevice.Recording: time and
-// ONVIF metadata XML); JPEGVideoSource serves recorded video frames, of which the site file holds none,
-// so it finds no frame. Configuration.GetItem gives the host's Item of a site device, with a camera's
-// related metadata devices.
+// ONVIF metadata XML) and keeps how far back it read each device; JPEGVideoSource serves recorded
+// video frames, of which the site file holds none, so it finds no frame. Configuration.GetItem gives
+// the host's Item of a site device, with a camera's related metadata devices.
 using System;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
@@ -61,6 +62,9 @@ namespace VideoOS.Platform.Data
     /// <summary>Walks a metadata device's recording; GoToWithResult places the cursor, GetPrevious steps back.</summary>
     public class MetadataPlaybackSource
     {
+        /// <summary>Per metadata device, the time of the packet GetPrevious handed out last, where a test can read it.</summary>
+        public static readonly ConcurrentDictionary<Guid, DateTime> LastRead = new ConcurrentDictionary<Guid, DateTime>();
+
         private readonly Item _item;
         private List<SitePacket> _packets;
         private int _cursor;
@@ -93,6 +97,7 @@ namespace VideoOS.Platform.Data
             if (_cursor <= 0)
                 return null;
             var packet = _packets[--_cursor];
+            LastRead[_item.FQID.ObjectId] = packet.Time;
             return new MetadataPlaybackData { DateTime = packet.Time, Content = new MetadataContent(packet.Xml) };
         }
 

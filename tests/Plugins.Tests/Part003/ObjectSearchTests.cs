@@ -1,7 +1,9 @@
 extern alias objsearch;
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
+using System.Threading;
 using System.Threading.Tasks;
 using objsearch::ObjectSearch;
 using objsearch::ObjectSearch.Human.SearchAgent;
@@ -9,8 +11,10 @@ using objsearch::ObjectSearch.SearchCommon.Metadata;
 using objsearch::ObjectSearch.Vehicle.SearchAgent;
 using objsearch::CameraLPR.SearchUserControl;
 using VideoOS.Platform;
+using VideoOS.Platform.Data;
 using VideoOS.Platform.Search;
 using VideoOS.Platform.Search.FilterValues;
+using VideoOS.Platform.StandIn;
 using Xunit;
 using static Plugins.Tests.Part003.SearchSite;
 
@@ -110,6 +114,59 @@ namespace Plugins.Tests.Part003
             Assert.Equal(new[] { V1, V3, V4 }, Ids(results[1]));
             Assert.Equal(new[] { V3 }, Ids(results[2]));
             Assert.Empty(results[3]);
+        }
+
+        /// <summary>One person in frames a second apart from T0, with these class likelihoods.</summary>
+        private static void Likelihoods(SiteDevice meta, string guid, params string[] likelihoods)
+        {
+            for (int i = 0; i < likelihoods.Length; i++)
+                meta.Recording.Add(new SitePacket { Time = T0.AddSeconds(i), Xml = Human(T0.AddSeconds(i), guid, 0.1, "Red", "Blue", true, false, "Male", 30)
+                    .Replace("Likelihood=\"90\"", "Likelihood=\"" + likelihoods[i] + "\"") });
+        }
+
+        [Fact]
+        public void HumanSearch_TriggersOnTheMostLikelyFrame()
+        {
+            var site = new SearchSite();
+            Likelihoods(site.Meta1, P1, "0.9", "1", "0.9");
+            Likelihoods(site.Meta2, P2, "0.9", "0.85", "0.8");
+            DateTime from = T0.AddMinutes(-1), to = T0.AddMinutes(1);
+
+            var results = RunSearches(site, ObjectSearchPluginDef.HumanSearchPluginId, (cameras, agent) => new Func<List<SearchResultData>>[]
+            {
+                () => Search(agent, from, to, new[] { cameras[0] }),
+                // On a machine whose decimal mark is a comma.
+                () =>
+                {
+                    var culture = Thread.CurrentThread.CurrentCulture;
+                    Thread.CurrentThread.CurrentCulture = new CultureInfo("de-DE");
+                    try { return Search(agent, from, to, new[] { cameras[1] }); }
+                    finally { Thread.CurrentThread.CurrentCulture = culture; }
+                },
+            });
+
+            // A likelihood of 1 is full confidence.
+            Assert.Equal(T0.AddSeconds(1), results[0].Single().TriggerTime);
+            Assert.Equal(T0, results[1].Single().TriggerTime);
+        }
+
+        [Fact]
+        public void HumanSearch_StopsReadingAtTheFirstFrameBeforeTheStart()
+        {
+            var site = new SearchSite();
+            Track(site.Meta1, 0, (t, dx) => Human(t, P1, 0.1 + dx, "Red", "Blue", true, false, "Male", 30));
+            // Frames without objects before the start, and a person an hour before.
+            foreach (var t in new[] { T0.AddMinutes(-2), T0.AddMinutes(-3) })
+                site.Meta1.Recording.Add(new SitePacket { Time = t, Xml = EmptyFrame(t) });
+            Track(site.Meta1, -3600, (t, dx) => Human(t, P2, 0.1 + dx, "Red", "Blue", true, false, "Male", 30));
+
+            var results = RunSearches(site, ObjectSearchPluginDef.HumanSearchPluginId, (cameras, agent) => new Func<List<SearchResultData>>[]
+            {
+                () => Search(agent, T0.AddMinutes(-1), T0.AddMinutes(1), new[] { cameras[0] }),
+            });
+
+            Assert.Equal(new[] { P1 }, Ids(results[0]));
+            Assert.Equal(T0.AddMinutes(-2), MetadataPlaybackSource.LastRead[site.Meta1.Id]);
         }
 
         private static (SearchFilter, FilterValueBase) Text(SearchFilter filter, string text)

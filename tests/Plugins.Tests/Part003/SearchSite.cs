@@ -75,6 +75,8 @@ namespace Plugins.Tests.Part003
             $"<tt:Frame UtcTime=\"{t:o}\"><tt:Transformation><tt:Scale x=\"2\" y=\"2\"/></tt:Transformation><tt:Object ObjectId=\"{guid.Substring(0, 4)}\" GUID=\"{guid}\"><tt:Appearance>") +
             Invariant($"<tt:Shape><tt:BoundingBox left=\"{left}\" top=\"{top}\" right=\"{left + 0.2}\" bottom=\"{top + 0.4}\"/></tt:Shape>");
 
+        public static string EmptyFrame(DateTime t) => Head + Invariant($"<tt:Frame UtcTime=\"{t:o}\"/></tt:VideoAnalytics></tt:MetadataStream>");
+
         public static string Human(DateTime t, string guid, double left, string top, string bottom, bool hat, bool mask, string gender, int ageMin) =>
             Head + Frame(t, guid, left, 0.2) + "<tt:Class><tt:Type Likelihood=\"90\">Human</tt:Type></tt:Class>" +
             $"<tt:HumanFace><fc:Gender>{gender}</fc:Gender><fc:Age><tt:Min>{ageMin}</tt:Min></fc:Age><fc:Accessory>" +

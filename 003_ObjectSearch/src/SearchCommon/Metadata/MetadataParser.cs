@@ -262,9 +262,9 @@ namespace ObjectSearch.SearchCommon.Metadata
             {
                 return likelihood;
             }
-            // Values of 1 or more are taken as percentages and scaled to 0..1, so 85 becomes 0.85;
-            // a value of exactly 1 becomes 0.01, and values below 1 are kept as they are.
-            if (double.TryParse(likelihoodVal, out likelihood) && likelihood >= 1)
+            // Values above 1 are taken as percentages and scaled to 0..1, so 85 becomes 0.85;
+            // values up to 1 are kept as they are, so 1 stays full confidence.
+            if (double.TryParse(likelihoodVal, NumberStyles.Float, CultureInfo.InvariantCulture, out likelihood) && likelihood > 1)
             {
                 return likelihood / 100;
             }
@@ -377,7 +377,7 @@ namespace ObjectSearch.SearchCommon.Metadata
                         var likeliHood = colorCandidate.SelectSingleNode("./@Likelihood")?.Value;
                         if (likeliHood != null)
                         {
-                            double.TryParse(likeliHood, out metadata.vehicle.vehicleColorLikelihood);
+                            double.TryParse(likeliHood, NumberStyles.Float, CultureInfo.InvariantCulture, out metadata.vehicle.vehicleColorLikelihood);
                         }
                     }
                 }
@@ -758,7 +758,7 @@ namespace ObjectSearch.SearchCommon.Metadata
             {
                 // A non-numeric likelihood leaves the field at 0, because TryParse writes its out
                 // argument on failure.
-                double.TryParse(strLikelihood, out likelihood);
+                double.TryParse(strLikelihood, NumberStyles.Float, CultureInfo.InvariantCulture, out likelihood);
             }
 
             var strName = color.Attributes?.GetNamedItem("ColorName")?.Value;

@@ -302,8 +302,9 @@ namespace ObjectSearch.SearchCommon.Metadata
                                 }
                             }
                         }
-                        catch (Exception)
+                        catch (Exception ex)
                         {
+                            EnvironmentManager.Instance.Log(true, "MetadataSearch", "Error reading metadata of " + item.Name + ": " + ex.Message);
                         }
                         finally
                         {
@@ -328,15 +329,15 @@ namespace ObjectSearch.SearchCommon.Metadata
         private bool DealObjectData(List<ObjectData> objectDatas, DateTime dateTime, DateTime from, Guid sessionId, Item camera, Item metadata)
         {
             long timestamp = DateTimeOffset.Now.ToUnixTimeMilliseconds();
+            // Checked per frame, so a frame older than "from" stops reading even when it holds no
+            // objects, and none of its objects are merged.
+            if (dateTime < from)
+            {
+                return false;
+            }
+
             foreach (var data in objectDatas)
             {
-                // Checked per object, so a frame older than "from" stops reading even after its
-                // objects have been merged.
-                if (dateTime < from)
-                {
-                    return false;
-                }
-
                 if (data.objType == _searchType)
                 {
                     // 将边界框转换到视频窗口坐标系统
