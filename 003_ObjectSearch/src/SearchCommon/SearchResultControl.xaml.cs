@@ -157,9 +157,8 @@ namespace ObjectSearch.SearchCommon
         TrackLine.Clip = clipGeo;
       }
 
-      // The HashSet drops repeated points, but the order of the points it yields is not guaranteed
-      // to match the path order.
-      var pointSet = new HashSet<Point>();
+      // The points keep the path order, repeated points included.
+      var pointSet = new List<Point>();
       // trackingLines is set only by Init with human or vehicle data. For any other data it is
       // null, and this loop throws.
       foreach (var p in this.trackingLines)

@@ -85,9 +85,21 @@ namespace ObjectSearch.SearchCommon.ImageDownload
             // restarts after the callback.
             _downloadTimer.Stop();
 
-            // The front of the list is the most recently pushed request.
-            var guid = _sortGuids.First();
-            var args = _downloadParams[guid];
+            // The front of the list is the most recently pushed request; the list is read under its
+            // lock. A request removed meanwhile has no parameters: its guid is dropped and the
+            // timer goes on.
+            Guid guid;
+            ImageDownloadParams args;
+            lock (_sortGuids)
+            {
+                guid = _sortGuids.FirstOrDefault();
+                if (!_downloadParams.TryGetValue(guid, out args))
+                {
+                    _sortGuids.Remove(guid);
+                    _downloadTimer.Start();
+                    return;
+                }
+            }
             BitmapSource imgBitmap = null;
             BitmapSource objBitmap = null;
 

@@ -28,22 +28,19 @@ namespace ObjectSearch.SearchCommon.Metadata
       string sXScale = trans.Attributes?.GetNamedItem("x")?.Value;
       string sYScale = trans.Attributes?.GetNamedItem("y")?.Value;
 
-      if (sXScale != null && double.TryParse(sXScale, NumberStyles.Float, CultureInfo.InvariantCulture, out scaleXdb))
+      // Halves each scale factor read. A scale of 2 becomes 1, so a box edge of 0.5 maps to 0.5 in
+      // the result. A missing or unparsable attribute keeps the last stored factor.
+      if (sXScale != null && double.TryParse(sXScale, NumberStyles.Float, CultureInfo.InvariantCulture, out double xScale))
       {
-        scaleXdb = Math.Abs(scaleXdb);
+        scaleXdb = Math.Abs(xScale) / 2;
       }
 
-      if (sYScale != null && double.TryParse(sYScale, NumberStyles.Float, CultureInfo.InvariantCulture, out scaleYdb))
+      if (sYScale != null && double.TryParse(sYScale, NumberStyles.Float, CultureInfo.InvariantCulture, out double yScale))
       {
-        scaleYdb = Math.Abs(scaleYdb);
+        scaleYdb = Math.Abs(yScale) / 2;
       }
 
-      // Halves the scale factors. A scale of 2 becomes 1, so a box edge of 0.5 maps to 0.5 in the
-      // result.
-      scaleXdb /= 2;
-      scaleYdb /= 2;
-      // This is set even when neither attribute parses, and then the last stored factors are
-      // halved again. Calling this twice on the same node halves twice.
+      // This is set even when neither attribute parses.
       this.scaleAvailable  = true;
     }
 
@@ -54,8 +51,8 @@ namespace ObjectSearch.SearchCommon.Metadata
       XmlNode box = node.SelectSingleNode("./tt:BoundingBox", namespaceManager);
       if (box != null)
       {
-        // A missing or unparsable edge stays at -1, which shifts the width and height computed
-        // from it.
+        // A missing or unparsable edge stays at -1; a right or bottom edge before its left or top
+        // one leaves the result Rect.Empty.
         double x1 = -1, y1 = -1, x2 = -1, y2 = -1;
 
         string sval = box.Attributes?.GetNamedItem("left")?.Value;
@@ -75,13 +72,12 @@ namespace ObjectSearch.SearchCommon.Metadata
           double.TryParse(sval, NumberStyles.Float, CultureInfo.InvariantCulture, out y2);
 
         // With no scale read yet, the result stays Rect.Empty even when a BoundingBox node exists.
-        if (scaleAvailable)
+        if (scaleAvailable && x2 >= x1 && y2 >= y1)
         {
           trackingBox = new Rect();
           trackingBox.X = x1 * scaleXdb;
           trackingBox.Y = y1 * scaleYdb;
-          // With left 0.2, right 0.6 and a halved scale of 1, the width is 0.4. This assumes right
-          // >= left, because Rect throws on a negative width.
+          // With left 0.2, right 0.6 and a halved scale of 1, the width is 0.4.
           trackingBox.Width = (x2 - x1) * scaleXdb;
           trackingBox.Height = (y2 - y1) * scaleYdb;
         }

@@ -89,7 +89,9 @@ namespace ObjectSearch.Vehicle.SearchUserControl
         private void FilterValueChanged(object sender, EventArgs e)
         {
             // Changes made outside the control re-derive the whole tree, and this path never
-            // writes back to the filter value.
+            // writes back to the filter value; the control's own write in RebuildSelectedIds is
+            // skipped.
+            if (_updatingSelectedIds) return;
             var filterValue = (SelectionFilterValue)FilterValue;
             RestoreCheckStates(filterValue.SelectedIds);
         }
