@@ -245,10 +245,10 @@ namespace ObjectMetadata.Admin
                 }
 
                 toolTipNode = node;
-                var uri = new Uri(msCam.Address);
-                string tip = string.Format(" {0}({1}) \n Model: {2}\n MAC: {3}\n URL: {4}://{5}:{6}",
-                    msCam.Name, msCam.Status, msCam.Model, msCam.MacAddress,
-                    uri.Scheme, uri.Host, uri.Port);
+                // A stored address that is not an absolute URI is shown as it is stored.
+                string url = Uri.TryCreate(msCam.Address, UriKind.Absolute, out Uri uri) ? string.Format("{0}://{1}:{2}", uri.Scheme, uri.Host, uri.Port) : msCam.Address;
+                string tip = string.Format(" {0}({1}) \n Model: {2}\n MAC: {3}\n URL: {4}",
+                    msCam.Name, msCam.Status, msCam.Model, msCam.MacAddress, url);
 
                 System.Drawing.Rectangle bounds = node.Bounds;
                 if (toolTip != null && treeIpcList != null) {
@@ -308,12 +308,10 @@ namespace ObjectMetadata.Admin
             }
             
             string name = msCam.Name;
-            // msCam.Address must be an absolute URI, or the Uri constructor throws and the list
-            // stops building.
-            var uri = new Uri(msCam.Address);
-            string url = string.Format("{0}://{1}:{2}", uri.Scheme, uri.Host, uri.Port);
+            // A stored address that is not an absolute URI is searched as it is stored.
+            string url = Uri.TryCreate(msCam.Address, UriKind.Absolute, out Uri uri) ? string.Format("{0}://{1}:{2}", uri.Scheme, uri.Host, uri.Port) : msCam.Address;
             
-            if (!filterSearch(name, url, msCam.MacAddress)) {
+            if (!filterSearch(name, msCam.Model, url, msCam.MacAddress)) {
                 return count;
             }
                     
@@ -325,12 +323,12 @@ namespace ObjectMetadata.Admin
             return count;
         }
         
-        private bool filterSearch(string name, string url, string mac) {
+        private bool filterSearch(string name, string model, string url, string mac) {
             if (string.IsNullOrEmpty(searchText)) {
                 return true;
             }
 
-            return filterSearch(name) || filterSearch(url) || filterSearch(mac);
+            return filterSearch(name) || filterSearch(model) || filterSearch(url) || filterSearch(mac);
         }
 
         private bool filterSearch(string str) {
@@ -470,7 +468,8 @@ namespace ObjectMetadata.Admin
             string web = msCam.Address;
             string user = msCam.UserName;
             string passwd = msCam.Password;
-            string host = new Uri(web).Host;
+            // An address that is not an absolute URI is pinged as it is stored.
+            string host = Uri.TryCreate(web, UriKind.Absolute, out Uri uri) ? uri.Host : web;
             
             textMain.Text = msCam.Name;
             textMain.Show();
@@ -552,11 +551,16 @@ namespace ObjectMetadata.Admin
                 panelMain.Controls.Add(chromeBrowser);
                 chromeBrowser.Dock = DockStyle.Fill;
 
+                WebView2 browser = chromeBrowser;
                 Task initTask = chromeBrowser.EnsureCoreWebView2Async(null, null);
                 // This continuation attaches the credentials after the core exists.
                 // BasicAuthenticationRequested answers each HTTP basic-auth challenge with the
                 // camera's stored user name and password, so the page logs in without a prompt.
                 initTask.GetAwaiter().OnCompleted(() => {
+                    // A browser that a later selection has replaced leaves the page to its successor.
+                    if (browser != chromeBrowser) {
+                        return;
+                    }
                     try
                     {
                         if (initTask.IsCompleted && !initTask.IsFaulted)

@@ -217,10 +217,8 @@ namespace ObjectMetadata.Admin
                 }
 
                 row.Cells[colCamIdx].Value = new StatusTextDisplayData(0, status, cam.Name);
-                // This throws if the stored address is not an absolute URI. The exception stops
-                // the rest of the rows from being filled.
-                Uri addr = new Uri(cam.Address);
-                row.Cells[colAddrIdx].Value = $"{addr.Host}:{addr.Port}";
+                // A stored address that is not an absolute URI is shown as it is stored.
+                row.Cells[colAddrIdx].Value = Uri.TryCreate(cam.Address, UriKind.Absolute, out Uri addr) ? $"{addr.Host}:{addr.Port}" : cam.Address;
                 row.Cells[colModelIdx].Value = getValue(cam.CurModel);
                 row.Cells[colCurFirmIdx].Value = getValue(cam.CurFirmware);
                 row.Cells[colLstFirmIdx].Value = DefCellVal;
@@ -252,6 +250,8 @@ namespace ObjectMetadata.Admin
                     catch (Exception ex)
                     {
                         EnvironmentManager.Instance.Log(false, "buttonStart_MouseClick", $"GetCamStatus failed for {cam.Name}: {ex.Message}");
+                        // The row no longer counts as being checked, so it can be refreshed.
+                        Base.SafeInvoke(dataCamera, () => row.Cells[colCamIdx].Value = new StatusTextDisplayData(2, $"[{cam.Status}]", cam.Name));
                     }
                 });
             }
@@ -492,6 +492,8 @@ namespace ObjectMetadata.Admin
                 catch (Exception ex)
                 {
                     EnvironmentManager.Instance.Log(false, "refreshRow", $"GetCamStatus failed for {cam.Name}: {ex.Message}");
+                    // The row no longer counts as being checked, so it can be refreshed.
+                    Base.SafeInvoke(dataCamera, () => row.Cells[colCamIdx].Value = new StatusTextDisplayData(2, $"[{cam.Status}]", cam.Name));
                 }
             });
         }
@@ -606,7 +608,12 @@ namespace ObjectMetadata.Admin
                     }
 
                     row.Cells[colLstFirmIdx].Value = update.firmware;
-                    showSelect();
+                    // During an upgrade a late offer leaves Upgrade off: its click would clear the
+                    // grid under the running tasks.
+                    if (_process == processInit)
+                    {
+                        showSelect();
+                    }
                 }
                 else if (update.state == 0)
                 {

@@ -39,8 +39,8 @@ namespace Plugins.Tests.Part002
         private static readonly System.Collections.Concurrent.BlockingCollection<ManualResetEventSlim> Runs = new System.Collections.Concurrent.BlockingCollection<ManualResetEventSlim>();
         private bool _shown;
 
-        /// <summary>The site; with wrongPassword the second camera's own password is not the one the host stores.</summary>
-        public DeviceAssistantHost(bool wrongPassword = false)
+        /// <summary>The site; with wrongPassword the second camera's own password is not the one the host stores; more: further hardware of the site.</summary>
+        public DeviceAssistantHost(bool wrongPassword = false, params SiteHardware[] more)
         {
             Common.Init();
             Cams = new[]
@@ -52,6 +52,7 @@ namespace Plugins.Tests.Part002
             var rs = new SiteRecordingServer();
             foreach (var c in Cams)
                 rs.Hardware.Add(new SiteHardware { Name = c.Name, Address = c.Address, UserName = c.UserName, Password = c.Name == "Lobby" ? "pw2" : c.Password, Model = c.Model, Mac = c.Mac, Cameras = { new SiteDevice { Name = c.Name } } });
+            rs.Hardware.AddRange(more);
             CameraIds = rs.Hardware.Select(h => h.Cameras[0].Id).ToArray();
             var admins = new SiteRole { Name = "Administrators", RoleType = "Adminstrative" };
             var site = new SiteFile { RecordingServers = { rs }, Roles = { admins }, Login = { Groups = { admins.Id.ToString() } } };

@@ -3,10 +3,13 @@ extern alias ObjectMetadata;
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Threading;
 using System.Windows.Forms;
 using System.Windows.Forms.VisualStyles;
+using CameraStandIn;
 using ObjectMetadata::ObjectMetadata.Background;
 using ObjectMetadata::ObjectMetadata.Common;
+using VideoOS.Platform.StandIn;
 using Xunit;
 using Common = ObjectMetadata::RalvaRio.Common;
 
@@ -49,6 +52,50 @@ namespace Plugins.Tests.Part002
 
                 admin.Ui(() => { var box = DeviceAssistantHost.Find<TextBox>(page, "textSearch"); DeviceAssistantHost.Call(page, "textSearch_Enter", box, EventArgs.Empty); box.Text = "00:11:22:33:44:02"; });
                 Assert.Equal(new[] { "Lobby" }, admin.Ui(() => DeviceAssistantHost.Listed(page)).Select(c => c.Name));
+            }
+        }
+
+        [Fact]
+        public void DeviceAssistantSearchFindsACameraByItsModel()
+        {
+            using (var admin = new DeviceAssistantHost())
+            {
+                var page = admin.ShowDeviceAssistant();
+                Assert.Equal(2, admin.ProbedCameras(page).Count);
+                admin.Ui(() => { var box = DeviceAssistantHost.Find<TextBox>(page, "textSearch"); DeviceAssistantHost.Call(page, "textSearch_Enter", box, EventArgs.Empty); box.Text = "TC-3120"; });
+                Assert.Equal(new[] { "Lobby" }, admin.Ui(() => DeviceAssistantHost.Listed(page)).Select(c => c.Name));
+            }
+        }
+
+        [Fact]
+        public void CameraWhoseAddressIsNoUriIsListedAndGetsItsUpgradeRow()
+        {
+            // Hall answers only when let, so the first check still runs and the cameras are listed as loaded.
+            var answer = new ManualResetEventSlim();
+            var hall = new Camera { Name = "Hall", UserName = "admin", Password = "pw4", Model = "Torvonix TC-2040", Mac = "00:11:22:33:44:04", VcaSupport = 1 }.Start();
+            hall.CallReceived += (c, call) => answer.Wait(20000);
+            var door = new SiteHardware { Name = "Door", Address = "10.0.0.9", UserName = "admin", Password = "pw5", Model = "Torvonix TC-2040", Mac = "00:11:22:33:44:05", Cameras = { new SiteDevice { Name = "Door" } } };
+            using (hall)
+            using (var admin = new DeviceAssistantHost(false, new SiteHardware { Name = hall.Name, Address = hall.Address, UserName = hall.UserName, Password = hall.Password, Model = hall.Model, Mac = hall.Mac, Cameras = { new SiteDevice { Name = hall.Name } } }, door))
+            {
+                try
+                {
+                    Assert.True(admin.Wait(() => AdminHost.Assistant("AllMsCams") is System.Collections.IDictionary c && c.Contains(door.Cameras[0].Id)));
+                    var page = admin.ShowDeviceAssistant();
+                    Assert.Contains("Door", admin.Ui(() => DeviceAssistantHost.Listed(page)).Select(c => c.Name));
+                    var tree = DeviceAssistantHost.Find<TreeView>(page, "treeIpcList");
+                    admin.Ui(() => tree.SelectedNode = tree.Nodes[0]);
+                    var upgrade = admin.Ui(() => DeviceAssistantHost.Find<ObjectMetadata::ObjectMetadata.Admin.CameraUpgradeControl>(page, "CameraUpgradeControl"));
+                    var grid = DeviceAssistantHost.Find<DataGridView>(upgrade, "dataCamera");
+                    admin.Ui(() => DeviceAssistantHost.Call(upgrade, "buttonStart_MouseClick", null, null));
+                    var rows = admin.Ui(() => grid.Rows.Cast<DataGridViewRow>().ToDictionary(r => ((MsCam)r.Tag).Name, r => (string)r.Cells[2].Value));
+                    Assert.Equal(new[] { "Door", "Gate", "Hall", "Lobby" }, rows.Keys.OrderBy(n => n));
+                    Assert.Equal("10.0.0.9", rows["Door"]);
+                }
+                finally
+                {
+                    answer.Set();
+                }
             }
         }
 
@@ -97,6 +144,45 @@ namespace Plugins.Tests.Part002
                 Assert.Equal(wrongPassword ? "[unauthorized] -" : " V2.1.0", admin.Ui(() => Row("Lobby")));
                 // Done: the page returns to its first step.
                 admin.Ui(() => DeviceAssistantHost.Call(upgrade, "buttonUpgrade_MouseClick", null, null));
+            }
+        }
+
+        [Fact]
+        public void FirmwareOfferArrivingDuringAnUpgradeLeavesUpgradeOff()
+        {
+            using (var admin = new DeviceAssistantHost())
+            {
+                var page = admin.ShowDeviceAssistant();
+                var tree = DeviceAssistantHost.Find<TreeView>(page, "treeIpcList");
+                Assert.Equal(2, admin.ProbedCameras(page).Count);
+                // Lobby answers its firmware lookup only when let.
+                var offer = new ManualResetEventSlim();
+                admin.Cams[1].CallReceived += (c, call) => { if (call.Url.Contains("checkupdate")) offer.Wait(20000); };
+                admin.Ui(() => tree.SelectedNode = tree.Nodes[0]);
+                var upgrade = admin.Ui(() => DeviceAssistantHost.Find<ObjectMetadata::ObjectMetadata.Admin.CameraUpgradeControl>(page, "CameraUpgradeControl"));
+                var grid = DeviceAssistantHost.Find<DataGridView>(upgrade, "dataCamera");
+                var button = DeviceAssistantHost.Find<MsButtonSecond>(upgrade, "buttonUpgrade");
+                DataGridViewRow Row(string name) => grid.Rows.Cast<DataGridViewRow>().Single(r => ((MsCam)r.Tag).Name == name);
+                try
+                {
+                    admin.Ui(() => DeviceAssistantHost.Call(upgrade, "buttonStart_MouseClick", null, null));
+                    Assert.True(admin.Wait(() => (CheckBoxState)Row("Gate").Cells[0].Value == CheckBoxState.UncheckedNormal));
+                    admin.Ui(() =>
+                    {
+                        DeviceAssistantHost.Call(upgrade, "dataCamera_CellMouseClick", grid, new DataGridViewCellMouseEventArgs(0, Row("Gate").Index, 0, 0, new MouseEventArgs(MouseButtons.Left, 1, 0, 0, 0)));
+                        DeviceAssistantHost.Call(upgrade, "buttonUpgrade_MouseClick", null, null);
+                    });
+                    // Gate is upgrading when Lobby's offer comes in.
+                    offer.Set();
+                    Assert.True(admin.Wait(() => (string)Row("Lobby").Cells[5].Value == "V2.1.0"));
+                    Assert.Equal((false, "Upgrade"), admin.Ui(() => (button.Enable, button.Text)));
+                    Assert.True(admin.Wait(() => button.Text == "Done", 60));
+                    admin.Ui(() => DeviceAssistantHost.Call(upgrade, "buttonUpgrade_MouseClick", null, null));
+                }
+                finally
+                {
+                    offer.Set();
+                }
             }
         }
     }
