@@ -451,6 +451,7 @@ namespace ObjectMetadata.Admin
 
             // Test in backgound
             List<MsCam> camsSelected = new List<MsCam>(_camsSelected);
+            MsActionItem itemAction = _itemAction;
             Task.Run(async () =>
             {
                 try
@@ -465,7 +466,7 @@ namespace ObjectMetadata.Admin
                             {
                                 // Cameras are tested in parallel. Both a false result and an
                                 // exception count as a failure, keyed by camera id.
-                                if (!await Base.ExecAction(_itemAction, cam))
+                                if (!await Base.ExecAction(itemAction, cam))
                                     dicFail[cam.CameraId] = cam;
                             }
                             catch (Exception)
@@ -476,13 +477,14 @@ namespace ObjectMetadata.Admin
                     }
                     await Task.WhenAll(tasks);
 
-                    // success
-                    if (dicFail.Count < camsSelected.Count)
-                        _isTestSuc = true;
-
                     // Results Processing
                     Base.SafeInvoke(this, () =>
                     {
+                        // success, counted only while method, URL and body are still the ones tested
+                        if (dicFail.Count < camsSelected.Count && itemAction.Method == (comboMethod.SelectedItem?.ToString() ?? string.Empty)
+                            && itemAction.Url == textUrl.Text?.Trim() && itemAction.Body == textBody.Text)
+                            _isTestSuc = true;
+
                         buttonTest.Enable = true;
                         buttonTest.Text = "Test";
                         Base.ShowFailDevice(camsSelected.Count, dicFail);

@@ -142,7 +142,8 @@ namespace ObjectMetadata.Admin
 		public void ShowActionInfo(bool show)
 		{
 			_showActionInfo = show;
-			_showInfo = _showActionInfo;
+			// The presets tab always shows the info bar.
+			_showInfo = _showActionInfo || _controlPreset.Visible;
 			setPanelInfo();
 		}
 

@@ -339,17 +339,17 @@ namespace ObjectMetadata.Admin
                         }));
                     }
                     await Task.WhenAll(tasks);
-                    if (dicFail.Count == 0)
-                    {
-                        // This runs on a pool thread and is set only when every camera succeeded;
-                        // any failure leaves the flag untouched.
-                        _isTestSuc = true;
-                    }
 
                     // Control updates must run on the UI thread, so they are marshalled through
                     // SafeInvoke.
                     Base.SafeInvoke(this, () =>
                     {
+                        // Set only when every camera succeeded and the action and devices are still
+                        // the ones tested; a failure or a change made meanwhile leaves the flag.
+                        if (dicFail.Count == 0 && comboAction.SelectedItem == itemAction && Base.GetDeviceId(_camsSelected) == Base.GetDeviceId(camsSelected))
+                        {
+                            _isTestSuc = true;
+                        }
                         buttonTest.Enable = true;
                         buttonTest.Text = "Test";
                         Base.ShowFailDevice(camsSelected.Count, dicFail);

@@ -4,6 +4,7 @@ extern alias ObjectMetadata;
 using System;
 using System.Linq;
 using System.Reflection;
+using System.Threading;
 using System.Windows.Forms;
 using ObjectMetadata::ObjectMetadata.Admin;
 using ObjectMetadata::ObjectMetadata.Common;
@@ -25,6 +26,19 @@ namespace Plugins.Tests.Part002
             var b = Row(page, list, name).Bounds;
             typeof(Control).GetMethod("OnMouseDown", BindingFlags.Instance | BindingFlags.NonPublic)
                 .Invoke(lv, new object[] { new MouseEventArgs(MouseButtons.Left, 1, b.X + 10, b.Y + 10, 0) });
+        }
+
+        /// <summary>The page after a rule action Wiper on all the site's cameras is saved, chosen and made a preset of (Save as Action Preset).</summary>
+        static CameraActionControl WiperPresetPage(AdminHost host, out MsActionItem action)
+        {
+            action = EventServer.SaveAction("Wiper", "True");
+            action.Builtin = "UserDefine";
+            action.Devs = string.Join(",", ((System.Collections.IDictionary)AdminHost.Assistant("AllMsCams")).Keys.Cast<Guid>());
+            action.Save();
+            var page = host.Page<CameraActionControl>("Action Management");
+            Select(page, "_controlActon", "Wiper");
+            AdminHost.Click(AdminHost.Field<CameraActionConfig>(page, "_configAction"), "buttonPreset");
+            return page;
         }
 
         [Fact]
@@ -62,13 +76,7 @@ namespace Plugins.Tests.Part002
         {
             using (var host = new AdminHost())
             {
-                var action = EventServer.SaveAction("Wiper", "True");
-                action.Builtin = "UserDefine";
-                action.Devs = string.Join(",", ((System.Collections.IDictionary)AdminHost.Assistant("AllMsCams")).Keys.Cast<Guid>());
-                action.Save();
-                var page = host.Page<CameraActionControl>("Action Management");
-                Select(page, "_controlActon", "Wiper");
-                AdminHost.Click(AdminHost.Field<CameraActionConfig>(page, "_configAction"), "buttonPreset");
+                var page = WiperPresetPage(host, out var action);
                 var preset = AdminHost.Field<CameraPresetConfig>(page, "_configPreset");
                 AdminHost.Click(preset, "buttonTest");
                 host.Saw("This action has been successfully tested on all devices!");
@@ -84,6 +92,26 @@ namespace Plugins.Tests.Part002
                 AdminHost.Call(page, "ActionListView_OperateButtonClick", null, new ListViewItemMouseClickEventArgs(Row(page, "_controlActon", "Day Mode"), null));
                 Assert.Equal(shown + 1, host.Shown.Count);
                 Assert.Equal(new[] { "Day Mode", "Night Mode", "Reboot", "Wiper" }, MsActionItem.LoadAll().Values.Select(a => a.Name).OrderBy(n => n));
+            }
+        }
+
+        [Fact]
+        public void PresetWhoseActionIsChangedDuringItsTestIsNotSavedUntested()
+        {
+            using (var host = new AdminHost())
+            {
+                var preset = AdminHost.Field<CameraPresetConfig>(WiperPresetPage(host, out _), "_configPreset");
+                // The first camera answers the test only once the user has picked another action.
+                var answer = new ManualResetEventSlim();
+                host.Cams[0].CallReceived += (c, call) => answer.Wait(20000);
+                AdminHost.Click(preset, "buttonTest");
+                var combo = AdminHost.Field<ComboBox>(preset, "comboAction");
+                combo.SelectedItem = combo.Items.Cast<VideoOS.Platform.Item>().First(a => a.Name != "Wiper");
+                answer.Set();
+                host.Saw("This action has been successfully tested on all devices!");
+                AdminHost.Click(preset, "buttonSave");
+                host.Saw("Please click the Test button and ensure that the action is successfully tested on all devices!");
+                Assert.Empty(MsPresetItem.LoadAll());
             }
         }
 
