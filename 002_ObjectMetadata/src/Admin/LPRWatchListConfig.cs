@@ -701,6 +701,7 @@ namespace ObjectMetadata.Admin
         private void ShowPlaceholder()
         {
             isPlaceholder = true;
+            searchText = "";
             textSearch.Text = SearchPlaceholder;
             textSearch.ForeColor = Color.Gray;
             textSearch.Font = new Font("等线", 9, FontStyle.Italic, GraphicsUnit.Point, ((byte)(134)));

@@ -105,6 +105,34 @@ namespace Plugins.Tests.Part002
         }
 
         [Fact]
+        public void APlateAddedToANewListAfterASearchIsShown()
+        {
+            Ui.Run(() =>
+            {
+                using (var host = new LprAdminHost())
+                {
+                    var page = host.Page<LPRWatchListControl>("LPR Watch List");
+                    var lists = Ui.Get<MsItemListControl>(page, "_controlWatchList");
+                    var config = Ui.Get<LPRWatchListConfig>(page, "_configWatchList");
+                    var rows = Ui.Get<DataGridView>(config, "dataLpr").Rows.Cast<DataGridViewRow>();
+                    Ui.Click(lists.ButtonAdd);
+                    AddPlate(config, "ABC123", "first");
+                    Ui.Click(config, "buttonSave");
+
+                    // A search that matches nothing hides the plate; a new list then shows the placeholder again.
+                    var search = Ui.Get<Control>(config, "textSearch");
+                    AdminHost.Call(search, "OnEnter", EventArgs.Empty);
+                    search.Text = "zzz";
+                    Assert.False(rows.Single().Visible);
+                    Ui.Click(lists.ButtonAdd);
+                    Assert.Equal("Search", search.Text);
+                    AddPlate(config, "KLM456", "second");
+                    Assert.Equal(new[] { ("KLM456", true) }, rows.Select(r => ((string)r.Cells[1].Value, r.Visible)));
+                }
+            });
+        }
+
+        [Fact]
         public void AListSavedOnThePageIsMatchedByTheRunningListener()
         {
             Ui.Run(() =>
