@@ -35,10 +35,10 @@ namespace ObjectMetadata.Admin
         public const string ColNoteName = "Note";
 
         /// <summary>
-        /// This is static, so every instance of this control shares one sync panel; the constructor
-        /// re-adds it to its own panelMain and clears it.
+        /// Each instance of this control has its own sync panel, disposed with it; the constructor
+        /// adds it to panelMain and clears it.
         /// </summary>
-        static LPRWatchListSync _syncWatchList = new LPRWatchListSync();
+        LPRWatchListSync _syncWatchList = new LPRWatchListSync();
         MsItemListControl _controlWatchList = new MsItemListControl();
         LPRWatchListConfig _configWatchList = new LPRWatchListConfig();
 

@@ -42,5 +42,35 @@ namespace Plugins.Tests.Part002
                 }
             });
         }
+
+        [Fact]
+        public void APageMadeAgainAfterTheFirstWasDisposedSynchronizes()
+        {
+            Ui.Run(() =>
+            {
+                using (var host = new LprAdminHost())
+                {
+                    var w = MsLprWatchItem.NewItem("Stolen");
+                    w.LprList.Add(new MsLprItem { Id = Guid.NewGuid(), Plate = "ABC123", Note = "n" });
+                    w.Save();
+                    // The admin client releases a page it leaves and disposes it, then makes a new one.
+                    var first = host.Page<LPRWatchListControl>("LPR Watch List");
+                    first.ItemMgr.ReleaseUserControl();
+                    first.FindForm().Dispose();
+                    var page = host.Page<LPRWatchListControl>("LPR Watch List");
+                    var sync = Ui.Get<LPRWatchListSync>(page, "_syncWatchList");
+                    Ui.Click(page, "labelSync");
+                    Ui.OnModal<SelectItem>(d => Ui.Pick(d, "Stolen"));
+                    Ui.Click(sync, "buttonList");
+                    Ui.OnModal<SelectItem>(d => Ui.Pick(d, "LPR Cam 1"));
+                    Ui.Click(sync, "buttonDevice");
+                    Ui.Click(sync, "buttonSync");
+
+                    var rows = Ui.Get<DataGridView>(sync, "dataCamera").Rows.Cast<DataGridViewRow>();
+                    AdminHost.Wait(() => rows.Count() == 1 && (string)rows.Single().Cells[2].Value == "Synchronize succeed", "the camera synchronized");
+                    Assert.Equal(new[] { "Black,ABC123,,Always,n" }, host.Cams[0].LprList);
+                }
+            });
+        }
     }
 }
