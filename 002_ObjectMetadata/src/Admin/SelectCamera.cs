@@ -194,8 +194,8 @@ namespace ObjectMetadata.Admin
             {
                 if (add)
                 {
-                    // Dictionary.Add throws if the key is already present.
-                    this.SelectCams.Add(item.FQID.ObjectId, item.Name);
+                    // A camera in two groups under the node is met twice and kept once.
+                    this.SelectCams[item.FQID.ObjectId] = item.Name;
                 }
                 else
                 {
