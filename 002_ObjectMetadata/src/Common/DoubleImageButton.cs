@@ -117,6 +117,25 @@ namespace ObjectMetadata.Common
             ButtonClick?.Invoke(this, e);
         }
 
+        /// <summary>
+        /// A copy of the column (the designer's column editor copies columns) keeps its images and
+        /// tooltip texts.
+        /// </summary>
+        public override object Clone()
+        {
+            var column = (DataGridViewDoubleImageButtonColumn)base.Clone();
+            column.LeftButtonToolTip = LeftButtonToolTip;
+            column.RightButtonToolTip = RightButtonToolTip;
+            column.SingleButtonToolTip = SingleButtonToolTip;
+            column.LeftButtonImage = LeftButtonImage;
+            column.RightButtonImage = RightButtonImage;
+            column.LeftButtonHoverImage = LeftButtonHoverImage;
+            column.RightButtonHoverImage = RightButtonHoverImage;
+            column.SingleButtonImage = SingleButtonImage;
+            column.SingleButtonHoverImage = SingleButtonHoverImage;
+            return column;
+        }
+
         protected override void Dispose(bool disposing)
         {
             // The cells check ToolTip for null, so once the column is disposed they stop showing
