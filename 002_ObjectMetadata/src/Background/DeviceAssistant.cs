@@ -383,6 +383,8 @@ namespace ObjectMetadata.Background
                     // so a timeout on an unrecorded camera returns false and keeps it out of the
                     // valid set.
                     EnvironmentManager.Instance.Log("DeviceAssistant", false, "CheckCamValid", "Timeout for " + cam.Address);
+                    // The request still waits for the camera: it is aborted, so its connection closes.
+                    webReq.Abort();
                     return SyncCam(cam, "offline");
                 }
 
