@@ -54,8 +54,9 @@ namespace ObjectMetadata.Common
         /// </summary>
         public void AppendLink(string text, string url)
         {
-            // StartIndex is the TextLength before appending. This matches the recorded text length
-            // only if the control keeps the appended characters unchanged.
+            // StartIndex is the TextLength before appending and Length what the append added to it,
+            // which is less than the text's length where the control stores a line break as one
+            // character.
             int start = TextLength;
             base.AppendText(text); // 直接调用基类方法
             int end = TextLength;
@@ -73,7 +74,7 @@ namespace ObjectMetadata.Common
                 Text = text,
                 Url = url,
                 StartIndex = start,
-                Length = text.Length
+                Length = end - start
             });
         }
 
@@ -81,8 +82,8 @@ namespace ObjectMetadata.Common
         {
             Point pos = new Point(e.X, e.Y);
             // The nearest character to the pointer is used, so a point past the end of a line maps
-            // to the closest character.
-            int charIndex = GetCharIndexFromPosition(pos);
+            // to the closest character; a point past the end of the text is on none.
+            int charIndex = IsPastText(pos) ? -1 : GetCharIndexFromPosition(pos);
 
             bool foundLink = false;
             foreach (LinkInfo link in links)
@@ -108,7 +109,7 @@ namespace ObjectMetadata.Common
             }
 
             Point pos = new Point(e.X, e.Y);
-            int charIndex = GetCharIndexFromPosition(pos);
+            int charIndex = IsPastText(pos) ? -1 : GetCharIndexFromPosition(pos);
 
             foreach (LinkInfo link in links)
             {
@@ -139,6 +140,16 @@ namespace ObjectMetadata.Common
                     break;
                 }
             }
+        }
+
+        /// <summary>
+        /// True for a point below the text or right of its end, which GetCharIndexFromPosition can
+        /// still map to a character of the last line.
+        /// </summary>
+        private bool IsPastText(Point pos)
+        {
+            Point end = GetPositionFromCharIndex(TextLength);
+            return pos.Y >= end.Y + Font.Height || (pos.Y >= end.Y && pos.X >= end.X);
         }
 
         private void RichTextBox_MouseLeave(object sender, System.EventArgs e)
