@@ -68,7 +68,12 @@ namespace ObjectMetadata.Common
                 var data = value as StatusTextDisplayData;
                 if (data != null)
                 {
+                    // Text that does not fit, e.g. a main text left no width by the status text, is
+                    // cut at the cell's edge rather than drawn over the next cells.
+                    var state = graphics.Save();
+                    graphics.IntersectClip(cellBounds);
                     statusTextBounds = DrawStatusText(graphics, cellBounds, data, cellStyle);
+                    graphics.Restore(state);
                 }
                 else
                 {
