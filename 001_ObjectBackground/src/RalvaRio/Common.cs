@@ -35,6 +35,8 @@ namespace RalvaRio
         public static Guid NodeCamKindId;
         public static Guid NodeActionKindId;
 
+        public static RemoteCertificateValidationCallback CameraCertificateValidation;
+
         //--------------------------------------
         public static void Init()
         {
@@ -72,8 +74,9 @@ namespace RalvaRio
             SharedNodeName = ManufacturerName + " Plugin";
             ManufacturerNameLower = ManufacturerName.ToLower();
 
-            // Configure global request
-            ServicePointManager.ServerCertificateValidationCallback = (s, cert, chain, sslPolicyErrors) =>
+            // Certificate check for the plug-in's own calls to cameras, set on each request so the
+            // other connections of the host's process keep their own check
+            CameraCertificateValidation = (s, cert, chain, sslPolicyErrors) =>
             {
                 if (sslPolicyErrors == SslPolicyErrors.None) return true;
 
@@ -377,6 +380,7 @@ namespace RalvaRio
 
                 HttpWebRequest webReq = (HttpWebRequest)WebRequest.Create(validatedUri);
                 webReq.Credentials = new NetworkCredential(call.Username, call.Password);
+                webReq.ServerCertificateValidationCallback = CameraCertificateValidation;
                 webReq.KeepAlive = false;
                 if (call.Timeout <= 0)
                     webReq.Timeout = 2000;

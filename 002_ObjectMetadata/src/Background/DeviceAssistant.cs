@@ -352,6 +352,7 @@ namespace ObjectMetadata.Background
 
                 HttpWebRequest webReq = (HttpWebRequest)WebRequest.Create(uri);
                 webReq.Credentials = new NetworkCredential(cam.UserName, cam.Password ?? "");
+                webReq.ServerCertificateValidationCallback = CameraCertificateValidation;
                 // A timeout of zero or below means 10 seconds.
                 if (ts <= 0)
                     ts = 10000;

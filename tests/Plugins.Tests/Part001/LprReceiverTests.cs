@@ -81,5 +81,25 @@ namespace Plugins.Tests.Part001
                 Assert.Equal(before, EnvironmentManager.Instance.RaisedEvents.Count);
             }
         }
+
+        /// <summary>The plug-in's calls accept the listener's self-signed certificate as they do a camera's; the host's other calls keep their own check.</summary>
+        [Fact]
+        public async System.Threading.Tasks.Task OnlyThePluginsOwnCallsAcceptASelfSignedCertificate()
+        {
+            var hostCheck = ServicePointManager.ServerCertificateValidationCallback;
+            ServicePointManager.ServerCertificateValidationCallback = null;
+            try
+            {
+                using (var es = new EventServer())
+                {
+                    int port = SetUp(es);
+                    var call = new Common.WebCall { Address = "https://127.0.0.1:" + port, Url = "/lpr", Username = "lpr", Password = "secret", Timeout = 10000 };
+                    Assert.NotNull(await Common.ExecWebCall(call));
+                    var ex = Assert.Throws<WebException>(() => WebRequest.Create("https://127.0.0.1:" + port + "/lpr").GetResponse().Dispose());
+                    Assert.Null(ex.Response);
+                }
+            }
+            finally { ServicePointManager.ServerCertificateValidationCallback = hostCheck; }
+        }
     }
 }
