@@ -251,17 +251,17 @@ namespace SimpleHttp
 
                     try
                     {
+                        // These timeouts are set before the handshake, so they apply to the
+                        // handshake as well as to the request read and the response write.
+                        sslStream.ReadTimeout = 5000;
+                        sslStream.WriteTimeout = 5000;
+
                         SslProtocols protocols = SslProtocols.Tls12 | SslProtocols.Tls13;
                         sslStream.AuthenticateAsServer(
                             _cert,
                             clientCertificateRequired: false,
                             enabledSslProtocols: protocols,
                             checkCertificateRevocation: true);
-
-                        // These timeouts are set only after the handshake, so they apply to the
-                        // request read and the response write, not to the handshake itself.
-                        sslStream.ReadTimeout = 5000;
-                        sslStream.WriteTimeout = 5000;
                     }
                     catch (Exception ex)
                     {

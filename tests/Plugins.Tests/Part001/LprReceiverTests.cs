@@ -3,6 +3,7 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Net;
+using System.Net.Sockets;
 using System.Text;
 using RalvaRio;
 using VideoOS.Platform;
@@ -79,6 +80,23 @@ namespace Plugins.Tests.Part001
                 Assert.Equal(200, Send(port, ""));
                 Assert.Equal(401, Send(port, Post("LPR", es.Cams[0].Mac, "ABC123"), "wrong"));
                 Assert.Equal(before, EnvironmentManager.Instance.RaisedEvents.Count);
+            }
+        }
+
+        [Fact]
+        public void AConnectionThatSendsNothingIsClosedWhilePostsGetThrough()
+        {
+            using (var es = new EventServer())
+            {
+                int port = SetUp(es);
+                using (var idle = new TcpClient())
+                {
+                    idle.Connect(IPAddress.Loopback, port);
+                    var stream = idle.GetStream();
+                    stream.ReadTimeout = 15000;
+                    Assert.Equal(200, Send(port, Post("LPR", es.Cams[0].Mac, "ABC123")));
+                    Assert.Equal(0, stream.Read(new byte[1], 0, 1));
+                }
             }
         }
 
