@@ -24,6 +24,7 @@ namespace CameraStandIn
         public string Method;
         /// <summary>Path and query as sent, e.g. "/vb.htm?&amp;updateprogress".</summary>
         public string Url;
+        /// <summary>The body as sent, a byte-order mark included.</summary>
         public string Body;
         /// <summary>The file part of a multipart upload, else null.</summary>
         public string File;
@@ -129,7 +130,7 @@ namespace CameraStandIn
             var req = ctx.Request;
             var call = new CameraCall { Method = req.HttpMethod, Url = req.RawUrl };
             string body;
-            using (var r = new StreamReader(req.InputStream, Encoding.UTF8))
+            using (var r = new StreamReader(req.InputStream, new UTF8Encoding(false), false))
                 body = r.ReadToEnd();
             call.Body = body.Length == 0 ? null : body;
             call.File = MultipartFile(req.ContentType, body);

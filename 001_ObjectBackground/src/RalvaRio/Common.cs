@@ -401,7 +401,7 @@ namespace RalvaRio
                                 webReq.ContentType = "multipart/form-data; boundary=" + boundary;
 
                                 using (var requestStream = await webReq.GetRequestStreamAsync())
-                                using (var writer = new StreamWriter(requestStream, Encoding.UTF8))
+                                using (var writer = new StreamWriter(requestStream, new UTF8Encoding(false)))
                                 {
                                     // Write form data start
                                     await writer.WriteAsync("--" + boundary + "\r\n");

@@ -38,7 +38,10 @@ namespace Plugins.Tests.Part002
                     var rows = Ui.Get<DataGridView>(sync, "dataCamera").Rows.Cast<DataGridViewRow>();
                     AdminHost.Wait(() => rows.Count() == 2 && rows.All(r => (string)r.Cells[2].Value == "Synchronize succeed"), "both cameras synchronized");
                     foreach (var cam in host.Cams)
+                    {
                         Assert.Equal(new[] { "White,ABC123,,Always,n", "White,XYZ789,,Always,n" }, cam.LprList);
+                        Assert.StartsWith("------WebKitFormBoundary", cam.Calls.Last(c => c.File != null).Body, StringComparison.Ordinal);
+                    }
                 }
             });
         }
