@@ -875,7 +875,10 @@ namespace RalvaRio
 
             using (Stream stream = streamResourceInfo.Stream)
             {
-                return System.Drawing.Image.FromStream(stream);
+                // The image reads its stream for as long as it lives, so it gets a copy kept open.
+                var imageStream = new MemoryStream();
+                stream.CopyTo(imageStream);
+                return System.Drawing.Image.FromStream(imageStream);
             }
         }
 
