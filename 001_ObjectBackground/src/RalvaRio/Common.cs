@@ -428,6 +428,7 @@ namespace RalvaRio
                         if (await Task.WhenAny(reqTask, timeoutReq) == timeoutReq)
                         {
                             EnvironmentManager.Instance.Log(nameof(Common), false, nameof(ExecWebCall), $"Timeout for file upload {validatedUri}");
+                            webReq.Abort();
                             return null;
                         }
                         if (!await reqTask) return null;
@@ -462,6 +463,7 @@ namespace RalvaRio
                         if (await Task.WhenAny(reqTask, timeoutReq) == timeoutReq)
                         {
                             EnvironmentManager.Instance.Log(nameof(Common), false, nameof(ExecWebCall), $"{validatedUri} timeout for post");
+                            webReq.Abort();
                             return null;
                         }
                         if (!await reqTask) return null;
@@ -500,6 +502,7 @@ namespace RalvaRio
                 if (await Task.WhenAny(respTask, timeoutResp) == timeoutResp)
                 {
                     EnvironmentManager.Instance.Log(nameof(Common), false, nameof(ExecWebCall), $"{validatedUri} timeout for response");
+                    webReq.Abort();
                     return null;
                 }
                 var ret = await respTask;
