@@ -132,6 +132,11 @@ namespace ObjectBackground.Background
                 bool oldHttps = _currentUseHttps;
                 bool oldEnable = _currentEnable;
 
+                // A missing or unparsable port arrives as 0, which StartListeners would skip, so it
+                // is refused before the running listener is stopped.
+                if (enable && port <= 0)
+                    return "Invalid port.";
+
                 // The port is only checked when enabling a different port; reusing the same port
                 // skips the check because it is freed by StopListeners first.
                 if (enable && oldPort != port && !SimpleHttp.HttpServer.IsPortAvailable(port))
