@@ -106,8 +106,13 @@ namespace RalvaRio
             }
             finally
             {
-                // Always unregistered, even on a transmit exception, before the event is disposed.
-                _pendingServerRequests.TryRemove(req.RequestId, out _);
+                // Always unregistered, even on a transmit exception, before the event is disposed;
+                // under the event's lock, so a reply being stored meanwhile is dropped with it.
+                lock (waitEvent)
+                {
+                    _pendingServerRequests.TryRemove(req.RequestId, out _);
+                    _serverResponseResults.TryRemove(req.RequestId, out _);
+                }
                 waitEvent.Dispose();
             }
         }
@@ -136,9 +141,16 @@ namespace RalvaRio
                 ManualResetEventSlim ev;
                 if (_pendingServerRequests.TryGetValue(resp.RequestId, out ev))
                 {
-                    // Result is stored before Set so the woken Send always finds it.
-                    _serverResponseResults[resp.RequestId] = resp;
-                    ev.Set();
+                    // Result is stored before Set so the woken Send always finds it, and only
+                    // while the Send still waits, so its event is not yet disposed.
+                    lock (ev)
+                    {
+                        if (_pendingServerRequests.ContainsKey(resp.RequestId))
+                        {
+                            _serverResponseResults[resp.RequestId] = resp;
+                            ev.Set();
+                        }
+                    }
                 }
                 else
                 {
