@@ -35,6 +35,8 @@ namespace RalvaRio
         public static Guid NodeCamKindId;
         public static Guid NodeActionKindId;
 
+        public static RemoteCertificateValidationCallback CameraCertificateValidation;
+
         //--------------------------------------
         public static void Init()
         {
@@ -72,8 +74,9 @@ namespace RalvaRio
             SharedNodeName = ManufacturerName + " Plugin";
             ManufacturerNameLower = ManufacturerName.ToLower();
 
-            // Configure global request
-            ServicePointManager.ServerCertificateValidationCallback = (s, cert, chain, sslPolicyErrors) =>
+            // Certificate check for the plug-in's own calls to cameras, set on each request so the
+            // other connections of the host's process keep their own check
+            CameraCertificateValidation = (s, cert, chain, sslPolicyErrors) =>
             {
                 if (sslPolicyErrors == SslPolicyErrors.None) return true;
 
@@ -377,6 +380,7 @@ namespace RalvaRio
 
                 HttpWebRequest webReq = (HttpWebRequest)WebRequest.Create(validatedUri);
                 webReq.Credentials = new NetworkCredential(call.Username, call.Password);
+                webReq.ServerCertificateValidationCallback = CameraCertificateValidation;
                 webReq.KeepAlive = false;
                 if (call.Timeout <= 0)
                     webReq.Timeout = 2000;
@@ -397,7 +401,7 @@ namespace RalvaRio
                                 webReq.ContentType = "multipart/form-data; boundary=" + boundary;
 
                                 using (var requestStream = await webReq.GetRequestStreamAsync())
-                                using (var writer = new StreamWriter(requestStream, Encoding.UTF8))
+                                using (var writer = new StreamWriter(requestStream, new UTF8Encoding(false)))
                                 {
                                     // Write form data start
                                     await writer.WriteAsync("--" + boundary + "\r\n");
@@ -424,6 +428,7 @@ namespace RalvaRio
                         if (await Task.WhenAny(reqTask, timeoutReq) == timeoutReq)
                         {
                             EnvironmentManager.Instance.Log(nameof(Common), false, nameof(ExecWebCall), $"Timeout for file upload {validatedUri}");
+                            webReq.Abort();
                             return null;
                         }
                         if (!await reqTask) return null;
@@ -458,6 +463,7 @@ namespace RalvaRio
                         if (await Task.WhenAny(reqTask, timeoutReq) == timeoutReq)
                         {
                             EnvironmentManager.Instance.Log(nameof(Common), false, nameof(ExecWebCall), $"{validatedUri} timeout for post");
+                            webReq.Abort();
                             return null;
                         }
                         if (!await reqTask) return null;
@@ -496,6 +502,7 @@ namespace RalvaRio
                 if (await Task.WhenAny(respTask, timeoutResp) == timeoutResp)
                 {
                     EnvironmentManager.Instance.Log(nameof(Common), false, nameof(ExecWebCall), $"{validatedUri} timeout for response");
+                    webReq.Abort();
                     return null;
                 }
                 var ret = await respTask;
@@ -871,7 +878,10 @@ namespace RalvaRio
 
             using (Stream stream = streamResourceInfo.Stream)
             {
-                return System.Drawing.Image.FromStream(stream);
+                // The image reads its stream for as long as it lives, so it gets a copy kept open.
+                var imageStream = new MemoryStream();
+                stream.CopyTo(imageStream);
+                return System.Drawing.Image.FromStream(imageStream);
             }
         }
 

@@ -3,6 +3,7 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Net;
+using System.Net.Sockets;
 using System.Text;
 using RalvaRio;
 using VideoOS.Platform;
@@ -80,6 +81,43 @@ namespace Plugins.Tests.Part001
                 Assert.Equal(401, Send(port, Post("LPR", es.Cams[0].Mac, "ABC123"), "wrong"));
                 Assert.Equal(before, EnvironmentManager.Instance.RaisedEvents.Count);
             }
+        }
+
+        [Fact]
+        public void AConnectionThatSendsNothingIsClosedWhilePostsGetThrough()
+        {
+            using (var es = new EventServer())
+            {
+                int port = SetUp(es);
+                using (var idle = new TcpClient())
+                {
+                    idle.Connect(IPAddress.Loopback, port);
+                    var stream = idle.GetStream();
+                    stream.ReadTimeout = 15000;
+                    Assert.Equal(200, Send(port, Post("LPR", es.Cams[0].Mac, "ABC123")));
+                    Assert.Equal(0, stream.Read(new byte[1], 0, 1));
+                }
+            }
+        }
+
+        /// <summary>The plug-in's calls accept the listener's self-signed certificate as they do a camera's; the host's other calls keep their own check.</summary>
+        [Fact]
+        public async System.Threading.Tasks.Task OnlyThePluginsOwnCallsAcceptASelfSignedCertificate()
+        {
+            var hostCheck = ServicePointManager.ServerCertificateValidationCallback;
+            ServicePointManager.ServerCertificateValidationCallback = null;
+            try
+            {
+                using (var es = new EventServer())
+                {
+                    int port = SetUp(es);
+                    var call = new Common.WebCall { Address = "https://127.0.0.1:" + port, Url = "/lpr", Username = "lpr", Password = "secret", Timeout = 10000 };
+                    Assert.NotNull(await Common.ExecWebCall(call));
+                    var ex = Assert.Throws<WebException>(() => WebRequest.Create("https://127.0.0.1:" + port + "/lpr").GetResponse().Dispose());
+                    Assert.Null(ex.Response);
+                }
+            }
+            finally { ServicePointManager.ServerCertificateValidationCallback = hostCheck; }
         }
     }
 }
