@@ -160,8 +160,13 @@ namespace RalvaRio
             finally
             {
                 // Always removed, even on timeout or throw, so the late-reply path in OnResponse
-                // is what sees stale ids.
-                _pendingServerRequests.TryRemove(req.RequestId, out _);
+                // is what sees stale ids; under the event's lock, so a reply being stored meanwhile
+                // is dropped with it.
+                lock (evt)
+                {
+                    _pendingServerRequests.TryRemove(req.RequestId, out _);
+                    _serverResponseResults.TryRemove(req.RequestId, out _);
+                }
                 evt.Dispose();
             }
         }
@@ -191,9 +196,16 @@ namespace RalvaRio
 
                 if (_pendingServerRequests.TryGetValue(resp.RequestId, out var evt))
                 {
-                    // The result is stored before Set so the woken Send always finds it.
-                    _serverResponseResults[resp.RequestId] = resp;
-                    evt.Set();
+                    // The result is stored before Set so the woken Send always finds it, and only
+                    // while the Send still waits, so its event is not yet disposed.
+                    lock (evt)
+                    {
+                        if (_pendingServerRequests.ContainsKey(resp.RequestId))
+                        {
+                            _serverResponseResults[resp.RequestId] = resp;
+                            evt.Set();
+                        }
+                    }
                 }
                 else
                 {
