@@ -702,7 +702,7 @@ namespace RalvaRio {
                                 webReq.ContentType = $"multipart/form-data; boundary={boundary}";
 
                                 using (var requestStream = await webReq.GetRequestStreamAsync()) 
-                                using (var writer = new StreamWriter(requestStream, Encoding.UTF8)) {
+                                using (var writer = new StreamWriter(requestStream, new UTF8Encoding(false))) {
                                     writer.Write($"--{boundary}\r\n");
                                     writer.Write($"Content-Disposition: form-data; name=\"{call.FileFieldName}\"; filename=\"{call.FileName ?? "file.txt"}\"\r\n");
                                     writer.Write("Content-Type: application/octet-stream\r\n\r\n");
@@ -727,6 +727,7 @@ namespace RalvaRio {
 
                         if (completedTask == timeoutTask) {
                             EnvironmentManager.Instance.Log("Common", false, "ExecWebCall", $"Timeout for file upload {validatedUri}");
+                            webReq.Abort();
                             return null;
                         }
 
@@ -765,6 +766,7 @@ namespace RalvaRio {
 
                         if (completedTask == timeoutTask) {
                             EnvironmentManager.Instance.Log("Common", false, "ExecWebCall", $"Timeout for post {validatedUri}");
+                            webReq.Abort();
                             return null;
                         }
 
@@ -795,6 +797,7 @@ namespace RalvaRio {
 
                 if (completedResp == timeoutResp) {
                     EnvironmentManager.Instance.Log("Common", false, "ExecWebCall", $"Timeout for resp {validatedUri}");
+                    webReq.Abort();
                     return null;
                 }
 
