@@ -20,7 +20,7 @@ namespace ObjectBackground.Background.Agent
         {
             _agent = null;
         }
-        public string ServiceName => "ActionProxy";
+        public string ServiceName => RalvaRio.ServerTransport.ActionProxyService;
 
         private EventServerAgent _agent;
 

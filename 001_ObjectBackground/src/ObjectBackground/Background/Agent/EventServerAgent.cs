@@ -192,7 +192,7 @@ namespace ObjectBackground.Background.Agent
 
                 // KeyExchange requests are left out of the info log. Every other service is logged
                 // with its request id and source type.
-                if (req.Service != "KeyExchange") {
+                if (req.Service != ServerTransport.KeyExchangeService) {
                     EnvironmentManager.Instance.Log(nameof(EventServerAgent), false, "HandleServerRequest",
                         $"Service={req.Service} Request-Id={req.RequestId} source:{srcEs?.ServerType}", null);
                 }

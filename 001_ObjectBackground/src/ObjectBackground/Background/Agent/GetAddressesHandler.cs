@@ -15,7 +15,7 @@ namespace ObjectBackground.Background.Agent
 
         private EventServerAgent _agent;
 
-        public string ServiceName { get { return "GetAddresses"; } }
+        public string ServiceName { get { return RalvaRio.ServerTransport.GetAddressesService; } }
 
         private GetAddressesHandler() { }
 

@@ -30,7 +30,7 @@ namespace ObjectBackground.Background.Agent
             }
         }
 
-        public string ServiceName => "KeyExchange";
+        public string ServiceName => RalvaRio.ServerTransport.KeyExchangeService;
 
         private string KeyRegistryPath;
         private const string KeyValueName = "MipCryptoKey";

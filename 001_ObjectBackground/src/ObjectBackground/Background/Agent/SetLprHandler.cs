@@ -9,7 +9,7 @@ namespace ObjectBackground.Background.Agent
 
         private EventServerAgent _agent;
 
-        public string ServiceName { get { return "SetLpr"; } }
+        public string ServiceName { get { return RalvaRio.ServerTransport.SetLprService; } }
 
         private SetLprHandler() { }
 
