@@ -41,7 +41,7 @@ namespace ObjectBackground
             {
                 var item = keyValue.Value;
                 // This is an exact string comparison, so "true" or "TRUE" is not listed.
-                if (item.IsRule != "True")
+                if (item.IsRule != Common.ActionTrue)
                     continue;
 
                 // The action's object id doubles as the rule action id, which lets ExecuteAction

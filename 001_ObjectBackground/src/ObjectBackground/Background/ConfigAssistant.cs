@@ -85,7 +85,7 @@ namespace ObjectBackground.Background
             {
                 RalvaRio.Common.MsLprWatchItem orgItem = lprWatch.Value;
                 // Only watch lists whose Enable text is exactly "True" are used.
-                if (orgItem.Enable != "True")
+                if (orgItem.Enable != RalvaRio.Common.ActionTrue)
                     continue;
                 
                 var lowerName = orgItem.Name.ToLower();
@@ -172,7 +172,7 @@ namespace ObjectBackground.Background
             foreach (var item in _dicActions)
             {
                 var orgItem = item.Value;
-                if (orgItem.Builtin != "Builtin")
+                if (orgItem.Builtin != RalvaRio.Common.ActionBuiltin)
                 {
                     continue;
                 }
@@ -216,14 +216,14 @@ namespace ObjectBackground.Background
                     string menuDir = action.GetStringElementValue("menuDir");
                     string menuName = action.GetStringElementValue("menuName");
 
-                    string isRule = "False";
+                    string isRule = RalvaRio.Common.ActionFalse;
                     var isRuleElem = action.Element("isRule");
                     // isRule may be a string or a boolean in the file; anything else, or false,
                     // gives "False".
                     if (isRuleElem is StringElement se)
                         isRule = se.Value;
                     else if (isRuleElem is BooleanElement be && be.Value)
-                        isRule = "True";
+                        isRule = RalvaRio.Common.ActionTrue;
 
                     string checkCond2 = action.GetStringElementValue("checkCond2");
                     string method2 = action.GetStringElementValue("method2");
@@ -265,7 +265,7 @@ namespace ObjectBackground.Background
                         // 2. add item
                         orgItem = RalvaRio.Common.MsActionItem.NewItem(name);
                     }
-                    orgItem.Builtin = "Builtin";
+                    orgItem.Builtin = RalvaRio.Common.ActionBuiltin;
                     orgItem.CheckCond = checkCond;
                     orgItem.MenuDir = menuDir;
                     orgItem.MenuName = menuName;
