@@ -39,8 +39,8 @@ namespace SimpleHttp
     public class HttpProcessor
     {
         // Security tunables (configurable at startup via SetMaxPostSize/SetRateLimit/SetAuthCredentials)
-        private static int _maxPostSize = 16 * 1024 * 1024;     // 16 MB default
-        private static int _rateLimitMax = 600;                  // 600 requests per minute default
+        private static int _maxPostSize = DEFAULT_MAX_POST_SIZE; // 16 MB default
+        private static int _rateLimitMax = DEFAULT_RATE_LIMIT_MAX; // 600 requests per minute default
         private static bool _authEnabled = false;                // disabled by default; Basic auth opt-in
         private static string _authUsername = string.Empty;
         private const int DEFAULT_MAX_POST_SIZE = 16 * 1024 * 1024; // 16MB
@@ -586,8 +586,8 @@ namespace SimpleHttp
         private const string DEFAULT_CERT_FILE = "CameraLPRCa.pfx";
         private const string DEFAULT_CERT_PASSWORD = "<CERT_PASSWORD>";
 
-        private static string _certFile = "CameraLPRCa.pfx";
-        private static string _certPassword = "<CERT_PASSWORD>";
+        private static string _certFile = DEFAULT_CERT_FILE;
+        private static string _certPassword = DEFAULT_CERT_PASSWORD;
 
         /// <summary>
         /// A blank name is ignored and the previous file name stays.
