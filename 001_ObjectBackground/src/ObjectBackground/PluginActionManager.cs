@@ -89,8 +89,8 @@ namespace ObjectBackground
 
         private void executePreset(Guid presetId)
         {
-            var _ = ObjectBackground.Background.ConfigAssistant.Instance;
-            if (!_.DicPresets.TryGetValue(presetId, out var preset))
+            var assistant = ObjectBackground.Background.ConfigAssistant.Instance;
+            if (!assistant.DicPresets.TryGetValue(presetId, out var preset))
             {
                 EnvironmentManager.Instance.Log("PluginActionManager", false, "executePreset", string.Format("preset:{0} not exist", presetId));
                 return;
@@ -105,7 +105,7 @@ namespace ObjectBackground
                 return;
             }
 
-            _.DicActions.TryGetValue(actionId, out var action);
+            assistant.DicActions.TryGetValue(actionId, out var action);
             if (action == null)
             {
                 EnvironmentManager.Instance.Log("PluginActionManager", false, "executePreset",
@@ -134,14 +134,14 @@ namespace ObjectBackground
 
         private void executeAction(Guid actionId, Collection<FQID> camItems)
         {
-            var _ = ObjectBackground.Background.ConfigAssistant.Instance;
-            if (!_.DicActions.TryGetValue(actionId, out var action))
+            var assistant = ObjectBackground.Background.ConfigAssistant.Instance;
+            if (!assistant.DicActions.TryGetValue(actionId, out var action))
             {
                 EnvironmentManager.Instance.Log("PluginActionManager", false, "executeAction", string.Format("action:{0} not exist", actionId));
                 return;
             }
 
-            var dicCams = _.DicCamItems;
+            var dicCams = assistant.DicCamItems;
             // A camera missing from DicCamItems is logged and skipped; the other selected cameras
             // still run.
             foreach (var camFQID in camItems)
@@ -197,9 +197,9 @@ namespace ObjectBackground
             var dicCams = ObjectBackground.Background.ConfigAssistant.Instance.DicCamItems;
             var lDevIds = ids.Split(',');
 
-            foreach (var _devId in lDevIds)
+            foreach (var idText in lDevIds)
             {
-                if (!Guid.TryParse(_devId, out var devId))
+                if (!Guid.TryParse(idText, out var devId))
                     continue;
 
                 if (!dicCams.TryGetValue(devId, out var itemCam))

@@ -729,13 +729,13 @@ namespace SimpleHttp
         {
             // The certificate path is resolved against the plugin assembly's folder, not the
             // process working directory.
-            string dllpath = System.IO.Path.Combine(
+            string certPath = System.IO.Path.Combine(
                 System.IO.Path.GetDirectoryName(System.Reflection.Assembly.GetExecutingAssembly().Location),
                 _certFile);
 
-            if (!System.IO.File.Exists(dllpath))
+            if (!System.IO.File.Exists(certPath))
             {
-                string msg = "Certificate file not found: " + dllpath;
+                string msg = "Certificate file not found: " + certPath;
                 EnvironmentManager.Instance.Log("HttpServer", false, "LoadCert", msg);
                 throw new InvalidOperationException(msg);
             }
@@ -747,7 +747,7 @@ namespace SimpleHttp
             }
             try
             {
-                var certificate = new X509Certificate2(dllpath, _certPassword);
+                var certificate = new X509Certificate2(certPath, _certPassword);
                 EnvironmentManager.Instance.Log("HttpServer", false, "LoadCert", "Certificate loaded: " + _certFile);
                 return certificate;
             }

@@ -214,13 +214,13 @@ namespace ObjectBackground.Background
                 }
                 string jsonContent = File.ReadAllText(configFilePath);
                 JsonReader jsonReader = new JsonReader(jsonContent);
-                ElementList report = jsonReader.Parse();
+                ElementList lprConfig = jsonReader.Parse();
 
                 // httpsPort from the file replaces the OEM default only when there is no saved
                 // config, and is then saved as a new config item.
                 if (config == null)
                 {
-                    int port = report.GetIntElementValue("httpsPort");
+                    int port = lprConfig.GetIntElementValue("httpsPort");
                     if (1 <= port && port <= 65535)
                     {
                         VideoOS.Platform.EnvironmentManager.Instance.Log(nameof(CameraLPR), false, "Start",
@@ -230,28 +230,28 @@ namespace ObjectBackground.Background
                     }
                 }
 
-                LogConfigChange = report.GetIntElementValue("logConfigChange") == 1;
-                LogInvalidUrl = report.GetIntElementValue("logInvalidUrl") == 1;
-                LogInvalidEvent = report.GetIntElementValue("logInvalidEvent") == 1;
-                LogInvalidMac = report.GetIntElementValue("logInvalidMac") == 1;
-                LogInvalidPlate = report.GetIntElementValue("logInvalidPlate") == 1;
-                LogPostEvent = report.GetIntElementValue("logPostEvent") == 1;
+                LogConfigChange = lprConfig.GetIntElementValue("logConfigChange") == 1;
+                LogInvalidUrl = lprConfig.GetIntElementValue("logInvalidUrl") == 1;
+                LogInvalidEvent = lprConfig.GetIntElementValue("logInvalidEvent") == 1;
+                LogInvalidMac = lprConfig.GetIntElementValue("logInvalidMac") == 1;
+                LogInvalidPlate = lprConfig.GetIntElementValue("logInvalidPlate") == 1;
+                LogPostEvent = lprConfig.GetIntElementValue("logPostEvent") == 1;
 
-                PostFullSnap = report.GetIntElementValue("postFullSnap") == 1;
-                PostVehicleSnap = report.GetIntElementValue("postVehicleSnap") == 1;
-                PostPlateSnap = report.GetIntElementValue("postPlateSnap") == 1;
+                PostFullSnap = lprConfig.GetIntElementValue("postFullSnap") == 1;
+                PostVehicleSnap = lprConfig.GetIntElementValue("postVehicleSnap") == 1;
+                PostPlateSnap = lprConfig.GetIntElementValue("postPlateSnap") == 1;
 
-                LprSupportIPv6 = report.GetIntElementValue("lprSupportIPv6") == 1;
+                LprSupportIPv6 = lprConfig.GetIntElementValue("lprSupportIPv6") == 1;
 
-                int rateLimit = report.GetIntElementValue("rateLimitPerMin");
-                int maxPostSize = report.GetIntElementValue("maxPostSizeKB");
+                int rateLimit = lprConfig.GetIntElementValue("rateLimitPerMin");
+                int maxPostSize = lprConfig.GetIntElementValue("maxPostSizeKB");
                 SimpleHttp.HttpProcessor.SetRateLimit(rateLimit);
                 // The file value is in KB; 64 gives 65536 bytes.
                 SimpleHttp.HttpProcessor.SetMaxPostSize(maxPostSize * 1024);
 
                 // Load cert if configured
-                string certFile = report.GetStringElementValue("certFileName");
-                string certPassword = report.GetStringElementValue("certPassword");
+                string certFile = lprConfig.GetStringElementValue("certFileName");
+                string certPassword = lprConfig.GetStringElementValue("certPassword");
                 // The certificate is only set when both the file name and the password are
                 // present, otherwise the previous setting stays.
                 if (!string.IsNullOrWhiteSpace(certFile) && !string.IsNullOrEmpty(certPassword))

@@ -147,9 +147,9 @@ namespace ObjectBackground.Background
                 }
                 string jsonContent = File.ReadAllText(configFilePath);
                 JsonReader jsonReader = new JsonReader(jsonContent);
-                ElementList report = jsonReader.Parse();
+                ElementList defaultConfig = jsonReader.Parse();
 
-                checkAction(report.Element("BuiltinAction") as ElementList);
+                checkAction(defaultConfig.Element("BuiltinAction") as ElementList);
             }
             catch (Exception ex)
             {
@@ -296,17 +296,17 @@ namespace ObjectBackground.Background
         /// An object becomes compact JSON text and a string is kept as is; any other or missing
         /// element gives an empty string, which is what the action comparison sees.
         /// </summary>
-        private static string toJson(IElement ojb)
+        private static string toJson(IElement element)
         {
             string args = "";
-            if (ojb is ElementList argList)
+            if (element is ElementList argList)
             {
                 JsonBuilder jb = new JsonBuilder();
                 argList.Key = ""; // To prevent "Body": { "Get":{
                 argList.ToJson(jb);
                 args = jb.ToString();
             }
-            else if (ojb is StringElement argItem)
+            else if (element is StringElement argItem)
             {
                 args = argItem.Value;
             }

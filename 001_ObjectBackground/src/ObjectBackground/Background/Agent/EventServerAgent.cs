@@ -18,7 +18,7 @@ namespace ObjectBackground.Background.Agent
         public static EventServerAgent Instance { get; } = new EventServerAgent();
 
         private MessageCommunication _messageCommunication;
-        private object _keyRequestFilter;
+        private object _requestFilter;
         private readonly ConcurrentDictionary<Guid, string> _fqidToUser
             = new ConcurrentDictionary<Guid, string>();
 
@@ -53,7 +53,7 @@ namespace ObjectBackground.Background.Agent
             {
                 _messageCommunication = messageCommunication;
 
-                _keyRequestFilter = _messageCommunication?.RegisterCommunicationFilter(
+                _requestFilter = _messageCommunication?.RegisterCommunicationFilter(
                     new MessageReceiver(HandleServerRequest),
                     new CommunicationIdFilter(ServerTransport.RequestMsgId));
 
@@ -74,11 +74,11 @@ namespace ObjectBackground.Background.Agent
         /// </summary>
         public void Close()
         {
-            if (_messageCommunication != null && _keyRequestFilter != null)
+            if (_messageCommunication != null && _requestFilter != null)
             {
-                try { _messageCommunication.UnRegisterCommunicationFilter(_keyRequestFilter); }
+                try { _messageCommunication.UnRegisterCommunicationFilter(_requestFilter); }
                 catch { /* best-effort */ }
-                _keyRequestFilter = null;
+                _requestFilter = null;
             }
 
             _fqidToUser.Clear();

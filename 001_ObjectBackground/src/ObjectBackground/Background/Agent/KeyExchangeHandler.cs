@@ -51,11 +51,11 @@ namespace ObjectBackground.Background.Agent
 
                 try
                 {
-                    using (var hklm = Registry.LocalMachine.OpenSubKey(KeyRegistryPath))
+                    using (var regKey = Registry.LocalMachine.OpenSubKey(KeyRegistryPath))
                     {
                         // A missing key, a non-binary value or an empty value all fall through to
                         // generating a new key.
-                        if (hklm?.GetValue(KeyValueName) is byte[] protectedKey && protectedKey.Length > 0)
+                        if (regKey?.GetValue(KeyValueName) is byte[] protectedKey && protectedKey.Length > 0)
                         {
                             try
                             {
@@ -104,10 +104,10 @@ namespace ObjectBackground.Background.Agent
                 // start generates a different key.
                 try
                 {
-                    using (var hklm = Registry.LocalMachine.CreateSubKey(KeyRegistryPath))
+                    using (var regKey = Registry.LocalMachine.CreateSubKey(KeyRegistryPath))
                     {
                         var protectedKey = ProtectedData.Protect(_masterKey, null, DataProtectionScope.LocalMachine);
-                        hklm.SetValue(KeyValueName, protectedKey, RegistryValueKind.Binary);
+                        regKey.SetValue(KeyValueName, protectedKey, RegistryValueKind.Binary);
 
                         EnvironmentManager.Instance.Log(nameof(KeyExchangeHandler), false, nameof(EnsureLocalMasterKey),
                             $"New master key generated and persisted to registry in HKLM\\{KeyRegistryPath}", null);
