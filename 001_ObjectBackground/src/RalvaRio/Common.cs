@@ -368,13 +368,13 @@ namespace RalvaRio
         }
         public static async Task<string> ExecWebCall(WebCall call)
         {
-            var getModelUrl = call.Address.TrimEnd('/') + call.Url;
+            var requestUrl = call.Address.TrimEnd('/') + call.Url;
             try
             {
                 // 使用更安全的URI构建方式
-                if (!Uri.TryCreate(getModelUrl, UriKind.Absolute, out Uri validatedUri))
+                if (!Uri.TryCreate(requestUrl, UriKind.Absolute, out Uri validatedUri))
                 {
-                    EnvironmentManager.Instance.Log(nameof(Common), false, nameof(ExecWebCall), "Invalid URI format: " + getModelUrl);
+                    EnvironmentManager.Instance.Log(nameof(Common), false, nameof(ExecWebCall), "Invalid URI format: " + requestUrl);
                     return null;
                 }
 
@@ -515,7 +515,7 @@ namespace RalvaRio
             catch (Exception ex)
             {
                 if (call.LogErr)
-                    EnvironmentManager.Instance.Log(nameof(Common), false, nameof(ExecWebCall), getModelUrl + " request error: " + ex.Message);
+                    EnvironmentManager.Instance.Log(nameof(Common), false, nameof(ExecWebCall), requestUrl + " request error: " + ex.Message);
             }
             return null;
         }
@@ -972,8 +972,8 @@ namespace RalvaRio
 
         public static List<MsLprItem> ParsePlateList(string lprs)
         {
-            var array = new List<MsLprItem>();
-            if (string.IsNullOrWhiteSpace(lprs)) return array;
+            var list = new List<MsLprItem>();
+            if (string.IsNullOrWhiteSpace(lprs)) return list;
             using (StringReader reader = new StringReader(lprs))
             {
                 string line;
@@ -986,11 +986,11 @@ namespace RalvaRio
                         lpr.Id = Guid.NewGuid();
                         lpr.Plate = parts[0];
                         if (parts.Length >= 2) lpr.Note = parts[1];
-                        array.Add(lpr);
+                        list.Add(lpr);
                     }
                 }
             }
-            return array;
+            return list;
         }
 
         public static string GetCsvSafeString(MsLprItem lpr)

@@ -53,11 +53,11 @@ namespace RalvaRio
         {
             // Swapped out atomically so Send sees null right away and stops transmitting while the
             // filter is removed.
-            var m = Interlocked.Exchange(ref _serverTransport, null);
-            if (m != null && _serverResponseFilter != null)
+            var mc = Interlocked.Exchange(ref _serverTransport, null);
+            if (mc != null && _serverResponseFilter != null)
             {
                 // Unregister errors are swallowed so the pending waits below are still released.
-                try { m.UnRegisterCommunicationFilter(_serverResponseFilter); } catch { }
+                try { mc.UnRegisterCommunicationFilter(_serverResponseFilter); } catch { }
                 _serverResponseFilter = null;
             }
             // 清理所有等待中的请求
