@@ -19,8 +19,7 @@ namespace ObjectBackground
 
             // Reloads configuration on every query so newly added or changed actions appear in the
             // rule definitions.
-            var _ = ObjectBackground.Background.ConfigAssistant.Instance;
-            _.LoadConfig("GetActionDefinitions");
+            ObjectBackground.Background.ConfigAssistant.Instance.LoadConfig("GetActionDefinitions");
 
             Collection<ActionDefinition> definitions = new Collection<ActionDefinition>();
 

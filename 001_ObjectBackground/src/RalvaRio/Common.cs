@@ -351,8 +351,7 @@ namespace RalvaRio
             }
             try
             {
-                var jsonReader = new JsonReader(strJson);
-                return jsonReader.Parse();
+                return new JsonReader(strJson).Parse();
             }
             catch (Exception)
             {
@@ -505,12 +504,7 @@ namespace RalvaRio
                     webReq.Abort();
                     return null;
                 }
-                var ret = await respTask;
-                if (ret != null)
-                {
-                    var len = ret.Length;
-                }
-                return ret;
+                return await respTask;
             }
             catch (Exception ex)
             {

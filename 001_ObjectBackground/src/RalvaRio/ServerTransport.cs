@@ -216,8 +216,7 @@ namespace RalvaRio
 
             try
             {
-                var reader = new JsonReader(raw);
-                var root = reader.Parse();
+                var root = new JsonReader(raw).Parse();
                 if (root?.Elements == null) return result;
 
                 foreach (var el in root.Elements)
@@ -241,8 +240,7 @@ namespace RalvaRio
 
             try
             {
-                var reader = new JsonReader(raw);
-                var root = reader.Parse();
+                var root = new JsonReader(raw).Parse();
                 if (root?.Elements == null) return result;
 
                 foreach (var el in root.Elements)

@@ -629,8 +629,7 @@ namespace RalvaRio {
             }
 
             try {
-                var getJson = new JsonReader(sJson);
-                return getJson.Parse();
+                return new JsonReader(sJson).Parse();
             }
             catch (System.Exception) {
                 return null;
@@ -801,8 +800,7 @@ namespace RalvaRio {
                     return null;
                 }
 
-                var resp = await respTask;
-                return resp;
+                return await respTask;
             }
             catch (Exception ex) {
                 if (call.LogErr) {

@@ -213,8 +213,7 @@ namespace ObjectBackground.Background
                     return;
                 }
                 string jsonContent = File.ReadAllText(configFilePath);
-                JsonReader jsonReader = new JsonReader(jsonContent);
-                ElementList lprConfig = jsonReader.Parse();
+                ElementList lprConfig = new JsonReader(jsonContent).Parse();
 
                 // httpsPort from the file replaces the OEM default only when there is no saved
                 // config, and is then saved as a new config item.

@@ -65,11 +65,9 @@ namespace ObjectBackground.Background
             }
             _macCams = macCams;
 
-            var dicActions = RalvaRio.Common.MsActionItem.LoadAll();
-            _dicActions = dicActions;
+            _dicActions = RalvaRio.Common.MsActionItem.LoadAll();
 
-            var dicPresets = RalvaRio.Common.MsPresetItem.LoadAll();
-            _dicPresets = dicPresets;
+            _dicPresets = RalvaRio.Common.MsPresetItem.LoadAll();
 
             // Only used as a set of lower-case analytic event names; the values are always null.
             var analyticEventName = new Dictionary<string, object>();
@@ -146,8 +144,7 @@ namespace ObjectBackground.Background
                     return;
                 }
                 string jsonContent = File.ReadAllText(configFilePath);
-                JsonReader jsonReader = new JsonReader(jsonContent);
-                ElementList defaultConfig = jsonReader.Parse();
+                ElementList defaultConfig = new JsonReader(jsonContent).Parse();
 
                 checkAction(defaultConfig.Element("BuiltinAction") as ElementList);
             }

@@ -126,8 +126,7 @@ namespace ObjectBackground.Background.Agent
             actionId = Guid.Empty;
             try
             {
-                var reader = new VideoOS.Platform.JsonHandling.JsonReader(body);
-                var root = reader.Parse();
+                var root = new VideoOS.Platform.JsonHandling.JsonReader(body).Parse();
                 if (root == null || root.Elements == null) return false;
 
                 string camStr = null, actStr = null;

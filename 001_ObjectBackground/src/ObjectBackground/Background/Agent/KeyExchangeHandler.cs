@@ -156,8 +156,7 @@ namespace ObjectBackground.Background.Agent
             try
             {
                 // If the same key appears more than once, the last publicKeyXml wins.
-                var reader = new VideoOS.Platform.JsonHandling.JsonReader(ctx.Request.Body);
-                var root = reader.Parse();
+                var root = new VideoOS.Platform.JsonHandling.JsonReader(ctx.Request.Body).Parse();
                 if (root != null && root.Elements != null)
                 {
                     foreach (var el in root.Elements)
