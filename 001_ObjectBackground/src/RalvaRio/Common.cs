@@ -223,29 +223,29 @@ namespace RalvaRio
                 var list = new Dictionary<Guid, MsActionItem>();
                 foreach (ConfigItem it in Configuration.Instance.GetItemConfigurations(ItemPluginId, null, ItemActionKindId))
                 {
-                    var ma = new MsActionItem(it.FQID, it.Name);
-                    ma._source = it;
-                    it.Properties.TryGetValue(ActionPropBuiltin, out ma.Builtin);
-                    it.Properties.TryGetValue(ActionPropCheck, out ma.CheckCond);
-                    it.Properties.TryGetValue(ActionPropMenuDir, out ma.MenuDir);
-                    it.Properties.TryGetValue(ActionPropMenuName, out ma.MenuName);
-                    it.Properties.TryGetValue(ActionPropRule, out ma.IsRule);
-                    it.Properties.TryGetValue(ActionPropTs, out ma.Ts);
-                    it.Properties.TryGetValue(ActionPropDesc, out ma.Desc);
-                    it.Properties.TryGetValue(ActionPropMethod, out ma.Method);
-                    it.Properties.TryGetValue(ActionPropUrl, out ma.Url);
-                    it.Properties.TryGetValue(ActionPropExpected, out ma.Expected);
-                    it.Properties.TryGetValue(ActionPropCheck2, out ma.CheckCond2);
-                    it.Properties.TryGetValue(ActionPropMethod2, out ma.Method2);
-                    it.Properties.TryGetValue(ActionPropUrl2, out ma.Url2);
-                    it.Properties.TryGetValue(ActionPropExpected2, out ma.Expected2);
+                    var action = new MsActionItem(it.FQID, it.Name);
+                    action._source = it;
+                    it.Properties.TryGetValue(ActionPropBuiltin, out action.Builtin);
+                    it.Properties.TryGetValue(ActionPropCheck, out action.CheckCond);
+                    it.Properties.TryGetValue(ActionPropMenuDir, out action.MenuDir);
+                    it.Properties.TryGetValue(ActionPropMenuName, out action.MenuName);
+                    it.Properties.TryGetValue(ActionPropRule, out action.IsRule);
+                    it.Properties.TryGetValue(ActionPropTs, out action.Ts);
+                    it.Properties.TryGetValue(ActionPropDesc, out action.Desc);
+                    it.Properties.TryGetValue(ActionPropMethod, out action.Method);
+                    it.Properties.TryGetValue(ActionPropUrl, out action.Url);
+                    it.Properties.TryGetValue(ActionPropExpected, out action.Expected);
+                    it.Properties.TryGetValue(ActionPropCheck2, out action.CheckCond2);
+                    it.Properties.TryGetValue(ActionPropMethod2, out action.Method2);
+                    it.Properties.TryGetValue(ActionPropUrl2, out action.Url2);
+                    it.Properties.TryGetValue(ActionPropExpected2, out action.Expected2);
                     if (it.Properties.TryGetValue(ActionPropBody, out var bodyEnc))
-                        ma.Body = DecodeBody(bodyEnc);
+                        action.Body = DecodeBody(bodyEnc);
                     if (it.Properties.TryGetValue(ActionPropBody2, out var body2Enc))
-                        ma.Body2 = DecodeBody(body2Enc);
-                    it.Properties.TryGetValue(ActionPropDev, out ma.Devs);
+                        action.Body2 = DecodeBody(body2Enc);
+                    it.Properties.TryGetValue(ActionPropDev, out action.Devs);
 
-                    list[it.FQID.ObjectId] = ma;
+                    list[it.FQID.ObjectId] = action;
                 }
                 return list;
             }
@@ -632,18 +632,18 @@ namespace RalvaRio
                 return string.Empty;
             }
             byte[] derived = null;
-            byte[] aesKey = null;
+            byte[] masterKey = null;
             try
             {
-                aesKey = provider();
-                if (aesKey == null || aesKey.Length != HashLen)
+                masterKey = provider();
+                if (masterKey == null || masterKey.Length != HashLen)
                 {
                     EnvironmentManager.Instance.Log(nameof(Common), true, nameof(EncryptPassword),
                         "MasterKeyProvider returned invalid key material");
                     return string.Empty;
                 }
 
-                derived = DeriveKey(aesKey, cameraGuid.ToByteArray(), HkdfInfo, HashLen);
+                derived = DeriveKey(masterKey, cameraGuid.ToByteArray(), HkdfInfo, HashLen);
 
                 var iv = new byte[16];
                 using (var rng = RandomNumberGenerator.Create()) rng.GetBytes(iv);
@@ -678,7 +678,7 @@ namespace RalvaRio
             finally
             {
                 if (derived != null) Array.Clear(derived, 0, derived.Length);
-                if (aesKey != null) Array.Clear(aesKey, 0, aesKey.Length);
+                if (masterKey != null) Array.Clear(masterKey, 0, masterKey.Length);
             }
         }
 
@@ -705,20 +705,20 @@ namespace RalvaRio
             var provider = _masterKeyProvider;
             if (provider == null) return string.Empty;
             byte[] derived = null;
-            byte[] aesKey = null;
+            byte[] masterKey = null;
             try
             {
                 var payload = Convert.FromBase64String(base64Payload);
                 if (payload.Length < HashLen) return string.Empty;
-                aesKey = provider();
-                if (aesKey == null || aesKey.Length != HashLen) return string.Empty;
+                masterKey = provider();
+                if (masterKey == null || masterKey.Length != HashLen) return string.Empty;
 
                 var iv = new byte[16];
                 Buffer.BlockCopy(payload, 0, iv, 0, 16);
                 var ciphertext = new byte[payload.Length - 16];
                 Buffer.BlockCopy(payload, 16, ciphertext, 0, ciphertext.Length);
 
-                derived = DeriveKey(aesKey, cameraGuid.ToByteArray(), HkdfInfo, HashLen);
+                derived = DeriveKey(masterKey, cameraGuid.ToByteArray(), HkdfInfo, HashLen);
 
                 using (var aes = Aes.Create())
                 {
@@ -743,7 +743,7 @@ namespace RalvaRio
             finally
             {
                 if (derived != null) Array.Clear(derived, 0, derived.Length);
-                if (aesKey != null) Array.Clear(aesKey, 0, aesKey.Length);
+                if (masterKey != null) Array.Clear(masterKey, 0, masterKey.Length);
             }
         }
 
@@ -913,13 +913,13 @@ namespace RalvaRio
                 var list = new Dictionary<Guid, MsLprWatchItem>();
                 foreach (ConfigItem it in Configuration.Instance.GetItemConfigurations(ItemPluginId, null, ItemLprWatchKindId))
                 {
-                    var lpr = new MsLprWatchItem(it.FQID, it.Name);
-                    lpr._source = it;
-                    it.Properties.TryGetValue(ActionPropTs, out lpr.Ts);
-                    it.Properties.TryGetValue(ActionPropEnable, out lpr.Enable);
+                    var watch = new MsLprWatchItem(it.FQID, it.Name);
+                    watch._source = it;
+                    it.Properties.TryGetValue(ActionPropTs, out watch.Ts);
+                    it.Properties.TryGetValue(ActionPropEnable, out watch.Enable);
                     it.Properties.TryGetValue(LprPropPlateList, out var lprs);
-                    lpr.LprList = ParsePlateList(lprs);
-                    list[it.FQID.ObjectId] = lpr;
+                    watch.LprList = ParsePlateList(lprs);
+                    list[it.FQID.ObjectId] = watch;
                 }
                 return list;
             }
