@@ -179,7 +179,7 @@ namespace ObjectBackground.Background.Agent
         {
             try
             {
-                var srcEs = message.ExternalMessageSourceEndPoint?.ServerId;
+                var srcServerId = message.ExternalMessageSourceEndPoint?.ServerId;
 
                 if (!(message.Data is string json) || string.IsNullOrEmpty(json))
                 {
@@ -194,7 +194,7 @@ namespace ObjectBackground.Background.Agent
                 // with its request id and source type.
                 if (req.Service != ServerTransport.KeyExchangeService) {
                     EnvironmentManager.Instance.Log(nameof(EventServerAgent), false, "HandleServerRequest",
-                        $"Service={req.Service} Request-Id={req.RequestId} source:{srcEs?.ServerType}", null);
+                        $"Service={req.Service} Request-Id={req.RequestId} source:{srcServerId?.ServerType}", null);
                 }
 
                 // A null Service makes TryGetValue throw. The outer catch logs it and no response
