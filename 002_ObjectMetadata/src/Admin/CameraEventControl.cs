@@ -143,7 +143,7 @@ namespace ObjectMetadata.Admin
       {
         // Column 2 is the button column and has no text to show. Header cells, with index -1, are
         // skipped too.
-        if (e.RowIndex < 0 || e.ColumnIndex < 0 || e.ColumnIndex == 2)
+        if (e.RowIndex < 0 || e.ColumnIndex < 0 || e.ColumnIndex == colOperateIdx)
         {
           return;
         }
@@ -638,12 +638,12 @@ namespace ObjectMetadata.Admin
       var sortedRows = rows.OrderByDescending(row =>
           {
             // Configuration status: non-empty LinkText is considered as having configurations
-            var linkData = row.Cells[1].Value as LinkTextDisplayData;
+            var linkData = row.Cells[colCameraIdx].Value as LinkTextDisplayData;
             // A row is weighted 1 when it has devices, so it sorts ahead of the weight-0 rows;
             // ties fall back to event name order.
             return (linkData != null && !string.IsNullOrEmpty(linkData.LinkText)) ? 1 : 0;
           })
-          .ThenBy(row => row.Cells[0].Value?.ToString() ?? "")
+          .ThenBy(row => row.Cells[colEventIdx].Value?.ToString() ?? "")
           .ToList();
 
       // Clear and refill data, considering the Indexes of the rows

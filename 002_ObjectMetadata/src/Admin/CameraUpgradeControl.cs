@@ -500,7 +500,7 @@ namespace ObjectMetadata.Admin
 
         private void startUpgrade()
         {
-            dataCamera.InvalidateCell(0, -1);
+            dataCamera.InvalidateCell(colCheckIdx, -1);
             // A C# for loop has a single loop variable, shared by every iteration. Without the
             // copy below, every task would capture the final value and write to the wrong slot in
             // _processInfo.
@@ -510,7 +510,7 @@ namespace ObjectMetadata.Admin
                 int rawRowIdx = orgRowIdx;
                 var row = dataCamera.Rows[rawRowIdx];
                 var cam = (MsCam)row.Tag;
-                dataCamera.InvalidateCell(0, rawRowIdx);
+                dataCamera.InvalidateCell(colCheckIdx, rawRowIdx);
                 // Only checked rows get a task. A row without an upgrade URL fails inside
                 // upgradeCam, and exceptions are shown as "fail". Either way the slot is marked
                 // processDone.

@@ -28,8 +28,8 @@ namespace ObjectMetadata.Admin
         {
             InitializeComponent();
 
-            textName.MaxLength = 32;
-            textNote.MaxLength = 64;
+            textName.MaxLength = LPRWatchListControl.MaxPlateName;
+            textNote.MaxLength = LPRWatchListControl.MaxNoteName;
 
             textNote.Multiline = true;
             textNote.WordWrap = true;

@@ -105,8 +105,8 @@ namespace ObjectMetadata.Admin
                     StringBuilder sb = new StringBuilder();
                     sb.AppendLine("License Plate,Note");
                     // This instruction row is skipped silently by ParseLpr through its "Mandatory
-                    // 1~" prefix. 32 and 64 must match the limits in ParseLpr and LPRConfig.
-                    sb.AppendLine(string.Format("\"Mandatory 1~{0} characters; Delete this line when importing\",\"Optional 0~{1} characters\"", 32, 64));
+                    // 1~" prefix. The limits are the ones ParseLpr and LPRConfig apply.
+                    sb.AppendLine(string.Format("\"Mandatory 1~{0} characters; Delete this line when importing\",\"Optional 0~{1} characters\"", LPRWatchListControl.MaxPlateName, LPRWatchListControl.MaxNoteName));
                     sb.AppendLine("ABC123,Note1");
                     sb.AppendLine("DEF456,Note2");
                     // UTF8Encoding(true) writes a byte order mark.
@@ -151,9 +151,9 @@ namespace ObjectMetadata.Admin
                 //file size limit 10 MB
                 FileInfo f = new FileInfo(filePath);
                 // 10 * 1024 * 1024 = 10,485,760 bytes, reported as 10240 KB.
-                if (f.Length > 10 * 1024 * 1024)
+                if (f.Length > LPRWatchListControl.MaxFileSize * 1024)
                 {
-                    Prompt.Show(string.Format("File too large (limit {0} KB).", 10 * 1024), "Error", MsImage.Png24PromptFail, false);
+                    Prompt.Show(string.Format("File too large (limit {0} KB).", LPRWatchListControl.MaxFileSize), "Error", MsImage.Png24PromptFail, false);
                     return;
                 }
 
@@ -188,7 +188,7 @@ namespace ObjectMetadata.Admin
                         {
                             Prompt.Show(string.Format(
                                 "Each group supports a maximum of {0} license plates, you can currently add {1} license plate(s). Please modify the number of imported license plates!",
-                                2000,
+                                LPRWatchListControl.MaxPlateCount,
                                 MaxImportCount), "Error", MsImage.Png24PromptFail, false);
                             return;
                         }
@@ -235,16 +235,16 @@ namespace ObjectMetadata.Admin
         private bool IsHeadValid(string head)
         {
             string[] cols = ParseCsvLine(head);
-            if (cols.Length < 2)
+            if (cols.Length < LPRWatchListControl.MinColCnt)
             {
                 return false;
             }
 
-            string a = cols[0].Trim();
-            string b = cols[1].Trim();
+            string a = cols[LPRWatchListControl.ColPlateIdx].Trim();
+            string b = cols[LPRWatchListControl.ColNoteIdx].Trim();
 
-            if (!string.Equals(a, "License Plate", StringComparison.OrdinalIgnoreCase) ||
-                !string.Equals(b, "Note", StringComparison.OrdinalIgnoreCase))
+            if (!string.Equals(a, LPRWatchListControl.ColPlateName, StringComparison.OrdinalIgnoreCase) ||
+                !string.Equals(b, LPRWatchListControl.ColNoteName, StringComparison.OrdinalIgnoreCase))
             {
                 return false;
             }
@@ -267,8 +267,8 @@ namespace ObjectMetadata.Admin
                 return null;
             }
 
-            string plate = p[0].Trim();
-            string note = p.Length > 1 ? p[1].Trim() : "";
+            string plate = p[LPRWatchListControl.ColPlateIdx].Trim();
+            string note = p.Length > LPRWatchListControl.ColNoteIdx ? p[LPRWatchListControl.ColNoteIdx].Trim() : "";
 
             // This must run before the length check, since the instruction text is longer than 32.
             // The match is case-sensitive.
@@ -277,13 +277,13 @@ namespace ObjectMetadata.Admin
                 return null;
             }
 
-            if (string.IsNullOrWhiteSpace(plate) || plate.Length > 32)
+            if (string.IsNullOrWhiteSpace(plate) || plate.Length > LPRWatchListControl.MaxPlateName)
             {
                 errInfo = "License plate data error";
                 return null;
             }
 
-            if (note.Length > 64)
+            if (note.Length > LPRWatchListControl.MaxNoteName)
             {
                 errInfo = "Note data error";
                 return null;

@@ -94,7 +94,7 @@ namespace ObjectMetadata.Admin
             pictureInfo.BackgroundImage = MsImage.Png24Info;
             pictureInfo.BackgroundImageLayout = ImageLayout.Zoom;
 
-            textName.MaxLength = 64;
+            textName.MaxLength = LPRWatchListControl.MaxWatchListName;
 
             buttonAdd.DefImage = MsImage.Png24Add;
             buttonAdd.HoverImage = MsImage.Png24AddHover;
@@ -130,7 +130,7 @@ namespace ObjectMetadata.Admin
             {
                 // Column 0 (check) and the operation column are skipped, so the overflow tooltip
                 // appears only on plate and note text.
-                if (e.RowIndex >= 0 && e.ColumnIndex > 0 && e.ColumnIndex != colOperateIdx)
+                if (e.RowIndex >= 0 && e.ColumnIndex > colCheckIdx && e.ColumnIndex != colOperateIdx)
                 {
                     DataGridViewCell cell = dataLpr[e.ColumnIndex, e.RowIndex];
                     string value = cell.Value?.ToString();
@@ -573,7 +573,7 @@ namespace ObjectMetadata.Admin
             LPRImport dialog = new LPRImport();
             // The import is capped at the room left under 2000. For example, 1990 existing plates
             // leave room for 10.
-            dialog.MaxImportCount = 2000 - _lprList.Count;
+            dialog.MaxImportCount = LPRWatchListControl.MaxPlateCount - _lprList.Count;
             dialog.DicLpr = LPRWatchListControl.Instance.GetAllLpr(_fqidLprWatch.ObjectId, _lprList);
             DialogResult result = dialog.ShowDialog();
             // Any result other than Cancel shows the import summary. Rows are added only when the
@@ -765,7 +765,7 @@ namespace ObjectMetadata.Admin
         /// </summary>
         private bool checkLprCnt()
         {
-            if(_lprList.Count >= 2000)
+            if(_lprList.Count >= LPRWatchListControl.MaxPlateCount)
             {
                 Notify.Show(this, "Each watch list can add up to 2000 license plates!", "Warning", MsImage.Png24PromptWarn);
                 return false;

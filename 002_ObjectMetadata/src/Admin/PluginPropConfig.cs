@@ -683,7 +683,7 @@ namespace ObjectMetadata.Admin
                 }
             }
 
-            _camsLprSelected = Base.SelectDevice(FindForm(), _camsLprSelected, dic, "All Cameras");
+            _camsLprSelected = Base.SelectDevice(FindForm(), _camsLprSelected, dic, Base.AllCamerasName);
             textLprDevice.Text = Base.GetDeviceStr(_camsLprSelected);
             if (_camsLprSelected != null && _camsLprSelected.Count > 0)
             {
