@@ -175,33 +175,33 @@ namespace ObjectMetadata.Admin
             StartSync(postLpr);
         }
 
-        static List<Item> SelectList(Form formCur, List<Item> cams)
+        static List<Item> SelectList(Form formCur, List<Item> selected)
         {
             var dlgSelect = new SelectItem();
             var lists = LPRWatchListControl.Instance.GetWatchList();
-            dlgSelect.Init("Select Lists", lists, null, cams);
+            dlgSelect.Init("Select Lists", lists, null, selected);
             // Cancelling the dialog keeps the previous selection.
-            if (dlgSelect.ShowDialog(formCur) != DialogResult.OK) return cams;
+            if (dlgSelect.ShowDialog(formCur) != DialogResult.OK) return selected;
 
             // The selection is sorted by name, which sets the order of names in the text box.
             return dlgSelect.ItemPicker.ItemsSelected.OrderBy(i => i.Name).ToList();
         }
 
-        static string GetListStr(List<Item> cams)
+        static string GetListStr(List<Item> lists)
         {
-            if (cams == null || cams.Count == 0) return "";
+            if (lists == null || lists.Count == 0) return "";
             StringBuilder sb = new StringBuilder();
-            if (cams.Count == 1)
+            if (lists.Count == 1)
             {
                 sb.AppendFormat(" 1 item selected (");
             }
             else
             {
-                sb.AppendFormat(" {0} items selected (", cams.Count);
+                sb.AppendFormat(" {0} items selected (", lists.Count);
             }
 
             int cnt = 0;
-            foreach (var item in cams)
+            foreach (var item in lists)
             {
                 cnt++;
                 if (cnt > 1)
@@ -214,15 +214,15 @@ namespace ObjectMetadata.Admin
             return sb.ToString();
         }
 
-        void SetSync(bool val)
+        void SetSync(bool enable)
         {
-            var color = val ? SystemColors.Window : SystemColors.Control;
+            var color = enable ? SystemColors.Window : SystemColors.Control;
             textList.BackColor = color;
             textDevice.BackColor = color;
-            buttonList.Enabled = val;
-            comboPlateType.Enabled = val;
-            buttonDevice.Enabled = val;
-            buttonSync.Enable = val;
+            buttonList.Enabled = enable;
+            comboPlateType.Enabled = enable;
+            buttonDevice.Enabled = enable;
+            buttonSync.Enable = enable;
         }
 
         void StartSync(string postLpr)
@@ -246,7 +246,7 @@ namespace ObjectMetadata.Admin
                 row.Cells[colAddrIdx].Value = $"{uri.Host}:{uri.Port}";
                 row.Cells[colResultIdx].Value = "Waiting for synchronization...";
                 // Each camera runs on the thread pool; the grid is touched only through
-                // upgradeProcess and SafeInvoke.
+                // setResult and SafeInvoke.
                 Task.Run(async () => {
                     bool goOn = false;
                     lock (_processInfoLock)
@@ -282,12 +282,12 @@ namespace ObjectMetadata.Admin
                     // cameras and the final state update still go ahead.
                     try
                     {
-                        var ret = await upgradeCam(row, cam, postLpr);
+                        var ret = await syncCam(row, cam, postLpr);
                     }
                     catch (Exception e)
                     {
                         EnvironmentManager.Instance.Log(nameof(LPRWatchListSync), false, "StartSync", $"UpgradeCam failed for {cam.Name}: {e.Message}");
-                        upgradeProcess(row, "Synchronize failed");
+                        setResult(row, "Synchronize failed");
                     }
 
                     // The state change and the all-done check share the lock, so only the task
@@ -316,9 +316,9 @@ namespace ObjectMetadata.Admin
         /// <summary>
         /// Sets the row's result text at each step; returns true only when the final check passes.
         /// </summary>
-        async Task<bool> upgradeCam(DataGridViewRow row, MsCam cam, string postLpr)
+        async Task<bool> syncCam(DataGridViewRow row, MsCam cam, string postLpr)
         {
-            upgradeProcess(row, "Synchronize in progressing...");
+            setResult(row, "Synchronize in progressing...");
 
             string resp;
 
@@ -327,7 +327,7 @@ namespace ObjectMetadata.Admin
             resp = await DeviceAssistant.CallVB(cam, $"/vb.htm?lprdellist=0;;", "", true, MaxTimeout);
             if (!resp.StartsWith("OK "))
             {
-                upgradeProcess(row, "Communication failed");
+                setResult(row, "Communication failed");
                 return false;
             }
 
@@ -348,7 +348,7 @@ namespace ObjectMetadata.Admin
             var retCall = await RalvaRio.Common.ExecWebCall(request);
             if (!retCall.StartsWith("OK"))
             {
-                upgradeProcess(row, "Synchronize failed");
+                setResult(row, "Synchronize failed");
                 return false;
             }
 
@@ -356,49 +356,49 @@ namespace ObjectMetadata.Admin
             // may itself take up to MaxTimeout (30 s), so the real limit can run past five
             // minutes.
             var startTime = DateTime.Now;
-            string[] ss;
+            string[] fields;
             do
             {
                 await Task.Delay(1000);
                 if (startTime.AddMilliseconds(MaxSyncTime) < DateTime.Now)
                 {
-                    upgradeProcess(row, "Synchronize timeout");
+                    setResult(row, "Synchronize timeout");
                     return false;
                 }
 
                 resp = await DeviceAssistant.CallVB(cam, $"/vb.htm?uploadlprliststatus", "", true, MaxTimeout);
                 if (!resp.StartsWith("OK "))
                 {
-                    upgradeProcess(row, "Synchronize failed");
+                    setResult(row, "Synchronize failed");
                     return false;
                 }
 
                 // The reply is split on '=', ';', CR and LF; at least five fields are needed
                 // before fields 1 to 3 are read.
-                ss = resp.Split(new char[] { '=', ';', '\r', '\n' });
-                if (ss.Length <= 4)
+                fields = resp.Split(new char[] { '=', ';', '\r', '\n' });
+                if (fields.Length <= 4)
                 {
-                    upgradeProcess(row, "Synchronize failed");
+                    setResult(row, "Synchronize failed");
                     return false;
                 }
-            } while (ss[1] == "2");
+            } while (fields[1] == "2");
 
             // A field that does not parse leaves the count at 0, which the check below rejects.
-            int cnt; int.TryParse(ss[2], out cnt);
-            int cntFail; int.TryParse(ss[3], out cntFail);
-            if (cnt <= 0 || cntFail <= 0 || cnt < cntFail)
+            int cnt; int.TryParse(fields[2], out cnt);
+            int cntImport; int.TryParse(fields[3], out cntImport);
+            if (cnt <= 0 || cntImport <= 0 || cnt < cntImport)
             {
-                upgradeProcess(row, "Synchronize failed");
+                setResult(row, "Synchronize failed");
                 return false;
             }
-            int cntImport = cnt - cntFail;
-            if (cntImport > 0)
+            int cntFail = cnt - cntImport;
+            if (cntFail > 0)
             {
-                upgradeProcess(row, $"Import completed. {cntFail} succeed, {cntImport} failed");
+                setResult(row, $"Import completed. {cntImport} succeed, {cntFail} failed");
                 return false;
             }
 
-            upgradeProcess(row, "Synchronize succeed");
+            setResult(row, "Synchronize succeed");
             return true;
 
         }
@@ -406,7 +406,7 @@ namespace ObjectMetadata.Admin
         /// <summary>
         /// Marshals the result text onto the grid's UI thread, since callers run on pool threads.
         /// </summary>
-        void upgradeProcess(DataGridViewRow row, string result)
+        void setResult(DataGridViewRow row, string result)
         {
             Base.SafeInvoke(dataCamera, new Action(() =>
             {
