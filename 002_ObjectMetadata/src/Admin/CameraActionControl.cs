@@ -346,14 +346,14 @@ namespace ObjectMetadata.Admin
 				// Select the item before the deleted one, or the new first item when the first was
 				// deleted. For example, deleting index 3 selects index 2, and deleting index 0
 				// selects index 0.
-				int aid = ((index > 0) ? (index - 1) : 0);
-				if (aid < listView.Items.Count)
+				int newIdx = ((index > 0) ? (index - 1) : 0);
+				if (newIdx < listView.Items.Count)
 				{
-					listView.SelectItemIndex = aid;
-					MsActionItem preset = Base.GetActionItem(listView.Items[aid]);
-					if (preset != null)
+					listView.SelectItemIndex = newIdx;
+					MsActionItem action = Base.GetActionItem(listView.Items[newIdx]);
+					if (action != null)
 					{
-						_configAction.SetItem(preset);
+						_configAction.SetItem(action);
 					}
 				}
 			}
@@ -429,11 +429,11 @@ namespace ObjectMetadata.Admin
 			MsListView listView = _controlPreset.ListView;
 			if (listView.Items.Count > 0)
 			{
-				int aid = ((index > 0) ? (index - 1) : 0);
-				if (aid < listView.Items.Count)
+				int newIdx = ((index > 0) ? (index - 1) : 0);
+				if (newIdx < listView.Items.Count)
 				{
-					listView.SelectItemIndex = aid;
-					MsPresetItem preset = Base.GetPresetItem(listView.Items[aid]);
+					listView.SelectItemIndex = newIdx;
+					MsPresetItem preset = Base.GetPresetItem(listView.Items[newIdx]);
 					if (preset != null)
 					{
 						_configPreset.SetItem(preset);

@@ -200,12 +200,12 @@ namespace ObjectMetadata.Admin
 
       foreach (var pair in events)
       {
-        var camName = pair.Key;
+        var eventName = pair.Key;
         var cams = pair.Value;
         var iRow = dataEvent.Rows.Add();
         var row = dataEvent.Rows[iRow];
 
-        row.Cells[colEventIdx].Value = camName;
+        row.Cells[colEventIdx].Value = eventName;
         setRowValue(row, cams);
       }
 

@@ -52,10 +52,10 @@ namespace ObjectMetadata.Admin
             using (OpenFileDialog ofd = new OpenFileDialog())
             {
                 //setting default path for OFD
-                string xmlPath = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location);
-                if (!string.IsNullOrEmpty(xmlPath))
+                string dllDir = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location);
+                if (!string.IsNullOrEmpty(dllDir))
                 {
-                    ofd.InitialDirectory = xmlPath;
+                    ofd.InitialDirectory = dllDir;
                 }
 
                 ofd.Filter = "CSV file (*.csv)|*.csv";
@@ -77,10 +77,10 @@ namespace ObjectMetadata.Admin
             using (SaveFileDialog sfd = new SaveFileDialog())
             {
                 //setting default path for SFD
-                string xmlPath = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location);
-                if (!string.IsNullOrEmpty(xmlPath))
+                string dllDir = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location);
+                if (!string.IsNullOrEmpty(dllDir))
                 {
-                    sfd.InitialDirectory = xmlPath;
+                    sfd.InitialDirectory = dllDir;
                 }
 
                 // The filter has no pattern, so ".csv" is appended below when missing.
