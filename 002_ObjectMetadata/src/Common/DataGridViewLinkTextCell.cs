@@ -124,8 +124,8 @@ namespace ObjectMetadata.Common
                 {
                     SizeF ellipsisSize = graphics.MeasureString("...", LinkFont);
                     // The prefix budget is 52 px minus a 12 px ellipsis, which leaves 40 px.
-                    float fontSize = maxLinkTextWidth - ellipsisSize.Width;
-                    if (fontSize > 0)
+                    float maxPrefixWidth = maxLinkTextWidth - ellipsisSize.Width;
+                    if (maxPrefixWidth > 0)
                     {
                         // Drops one character at a time until the prefix fits. If not even the
                         // first character fits, the link text stays as it was.
@@ -134,7 +134,7 @@ namespace ObjectMetadata.Common
                             string testText = linkText.Substring(0, i);
                             SizeF testSize = graphics.MeasureString(testText, LinkFont);
 
-                            if (testSize.Width <= fontSize)
+                            if (testSize.Width <= maxPrefixWidth)
                             {
                                 linkText = testText + "...";
                                 linkTextSize = graphics.MeasureString(linkText, LinkFont);

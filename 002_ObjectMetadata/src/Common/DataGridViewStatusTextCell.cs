@@ -18,7 +18,7 @@ namespace ObjectMetadata.Common
         /// cellBounds in those coordinates. Empty means there is no clickable icon, and the mouse
         /// handlers then ignore the cell.
         /// </summary>
-        private Rectangle statusTextBounds = Rectangle.Empty;
+        private Rectangle statusIconBounds = Rectangle.Empty;
         /// <summary>
         /// Read during paint to choose the hover image. Only the mouse handlers change it, and they
         /// repaint the cell on every change.
@@ -31,7 +31,7 @@ namespace ObjectMetadata.Common
         }
 
         /// <summary>
-        /// Paints background, border and then content. statusTextBounds is reset to empty whenever
+        /// Paints background, border and then content. statusIconBounds is reset to empty whenever
         /// content is not drawn, so an old icon area never stays clickable.
         /// </summary>
         protected override void Paint(
@@ -72,17 +72,17 @@ namespace ObjectMetadata.Common
                     // cut at the cell's edge rather than drawn over the next cells.
                     var state = graphics.Save();
                     graphics.IntersectClip(cellBounds);
-                    statusTextBounds = DrawStatusText(graphics, cellBounds, data, cellStyle);
+                    statusIconBounds = DrawStatusText(graphics, cellBounds, data, cellStyle);
                     graphics.Restore(state);
                 }
                 else
                 {
-                    statusTextBounds = Rectangle.Empty;
+                    statusIconBounds = Rectangle.Empty;
                 }
             }
             else
             {
-                statusTextBounds = Rectangle.Empty;
+                statusIconBounds = Rectangle.Empty;
             }
         }
 
@@ -135,8 +135,8 @@ namespace ObjectMetadata.Common
                         SizeF ellipsisSize = graphics.MeasureString("...", font);
                         // Width left for the prefix once "..." is reserved. 92 px available and a
                         // 12 px ellipsis leave 80 px.
-                        float fontSize = totalAvailableWidth - ellipsisSize.Width;
-                        if (fontSize > 0)
+                        float maxPrefixWidth = totalAvailableWidth - ellipsisSize.Width;
+                        if (maxPrefixWidth > 0)
                         {
                             // Drops one character at a time from the end until the prefix fits,
                             // measuring again at every step. If not even the first character fits,
@@ -146,7 +146,7 @@ namespace ObjectMetadata.Common
                                 string testText = displayMainText.Substring(0, i);
                                 SizeF testSize = graphics.MeasureString(testText, font);
 
-                                if (testSize.Width <= fontSize)
+                                if (testSize.Width <= maxPrefixWidth)
                                 {
                                     displayMainText = testText + "...";
                                     displayMainTextSize = graphics.MeasureString(displayMainText, font);
@@ -211,15 +211,15 @@ namespace ObjectMetadata.Common
                 {
                     // 截断文本，确保不超出对象边界
                     SizeF ellipsisSize = graphics.MeasureString("...", font);
-                    float fontSize = maxMainTextWidth - ellipsisSize.Width;
-                    if (fontSize > 0)
+                    float maxPrefixWidth = maxMainTextWidth - ellipsisSize.Width;
+                    if (maxPrefixWidth > 0)
                     {
                         for (int i = truncatedMainText.Length - 1; i > 0; i--)
                         {
                             string testText = truncatedMainText.Substring(0, i);
                             SizeF testSize = graphics.MeasureString(testText, font);
 
-                            if (testSize.Width <= fontSize)
+                            if (testSize.Width <= maxPrefixWidth)
                             {
                                 truncatedMainText = testText + "...";
                                 mainTextSize = graphics.MeasureString(truncatedMainText, font);
@@ -339,10 +339,10 @@ namespace ObjectMetadata.Common
 
             Rectangle cellBounds = DataGridView.GetCellDisplayRectangle(e.ColumnIndex, e.RowIndex, false);
             // e.Location is relative to the cell. Adding the cell's display origin puts it in the
-            // same coordinates as statusTextBounds.
+            // same coordinates as statusIconBounds.
             Point relativeMouse = new Point(e.Location.X + cellBounds.Left, e.Location.Y + cellBounds.Top);
 
-            if (!statusTextBounds.IsEmpty && statusTextBounds.Contains(relativeMouse))
+            if (!statusIconBounds.IsEmpty && statusIconBounds.Contains(relativeMouse))
             {
                 DataGridView.Cursor = Cursors.Hand;
                 
@@ -434,7 +434,7 @@ namespace ObjectMetadata.Common
             Point relativeMouse = new Point(e.Location.X + cellBounds.Left, e.Location.Y + cellBounds.Top);
 
             // 检查是否点击了状态图标
-            if (!statusTextBounds.IsEmpty && statusTextBounds.Contains(relativeMouse))
+            if (!statusIconBounds.IsEmpty && statusIconBounds.Contains(relativeMouse))
             {
                 var statusTextColumn = OwningColumn as DataGridViewStatusTextColumn;
                 if (statusTextColumn != null)

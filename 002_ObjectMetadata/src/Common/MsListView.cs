@@ -300,28 +300,28 @@ namespace ObjectMetadata.Common
 
            
 
-            int leftSize = e.Bounds.Left + MarginLen;
+            int iconX = e.Bounds.Left + MarginLen;
             // Button x is the row's right edge minus 36, matching the hit area used by mouse move
             // and click.
-            int rightSize = e.Bounds.Right-MarginLen- IcoSize;
-            int topSize = e.Bounds.Top + MarginLen;
+            int operateX = e.Bounds.Right-MarginLen- IcoSize;
+            int iconY = e.Bounds.Top + MarginLen;
 
             if (iconToDraw != null)
             {
                 
-                e.Graphics.DrawImage(iconToDraw, leftSize,topSize, IcoSize, IcoSize);
+                e.Graphics.DrawImage(iconToDraw, iconX,iconY, IcoSize, IcoSize);
             }
 
             // 绘制操作按钮
             if (operateImage != null)
             {
                
-                e.Graphics.DrawImage(operateImage, rightSize, topSize, IcoSize, IcoSize);
+                e.Graphics.DrawImage(operateImage, operateX, iconY, IcoSize, IcoSize);
             }
 
             
             // Text starts right after the icon, with no extra gap.
-            int textX = leftSize + (iconToDraw != null ? IcoSize : 0);
+            int textX = iconX + (iconToDraw != null ? IcoSize : 0);
            
             int textY = e.Bounds.Top + (e.Bounds.Height - (int)e.Graphics.MeasureString(e.Item.Text, this.Font).Height) / 2;
 
@@ -329,7 +329,7 @@ namespace ObjectMetadata.Common
             Color textColor = isSelected ? MsColor.MsBlue : Color.Black;
 
             // 绘制文字（带省略逻辑）
-            int maxTextWidth = rightSize - textX- MarginLen;
+            int maxTextWidth = operateX - textX- MarginLen;
             string displayText = e.Item.Text;
 
             SizeF textSize = e.Graphics.MeasureString(displayText, this.Font);
