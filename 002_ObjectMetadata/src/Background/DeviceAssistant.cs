@@ -19,7 +19,7 @@ namespace ObjectMetadata.Background
         public static DeviceAssistant Instance;
         private bool _isAdmin = false;
         private List<Item> _allSvrs = null;
-        private Dictionary<Guid, MsCam> _tmpMsCams = new Dictionary<Guid, MsCam>();
+        private Dictionary<Guid, MsCam> _cachedMsCams = new Dictionary<Guid, MsCam>();
         private Task _task = null;
         private Dictionary<Guid, MsCamItem> _allMsCamItems = null;
         private Dictionary<Guid, MsCam> _allMsCams = null;
@@ -227,18 +227,18 @@ namespace ObjectMetadata.Background
 
                     }
 
-                    foreach (var handware in hardware.HardwareDriverSettingsFolder.HardwareDriverSettings)
+                    foreach (var driverSettings in hardware.HardwareDriverSettingsFolder.HardwareDriverSettings)
                     {
-                        foreach (var childItem in handware.HardwareDriverSettingsChildItems)
+                        foreach (var childItem in driverSettings.HardwareDriverSettingsChildItems)
                         {
                             mac = childItem.GetProperty("MacAddress");
 
                             if (childItem.GetProperty("HttpSEnabled") == "Yes")
                             {
-                                Uri uri2 = new Uri(address);
+                                Uri uri = new Uri(address);
 
                                 string httpsPort = childItem.GetProperty("HttpSPort");
-                                address = "https://" + uri2.Host + ":" + httpsPort + "/";
+                                address = "https://" + uri.Host + ":" + httpsPort + "/";
                             }
                         }
                     }
@@ -249,7 +249,7 @@ namespace ObjectMetadata.Background
                         // Cached MsCam objects are reused across reloads, so references held
                         // elsewhere still point at the same objects; only their fields are
                         // refreshed.
-                        if (!_tmpMsCams.TryGetValue(guidCam, out MsCam msCam))
+                        if (!_cachedMsCams.TryGetValue(guidCam, out MsCam msCam))
                         {
                             msCam = new MsCam(
                                 new FQID(EnvironmentManager.Instance.MasterSite.ServerId, fqidSvr.ObjectId, guidCam, FolderType.No, Kind.Camera),
@@ -261,7 +261,7 @@ namespace ObjectMetadata.Background
                             msCam.UpgradeUrl = string.Empty;
                             msCam.HasChildren = HasChildren.No;
                             msCam.HasRelated = HasRelated.No;
-                            _tmpMsCams[guidCam] = msCam;
+                            _cachedMsCams[guidCam] = msCam;
                         }
                         else
                             msCam.Name = camera.Name;
@@ -599,7 +599,7 @@ namespace ObjectMetadata.Background
 
         public static async Task<UpdateInfo> GetCamNewFirmware(MsCam cam, int ts)
         {
-            UpdateInfo firmware = new UpdateInfo()
+            UpdateInfo update = new UpdateInfo()
             {
                 state = -1,
                 firmware = "Unknown",
@@ -607,38 +607,38 @@ namespace ObjectMetadata.Background
             };
 
             if (cam == null)
-                return firmware;
+                return update;
 
-            string str = await CallVB(cam, "/vb.htm?checkupdate=https://update.vendor.example/version",
+            string reply = await CallVB(cam, "/vb.htm?checkupdate=https://update.vendor.example/version",
                 "checkupdate=", true, ts);
-            if (str == "")
-                return firmware;
+            if (reply == "")
+                return update;
 
             try
             {
-                JsonReader jReader = new JsonReader(str);
+                JsonReader jReader = new JsonReader(reply);
                 ElementList jRoot = jReader.Parse();
-                firmware.state = jRoot.GetIntElementValue("updateState");
-                firmware.firmware = jRoot.GetStringElementValue("softversion");
-                firmware.url = jRoot.GetStringElementValue("url");
+                update.state = jRoot.GetIntElementValue("updateState");
+                update.firmware = jRoot.GetStringElementValue("softversion");
+                update.url = jRoot.GetStringElementValue("url");
             }
             catch (Exception ex)
             {
                 EnvironmentManager.Instance.Log("DeviceAssistant", false, "GetCamNewFirmware",
-                    "JSON parse error: " + ex.Message + ", JSON content: " + str);
+                    "JSON parse error: " + ex.Message + ", JSON content: " + reply);
             }
 
-            return firmware;
+            return update;
         }
 
         public static async Task<string> CallVB(MsCam cam, string uri, string prefix, bool logErr = true, int ts = 0)
         {
-            string r = "";
+            string reply = "";
             if (cam == null)
-                return r;
+                return reply;
 
             if (string.IsNullOrEmpty(cam.Address))
-                return r;
+                return reply;
 
             WebCall call = new WebCall
             {
@@ -650,11 +650,11 @@ namespace ObjectMetadata.Background
                 LogErr = logErr
             };
 
-            r = await RalvaRio.Common.ExecWebCall(call);
-            if (r == null)
+            reply = await RalvaRio.Common.ExecWebCall(call);
+            if (reply == null)
             {
-                r = "";
-                return r;
+                reply = "";
+                return reply;
             }
 
             // Keeps only the text after the first place the prefix appears. For example, with the
@@ -662,14 +662,14 @@ namespace ObjectMetadata.Background
             // is not found, the whole reply is kept.
             if (!string.IsNullOrEmpty(prefix))
             {
-                int idx = r.IndexOf(prefix);
+                int idx = reply.IndexOf(prefix);
                 if (idx >= 0)
                 {
-                    r = r.Substring(idx + prefix.Length);
+                    reply = reply.Substring(idx + prefix.Length);
                 }
             }
 
-            return r;
+            return reply;
         }
 
         private async Task startCheckCamAction()
@@ -833,9 +833,9 @@ namespace ObjectMetadata.Background
                     if (string.IsNullOrEmpty(checkVal))
                         return true;
 
-                    if (subE is StringElement strElem2)
+                    if (subE is StringElement strElem)
                     {
-                        if (strElem2.Value == checkVal)
+                        if (strElem.Value == checkVal)
                             return true;
                     }
                     else if (subE is IntElement intElem)
