@@ -82,19 +82,19 @@ namespace ObjectMetadata.Admin
 
         public static List<MsActionItem> GetRule()
         {
-            List<MsActionItem> lists = new List<MsActionItem>();
-            var lstObj = MsActionItem.LoadAll();
-            foreach (var kvp in lstObj)
+            List<MsActionItem> rules = new List<MsActionItem>();
+            var allActions = MsActionItem.LoadAll();
+            foreach (var kvp in allActions)
             {
-                MsActionItem obj = kvp.Value;
+                MsActionItem action = kvp.Value;
                 // IsRule is a string flag; only the exact text "True" counts, so "true" or "TRUE"
                 // does not.
-                if (obj.IsRule == "True")
+                if (action.IsRule == "True")
                 {
-                    lists.Add(obj);
+                    rules.Add(action);
                 }
             }
-            return lists;
+            return rules;
         }
 
         /// <summary>

@@ -153,8 +153,8 @@ namespace ObjectMetadata.Admin
             setBodyReadOnly(isBuiltin);
             textBody.BorderColor = Color.Black;
 
-            List<MsCam> cs = Base.ParseDeviceId(item.Devs);
-            textDevice.Text = Base.GetDeviceStr(cs);
+            List<MsCam> cams = Base.ParseDeviceId(item.Devs);
+            textDevice.Text = Base.GetDeviceStr(cams);
             textDevice.BorderColor = Color.Black;
 
             warnName.Visible = false;
@@ -172,7 +172,7 @@ namespace ObjectMetadata.Admin
             // running the test again.
             _isTestSuc = true;
             _isChange = false;
-            _camsSelected = cs;
+            _camsSelected = cams;
             _itemAction = item;
             _fqidAction = item.FQID;
 

@@ -278,9 +278,9 @@ namespace ObjectMetadata.Admin
                 return;
             }
 
-            for (int tmpRowIdx = 0; tmpRowIdx < dataCamera.RowCount; tmpRowIdx++)
+            for (int rowIdx = 0; rowIdx < dataCamera.RowCount; rowIdx++)
             {
-                refreshRow(tmpRowIdx);
+                refreshRow(rowIdx);
             }
         }
 

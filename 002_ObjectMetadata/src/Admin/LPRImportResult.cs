@@ -11,29 +11,29 @@ namespace ObjectMetadata.Admin
         /// <summary>
         /// Holds the failed rows; it stays null when there are none.
         /// </summary>
-        private StringBuilder _sb;
+        private StringBuilder _failedRows;
         public LPRImportResult()
         {
             InitializeComponent();
         }
 
         /// <summary>
-        /// Shows the dialog modally and disposes it on return. A null or empty sb hides the
+        /// Shows the dialog modally and disposes it on return. A null or empty failedRows hides the
         /// download controls.
         /// </summary>
-        public static void Show(int importedCount, StringBuilder sb)
+        public static void Show(int importedCount, StringBuilder failedRows)
         {
             using (var win = new LPRImportResult())
             {
                 win.labelResult.Text = $"Import {importedCount} license plate(s) successfully!";
-                if(sb == null || sb.Length == 0)
+                if(failedRows == null || failedRows.Length == 0)
                 {
                     win.labelFail.Visible = false;
                     win.buttonDownload.Visible = false;
                 }
                 else
                 {
-                    win._sb = sb;
+                    win._failedRows = failedRows;
                 }
                 win.ShowDialog();
             }
@@ -41,7 +41,7 @@ namespace ObjectMetadata.Admin
 
         private void buttonDownload_Click(object sender, EventArgs e)
         {
-            if (_sb == null || _sb.Length == 0)
+            if (_failedRows == null || _failedRows.Length == 0)
             {
                 Prompt.Show("No failed data to download.", "Warning", MsImage.Png24PromptWarn, false);
                 return;
@@ -78,7 +78,7 @@ namespace ObjectMetadata.Admin
                 {
                     // The BOM from UTF8Encoding(true) lets readers detect UTF-8 for non-ASCII
                     // plate text.
-                    System.IO.File.WriteAllText(filePath, _sb.ToString(), new UTF8Encoding(true));
+                    System.IO.File.WriteAllText(filePath, _failedRows.ToString(), new UTF8Encoding(true));
                     Notify.Show(LPRWatchListControl.Instance, "Download succeed! Path:" + filePath, "Success", MsImage.Png24PromptSuc);
                 }
                 catch (System.Exception ex)

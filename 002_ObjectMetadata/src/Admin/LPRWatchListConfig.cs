@@ -407,9 +407,9 @@ namespace ObjectMetadata.Admin
                     DataGridViewRow r = dataLpr.Rows[e.RowIndex];
                     // A cell holding anything other than a CheckBoxState is treated as unchecked
                     // and becomes checked.
-                    if (r.Cells[colCheckIdx].Value is CheckBoxState _state)
+                    if (r.Cells[colCheckIdx].Value is CheckBoxState current)
                     {
-                        if (_state == CheckBoxState.CheckedNormal)
+                        if (current == CheckBoxState.CheckedNormal)
                         {
                             state = CheckBoxState.UncheckedNormal;
                         }
@@ -867,27 +867,27 @@ namespace ObjectMetadata.Admin
             _totalCnt = totCnt;
             labelSelected.Text = $"Selected: {selectCnt}/{totCnt}";
 
-            CheckBoxState state1 = CheckBoxState.UncheckedNormal;
+            CheckBoxState headerState = CheckBoxState.UncheckedNormal;
             if (_totalCnt == 0)
             {
-                state1 = CheckBoxState.UncheckedDisabled;
+                headerState = CheckBoxState.UncheckedDisabled;
             }
             else
             {
                 if (_selectCnt == 0)
                 {
-                    state1 = CheckBoxState.UncheckedNormal;
+                    headerState = CheckBoxState.UncheckedNormal;
                 }
                 else if (_selectCnt < _totalCnt)
                 {
-                    state1 = CheckBoxState.MixedNormal;//半选状态
+                    headerState = CheckBoxState.MixedNormal;//半选状态
                 }
                 else
                 {
-                    state1 = CheckBoxState.CheckedNormal;//全选状态
+                    headerState = CheckBoxState.CheckedNormal;//全选状态
                 }
             }
-            colCheck.HeaderCheckBoxState = state1;
+            colCheck.HeaderCheckBoxState = headerState;
         }
 
         protected override void Dispose(bool disposing)

@@ -164,12 +164,12 @@ namespace ObjectMetadata.Admin
             }
             foreach (ListViewItem viewItem in _controlWatchList.ListView.Items)
             {
-                RalvaRio.Common.MsLprWatchItem tmp = Base.GetLprWatchItem(viewItem);
-                if (tmp == null)
+                RalvaRio.Common.MsLprWatchItem listed = Base.GetLprWatchItem(viewItem);
+                if (listed == null)
                 {
                     continue;
                 }
-                if (tmp.FQID.ObjectId == item.FQID.ObjectId)
+                if (listed.FQID.ObjectId == item.FQID.ObjectId)
                 {
                     viewItem.Text = item.Name;
                     Base.UpdateItem(viewItem, item);
@@ -195,11 +195,11 @@ namespace ObjectMetadata.Admin
                 }
                 FQID fqid = item.FQID.Clone();
                 fqid.Kind = Kind.TriggerEvent;
-                Item tmp = new Item(fqid, item.Name)
+                Item listItem = new Item(fqid, item.Name)
                 {
                     HasChildren = VideoOS.Platform.HasChildren.Yes
                 };
-                itemList.Add(tmp);
+                itemList.Add(listItem);
             }
             
             // The folder's ServerId gets a new Guid on every call, so the root's identity differs

@@ -348,9 +348,9 @@ namespace ObjectMetadata.Admin
                 ElementList addrs = null;
                 foreach (IElement el in root.Elements)
                 {
-                    if (el is ElementList el2 && el2.Key == "addresses")
+                    if (el is ElementList list && list.Key == "addresses")
                     {
-                        addrs = el2;
+                        addrs = list;
                         break;
                     }
                 }

@@ -97,15 +97,15 @@ namespace ObjectMetadata.Admin
                 }
                 // Other nodes are rebuilt as new Items holding only FQID and Name, so the source
                 // tree is left unchanged.
-                Item item2 = new Item(item.FQID, item.Name);
+                Item copy = new Item(item.FQID, item.Name);
                 List<Item> children = item.GetChildren();
                 if (children.Count > 0)
                 {
                     List<Item> list = new List<Item>();
                     CopyChildItems(list, children);
-                    item2.SetChildren(list);
+                    copy.SetChildren(list);
                 }
-                itemsNew.Add(item2);
+                itemsNew.Add(copy);
             }
         }
 
@@ -117,9 +117,9 @@ namespace ObjectMetadata.Admin
             List<Item> children = item.GetChildren();
             if (children.Count > 0)
             {
-                foreach (Item item2 in children)
+                foreach (Item child in children)
                 {
-                    GetChildItems(items, item2);
+                    GetChildItems(items, child);
                 }
             }
             if (DicItem.ContainsKey(item.FQID.ObjectId))
@@ -161,20 +161,20 @@ namespace ObjectMetadata.Admin
             {
                 return 0;
             }
-            int num = 0;
+            int count = 0;
             List<Item> children = item.GetChildren();
             if (children.Count > 0)
             {
-                foreach (Item item2 in children)
+                foreach (Item child in children)
                 {
-                    num += GetValidCnt(item2);
+                    count += GetValidCnt(child);
                 }
             }
             if (DicItem.ContainsKey(item.FQID.ObjectId))
             {
-                num++;
+                count++;
             }
-            return num;
+            return count;
         }
 
         protected override void Dispose(bool disposing)
