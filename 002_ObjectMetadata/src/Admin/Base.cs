@@ -242,8 +242,7 @@ namespace ObjectMetadata.Admin
             }
 
             selectItem.Init("Select Cameras", itemFull, DeviceAssistant.Instance.AllSvrs, itemDefault);
-            DialogResult ret = selectItem.ShowDialog(formCur);
-            if (ret != DialogResult.OK)
+            if (selectItem.ShowDialog(formCur) != DialogResult.OK)
             {
                 return cams;
             }

@@ -8,7 +8,6 @@ using ObjectMetadata.Background;
 using ObjectMetadata.Common;
 using VideoOS.Platform;
 using VideoOS.Platform.ConfigurationItems;
-using String = System.String;
 
 namespace ObjectMetadata.Admin
 {

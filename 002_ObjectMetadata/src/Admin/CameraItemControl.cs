@@ -343,8 +343,7 @@ namespace ObjectMetadata.Admin
             }
 
             str = str.ToLower();
-            string search = this.searchText;
-            return str.Contains(search);
+            return str.Contains(this.searchText);
         }
         
         private static bool IsWebView2RuntimeAvailable()

@@ -423,7 +423,7 @@ namespace ObjectMetadata.Admin
             }
 
             _selectCnt = selectedCnt;
-            labelSelected.Text = string.Format($"Device Selected: {selectedCnt}/{dataCamera.RowCount}");
+            labelSelected.Text = $"Device Selected: {selectedCnt}/{dataCamera.RowCount}";
 
             // set check column header
             var stateChecked = CheckBoxState.UncheckedNormal;

@@ -282,7 +282,7 @@ namespace ObjectMetadata.Admin
                     // cameras and the final state update still go ahead.
                     try
                     {
-                        var ret = await syncCam(row, cam, postLpr);
+                        await syncCam(row, cam, postLpr);
                     }
                     catch (Exception e)
                     {
