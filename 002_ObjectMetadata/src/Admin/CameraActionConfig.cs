@@ -19,7 +19,7 @@ namespace ObjectMetadata.Admin
         private List<MsCam> _camsSelected = null;
         private MsActionItem _itemAction;
         private FQID _fqidAction = null;
-        private string _buildin = "UserDefine";
+        private string _builtin = "UserDefine";
         private string _checkCond = "";
         private string _menuDir = "";
         private string _menuName = "";
@@ -115,7 +115,7 @@ namespace ObjectMetadata.Admin
             _fqidAction.ObjectId = Guid.NewGuid();
             _fqidAction.Kind = ItemActionKindId;
 
-            _buildin = "UserDefine";
+            _builtin = "UserDefine";
             _checkCond = "";
             _menuDir = "";
             _menuName = "";
@@ -176,7 +176,7 @@ namespace ObjectMetadata.Admin
             _itemAction = item;
             _fqidAction = item.FQID;
 
-            _buildin = item.Builtin;
+            _builtin = item.Builtin;
             _checkCond = item.CheckCond;
             _menuDir = item.MenuDir;
             _menuName = item.MenuName;
@@ -303,7 +303,7 @@ namespace ObjectMetadata.Admin
 
             // Fields with no control on the form are carried over from the loaded item, or from
             // the Clear defaults, so saving keeps them as they were.
-            item.Builtin = _buildin;
+            item.Builtin = _builtin;
             item.CheckCond = _checkCond;
             item.MenuDir = _menuDir;
             item.MenuName = _menuName;

@@ -41,7 +41,7 @@ namespace ObjectMetadata.Admin
 
 		private bool _showActionInfo = true;
 
-		private MsItemListControl _controlActon = new MsItemListControl();
+		private MsItemListControl _controlAction = new MsItemListControl();
 
 		private MsItemListControl _controlPreset = new MsItemListControl();
 
@@ -54,15 +54,15 @@ namespace ObjectMetadata.Admin
 			InitializeComponent();
 			Instance = this;
 			panelTitleUnder.BackColor = MsColor.MsBlue;
-			_controlActon.SetTitle("Action List");
-			_controlActon.ListView.IcoImage = MsImage.Png24Action;
-			_controlActon.ListView.IcoSelectedImage = MsImage.Png24ActionHover;
+			_controlAction.SetTitle("Action List");
+			_controlAction.ListView.IcoImage = MsImage.Png24Action;
+			_controlAction.ListView.IcoSelectedImage = MsImage.Png24ActionHover;
 			_controlPreset.SetTitle("Action Preset List");
 			_controlPreset.ListView.IcoImage = MsImage.Png24Preset;
 			_controlPreset.ListView.IcoSelectedImage = MsImage.Png24PresetHover;
-			_controlActon.Dock = DockStyle.Fill;
+			_controlAction.Dock = DockStyle.Fill;
 			_controlPreset.Dock = DockStyle.Fill;
-			panelLeft.Controls.Add(_controlActon);
+			panelLeft.Controls.Add(_controlAction);
 			// Both lists fill the same panel. Only visibility decides which one is shown.
 			panelLeft.Controls.Add(_controlPreset);
 			// Opens on the action tab. The handler ignores its arguments, so null is fine here.
@@ -76,10 +76,10 @@ namespace ObjectMetadata.Admin
 			// Both editors fill panelMain. The preset editor shows whenever the action editor is
 			// hidden.
 			panelMain.Controls.Add(_configPreset);
-			_controlActon.ButtonAdd.MouseClick += ActionListView_AddButtonClick;
-			_controlActon.ListView.ItemSelecting += ActionListView_ItemSelecting;
-			_controlActon.ListView.ItemSelected += ActionListView_ItemSelected;
-			_controlActon.ListView.OperateButtonClick += ActionListView_OperateButtonClick;
+			_controlAction.ButtonAdd.MouseClick += ActionListView_AddButtonClick;
+			_controlAction.ListView.ItemSelecting += ActionListView_ItemSelecting;
+			_controlAction.ListView.ItemSelected += ActionListView_ItemSelected;
+			_controlAction.ListView.OperateButtonClick += ActionListView_OperateButtonClick;
 			_controlPreset.ButtonAdd.MouseClick += PresetListView_AddButtonClick;
 			_controlPreset.ListView.ItemSelecting += PresetListView_ItemSelecting;
 			_controlPreset.ListView.ItemSelected += PresetListView_ItemSelected;
@@ -95,17 +95,17 @@ namespace ObjectMetadata.Admin
 				items.Add(Base.NewActionItem(i));
 			}
 
-			_controlActon.AddItems(items);
+			_controlAction.AddItems(items);
 			if (action.Count > 0)
 			{
 				_configAction.SetItem(action[0]);
-				_controlActon.ListView.SelectItemIndex = 0;
+				_controlAction.ListView.SelectItemIndex = 0;
 			}
 			else
 			{
 				_configAction.Clear();
 				// An empty list leaves nothing selected and a blank editor.
-				_controlActon.ListView.SelectItemIndex = -1;
+				_controlAction.ListView.SelectItemIndex = -1;
 			}
 
 			_configPreset.RefreshAction();
@@ -149,7 +149,7 @@ namespace ObjectMetadata.Admin
 
 		public bool ContainAction(Guid id, string nameAction)
 		{
-			foreach (ListViewItem i in _controlActon.ListView.Items)
+			foreach (ListViewItem i in _controlAction.ListView.Items)
 			{
 				MsActionItem item = Base.GetActionItem(i);
 				// A name conflicts only with a different item, so an item keeping its own name
@@ -171,11 +171,11 @@ namespace ObjectMetadata.Admin
 		{
 			if (isNew)
 			{
-				_controlActon.AddItem(Base.NewActionItem(item));
+				_controlAction.AddItem(Base.NewActionItem(item));
 			}
 			else
 			{
-				foreach (ListViewItem i in _controlActon.ListView.Items)
+				foreach (ListViewItem i in _controlAction.ListView.Items)
 				{
 					MsActionItem a = Base.GetActionItem(i);
 					if (a != null && a.FQID.ObjectId == item.FQID.ObjectId)
@@ -254,7 +254,7 @@ namespace ObjectMetadata.Admin
 			labelPresets.Font = MsFont.RegularFont;
 			setTitleUnder(labelAction);
 			_controlPreset.Visible = false;
-			_controlActon.Visible = true;
+			_controlAction.Visible = true;
 			_configAction.Visible = true;
 		}
 
@@ -266,7 +266,7 @@ namespace ObjectMetadata.Admin
 			labelAction.Font = MsFont.RegularFont;
 			labelPresets.Font = MsFont.BlackFont;
 			setTitleUnder(labelPresets);
-			_controlActon.Visible = false;
+			_controlAction.Visible = false;
 			_configAction.Visible = false;
 			_controlPreset.Visible = true;
 		}
@@ -335,12 +335,12 @@ namespace ObjectMetadata.Admin
 
 			// Read the index before removing the item, because Remove resets it.
 			int index = e.Item.Index;
-			_controlActon.ListView.Items.Remove(e.Item);
+			_controlAction.ListView.Items.Remove(e.Item);
 			item.Delete();
 			Notify.Show(this, "Action data deleted successfully!", "Success", MsImage.Png24PromptSuc);
 			// Refresh after deleting so presets can no longer pick the deleted action.
 			_configPreset.RefreshAction();
-			MsListView listView = _controlActon.ListView;
+			MsListView listView = _controlAction.ListView;
 			if (listView.Items.Count > 0)
 			{
 				// Select the item before the deleted one, or the new first item when the first was
@@ -371,7 +371,7 @@ namespace ObjectMetadata.Admin
 				_configAction.Clear();
 				// After any pending edits are handled, the action editor is cleared for a new
 				// entry with no list selection.
-				_controlActon.ListView.SelectItemIndex = -1;
+				_controlAction.ListView.SelectItemIndex = -1;
 			}
 		}
 

@@ -36,7 +36,7 @@ namespace Plugins.Tests.Part002
             action.Devs = string.Join(",", ((System.Collections.IDictionary)AdminHost.Assistant("AllMsCams")).Keys.Cast<Guid>());
             action.Save();
             var page = host.Page<CameraActionControl>("Action Management");
-            Select(page, "_controlActon", "Wiper");
+            Select(page, "_controlAction", "Wiper");
             AdminHost.Click(AdminHost.Field<CameraActionConfig>(page, "_configAction"), "buttonPreset");
             return page;
         }
@@ -48,7 +48,7 @@ namespace Plugins.Tests.Part002
             {
                 var page = host.Page<CameraActionControl>("Action Management");
                 var config = AdminHost.Field<CameraActionConfig>(page, "_configAction");
-                AdminHost.Click(AdminHost.Field<MsItemListControl>(page, "_controlActon"), "buttonAdd");
+                AdminHost.Click(AdminHost.Field<MsItemListControl>(page, "_controlAction"), "buttonAdd");
                 AdminHost.Field<TextBox>(config, "textName").Text = "Wiper";
                 AdminHost.Field<TextBox>(config, "textUrl").Text = "/cgi-bin/wiper.cgi?run=1";
                 AdminHost.Field<RichTextBox>(config, "textBody").Text = "{\"wiper\":1}";
@@ -66,7 +66,7 @@ namespace Plugins.Tests.Part002
                 host.Saw("Save Action data successfully!");
                 Assert.Contains(host.Server.ActionManager.GetActionDefinitions(), d => d.Name.EndsWith(" Wiper"));
                 page = host.Page<CameraActionControl>("Action Management");
-                Select(page, "_controlActon", "Wiper");
+                Select(page, "_controlAction", "Wiper");
                 Assert.Equal("/cgi-bin/wiper.cgi?run=1", AdminHost.Field<TextBox>(AdminHost.Field<CameraActionConfig>(page, "_configAction"), "textUrl").Text);
             }
         }
@@ -87,9 +87,9 @@ namespace Plugins.Tests.Part002
                 Assert.Equal(("Wiper on cameras", action.FQID.ObjectId.ToString(), action.Devs), (saved.Name, saved.Action, saved.Devs));
 
                 int shown = host.Shown.Count;
-                AdminHost.Call(page, "ActionListView_OperateButtonClick", null, new ListViewItemMouseClickEventArgs(Row(page, "_controlActon", "Wiper"), null));
+                AdminHost.Call(page, "ActionListView_OperateButtonClick", null, new ListViewItemMouseClickEventArgs(Row(page, "_controlAction", "Wiper"), null));
                 Assert.StartsWith("This action has been referenced by Action Preset and cannot be deleted!", host.Shown.Last());
-                AdminHost.Call(page, "ActionListView_OperateButtonClick", null, new ListViewItemMouseClickEventArgs(Row(page, "_controlActon", "Day Mode"), null));
+                AdminHost.Call(page, "ActionListView_OperateButtonClick", null, new ListViewItemMouseClickEventArgs(Row(page, "_controlAction", "Day Mode"), null));
                 Assert.Equal(shown + 1, host.Shown.Count);
                 Assert.Equal(new[] { "Day Mode", "Night Mode", "Reboot", "Wiper" }, MsActionItem.LoadAll().Values.Select(a => a.Name).OrderBy(n => n));
             }
@@ -122,7 +122,7 @@ namespace Plugins.Tests.Part002
             {
                 var page = host.Page<CameraActionControl>("Action Management");
                 var config = AdminHost.Field<CameraActionConfig>(page, "_configAction");
-                AdminHost.Click(AdminHost.Field<MsItemListControl>(page, "_controlActon"), "buttonAdd");
+                AdminHost.Click(AdminHost.Field<MsItemListControl>(page, "_controlAction"), "buttonAdd");
                 AdminHost.Field<TextBox>(config, "textUrl").Text = "/cgi-bin/wiper.cgi?run=1";
                 AdminHost.Field<RichTextBox>(config, "textBody").Text = "{\"wiper\":1}";
                 AdminHost.Click(config, "buttonSave");
