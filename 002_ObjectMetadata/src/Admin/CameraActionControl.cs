@@ -85,20 +85,20 @@ namespace ObjectMetadata.Admin
 			_controlPreset.ListView.ItemSelected += PresetListView_ItemSelected;
 			_controlPreset.ListView.OperateButtonClick += PresetListView_OperateButtonClick;
 
-			List<MsActionItem> action = Base.GetRule();
+			List<MsActionItem> actions = Base.GetRule();
 			// Actions are sorted before display so that index 0 is the item loaded into the
 			// editor.
-			Base.SortRuleItem(action);
+			Base.SortRuleItem(actions);
 			List<ListViewItem> items = new List<ListViewItem>();
-			foreach (MsActionItem i in action)
+			foreach (MsActionItem i in actions)
 			{
 				items.Add(Base.NewActionItem(i));
 			}
 
 			_controlAction.AddItems(items);
-			if (action.Count > 0)
+			if (actions.Count > 0)
 			{
-				_configAction.SetItem(action[0]);
+				_configAction.SetItem(actions[0]);
 				_controlAction.ListView.SelectItemIndex = 0;
 			}
 			else
@@ -110,17 +110,17 @@ namespace ObjectMetadata.Admin
 
 			_configPreset.RefreshAction();
 			// Presets are listed in Ts order, and the first one is loaded into the editor.
-			List<MsPresetItem> preset = MsPresetItem.LoadAll().Values.OrderBy((MsPresetItem i) => i.Ts).ToList();
+			List<MsPresetItem> presets = MsPresetItem.LoadAll().Values.OrderBy((MsPresetItem i) => i.Ts).ToList();
 			items = new List<ListViewItem>();
-			foreach (MsPresetItem i in preset)
+			foreach (MsPresetItem i in presets)
 			{
 				items.Add(Base.NewPresetItem(i));
 			}
 
 			_controlPreset.AddItems(items);
-			if (preset.Count > 0)
+			if (presets.Count > 0)
 			{
-				_configPreset.SetItem(preset[0]);
+				_configPreset.SetItem(presets[0]);
 				_controlPreset.ListView.SelectItemIndex = 0;
 				// Return here so the empty-list reset below runs only when there are no presets.
 				return;
