@@ -240,11 +240,11 @@ namespace ObjectMetadata.Admin
                 return false;
             }
 
-            string a = cols[LPRWatchListControl.ColPlateIdx].Trim();
-            string b = cols[LPRWatchListControl.ColNoteIdx].Trim();
+            string plateHead = cols[LPRWatchListControl.ColPlateIdx].Trim();
+            string noteHead = cols[LPRWatchListControl.ColNoteIdx].Trim();
 
-            if (!string.Equals(a, LPRWatchListControl.ColPlateName, StringComparison.OrdinalIgnoreCase) ||
-                !string.Equals(b, LPRWatchListControl.ColNoteName, StringComparison.OrdinalIgnoreCase))
+            if (!string.Equals(plateHead, LPRWatchListControl.ColPlateName, StringComparison.OrdinalIgnoreCase) ||
+                !string.Equals(noteHead, LPRWatchListControl.ColNoteName, StringComparison.OrdinalIgnoreCase))
             {
                 return false;
             }
@@ -260,15 +260,15 @@ namespace ObjectMetadata.Admin
         {
             errInfo = null;
 
-            string[] p = ParseCsvLine(line);
-            if (p.Length == 0)
+            string[] cols = ParseCsvLine(line);
+            if (cols.Length == 0)
             {
                 errInfo = "License plate data error";
                 return null;
             }
 
-            string plate = p[LPRWatchListControl.ColPlateIdx].Trim();
-            string note = p.Length > LPRWatchListControl.ColNoteIdx ? p[LPRWatchListControl.ColNoteIdx].Trim() : "";
+            string plate = cols[LPRWatchListControl.ColPlateIdx].Trim();
+            string note = cols.Length > LPRWatchListControl.ColNoteIdx ? cols[LPRWatchListControl.ColNoteIdx].Trim() : "";
 
             // This must run before the length check, since the instruction text is longer than 32.
             // The match is case-sensitive.

@@ -207,7 +207,7 @@ namespace ObjectMetadata.Background
             Dictionary<Guid, MsCamItem> oldCamItems;
             lock (_allMsCamsLock)
                 oldCamItems = _allMsCamItems;
-            List<Item> findSites = new List<Item>();
+            List<Item> findSvrs = new List<Item>();
 
             foreach (RecordingServer svr in new RecordingServerFolder().RecordingServers)
             {
@@ -311,7 +311,7 @@ namespace ObjectMetadata.Background
 
                 Item item = new Item(fqidSvr, svr.Name);
                 item.SetChildren(findCams.ConvertAll<Item>(c => { return c; }));
-                findSites.Add(item);
+                findSvrs.Add(item);
             }
 
             // The items are reloaded only once, after every server has been scanned, and only if
@@ -322,7 +322,7 @@ namespace ObjectMetadata.Background
                     _allMsCamItems = MsCamItem.LoadAll();
             }
 
-            return findSites;
+            return findSvrs;
         }
 
         public static Hardware GetHardware(MsCam cam)
