@@ -348,9 +348,9 @@ namespace ObjectMetadata.Admin
                 ElementList addrs = null;
                 foreach (IElement el in root.Elements)
                 {
-                    if (el is ElementList el2 && el2.Key == "addresses")
+                    if (el is ElementList list && list.Key == "addresses")
                     {
-                        addrs = el2;
+                        addrs = list;
                         break;
                     }
                 }
@@ -683,7 +683,7 @@ namespace ObjectMetadata.Admin
                 }
             }
 
-            _camsLprSelected = Base.SelectDevice(FindForm(), _camsLprSelected, dic, "All Cameras");
+            _camsLprSelected = Base.SelectDevice(FindForm(), _camsLprSelected, dic, Base.AllCamerasName);
             textLprDevice.Text = Base.GetDeviceStr(_camsLprSelected);
             if (_camsLprSelected != null && _camsLprSelected.Count > 0)
             {
