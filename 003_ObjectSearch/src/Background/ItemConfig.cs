@@ -13,7 +13,7 @@ namespace ObjectSearch.Background
 
         private Dictionary<Guid, MsCamMIPItem> _dicCams = new Dictionary<Guid, MsCamMIPItem>();
         private Dictionary<Guid, MsActionMIPItem> _dicActions = new Dictionary<Guid, MsActionMIPItem>();
-        private ConcurrentDictionary<Guid, MsCamAction> _dicCaption = new ConcurrentDictionary<Guid, MsCamAction>();
+        private ConcurrentDictionary<Guid, MsCamAction> _dicCamActions = new ConcurrentDictionary<Guid, MsCamAction>();
 
         public Dictionary<Guid, MsCamMIPItem> DicCams
         {
@@ -58,7 +58,7 @@ namespace ObjectSearch.Background
 
             // Returns null, not an empty map, when no check result exists yet for this camera.
             MsCamAction result;
-            if (!_dicCaption.TryGetValue(camId, out result))
+            if (!_dicCamActions.TryGetValue(camId, out result))
             {
                 return null;
             }
@@ -78,12 +78,12 @@ namespace ObjectSearch.Background
             {
                 Guid camId = pair.Key;
                 MsCamAction camAction;
-                if (!_dicCaption.TryGetValue(camId, out camAction))
+                if (!_dicCamActions.TryGetValue(camId, out camAction))
                 {
                     camAction = new MsCamAction();
                     // TryAdd may fail if another thread added the camera first; this pass then
                     // checks its own instance, which is not the stored one.
-                    _dicCaption.TryAdd(camId, camAction);
+                    _dicCamActions.TryAdd(camId, camAction);
                 }
                 else
                 {

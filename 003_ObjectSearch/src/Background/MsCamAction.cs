@@ -40,18 +40,18 @@ namespace ObjectSearch.Background
             // true and later validity checks keep returning true.
             Task.Run(async () =>
             {
-                await CheckActionAysnc(cam, dicActions, 10000);
+                await CheckActionAsync(cam, dicActions, 10000);
                 IsChecking = false;
             });
         }
 
-        public async Task CheckActionAysnc(MsCamMIPItem cam, Dictionary<System.Guid, MsActionMIPItem> srcDicActions, int ts)
+        public async Task CheckActionAsync(MsCamMIPItem cam, Dictionary<System.Guid, MsActionMIPItem> srcDicActions, int timeout)
         {
             var call = new RalvaRio.Common.WebCall();
             call.Address = cam.Address;
             call.Username = cam.Username;
             call.Password = cam.Password;
-            call.Timeout = ts;
+            call.Timeout = timeout;
             // With a missing address or missing credentials nothing is queried and DicActions
             // keeps its earlier contents.
             if (string.IsNullOrEmpty(call.Address))
@@ -87,9 +87,9 @@ namespace ObjectSearch.Background
                     continue;
                 }
                 // Identical Check strings are evaluated once per call and reuse the cached result.
-                if (dicCheck.TryGetValue(check, out var outAction))
+                if (dicCheck.TryGetValue(check, out var cachedIsValid))
                 {
-                    dicActions[actionId] = outAction ? action : null;
+                    dicActions[actionId] = cachedIsValid ? action : null;
                     continue;
                 }
                 // Check format is "key[=value][:url]", e.g. "ptz=true:/x.cgi" gives key "ptz",
@@ -122,9 +122,9 @@ namespace ObjectSearch.Background
                     // stored as null.
                     continue;
                 }
-                bool outIsValid = checkValue(elements, checkKey, checkVal);
-                dicCheck[check] = outIsValid;
-                dicActions[actionId] = outIsValid ? action : null;
+                bool isValid = checkValue(elements, checkKey, checkVal);
+                dicCheck[check] = isValid;
+                dicActions[actionId] = isValid ? action : null;
             }
 
             // The dictionary is swapped in whole at the end, so readers never see a half-filled
