@@ -23,8 +23,7 @@ namespace ObjectSearch.Background
             Dictionary<Guid, MsCamMIPItem> dic = new Dictionary<Guid, MsCamMIPItem>();
             foreach (MIPItem item in folder.MIPItems)
             {
-                var ssId = Guid.TryParse(item.GetProperty("MsCameraId"), out var camGuid);
-                if (ssId)
+                if (Guid.TryParse(item.GetProperty("MsCameraId"), out var camGuid))
                 {
                     MsCamMIPItem camItem = new MsCamMIPItem
                     {

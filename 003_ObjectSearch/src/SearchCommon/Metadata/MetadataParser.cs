@@ -22,8 +22,7 @@ namespace ObjectSearch.SearchCommon.Metadata
         public MetadataParser()
         {
             _xmlDocument = new XmlDocument();
-            XmlNameTable nameTable = _xmlDocument.NameTable;
-            _namespaceManager = new XmlNamespaceManager(nameTable);
+            _namespaceManager = new XmlNamespaceManager(_xmlDocument.NameTable);
             _namespaceManager.AddNamespace("tt", "http://www.onvif.org/ver10/schema");
             _namespaceManager.AddNamespace("wsnt", "http://docs.oasis-open.org/wsn/b-2");
             _namespaceManager.AddNamespace("tns1", "http://www.onvif.org/ver10/topics");
@@ -324,8 +323,7 @@ namespace ObjectSearch.SearchCommon.Metadata
                 }
             }
             
-            var plateBox = boxHelper.GetBoundingBox(plateInfo, namespaceManager);
-            metadata.vehicle.plateBox = plateBox;
+            metadata.vehicle.plateBox = boxHelper.GetBoundingBox(plateInfo, namespaceManager);
             
             var plateImageUrl = GetImageReferenceUrl(plateInfo, namespaceManager);
             metadata.vehicle.plateImageUrl = plateImageUrl.imageUrl;
@@ -382,8 +380,7 @@ namespace ObjectSearch.SearchCommon.Metadata
                     }
                 }
             }
-            var vehicleBox = boxHelper.GetBoundingBox(vehicleInfo, namespaceManager);
-            metadata.vehicle.vehicleBox = vehicleBox;
+            metadata.vehicle.vehicleBox = boxHelper.GetBoundingBox(vehicleInfo, namespaceManager);
             
             {
                 var data = appearance.SelectSingleNode("./tt:Data", namespaceManager);

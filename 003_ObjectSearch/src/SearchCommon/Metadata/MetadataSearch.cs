@@ -149,8 +149,7 @@ namespace ObjectSearch.SearchCommon.Metadata
                                             MessageType = SmartClientMessageDataType.Warning,
                                             IsClosable = true
                                         };
-                                        global::VideoOS.Platform.Messaging.Message message = new global::VideoOS.Platform.Messaging.Message("SmartClient.SmartClientMessageCommand", data);
-                                        EnvironmentManager.Instance.SendMessage(message);
+                                        EnvironmentManager.Instance.SendMessage(new global::VideoOS.Platform.Messaging.Message("SmartClient.SmartClientMessageCommand", data));
                                         // This break only leaves the foreach. The while loop then
                                         // exits because _closed is now true.
                                         break;
@@ -167,12 +166,10 @@ namespace ObjectSearch.SearchCommon.Metadata
 
         private SearchResultData CreateSearchResultData(SearchMetadata searchMetadata)
         {
-            DateTime betime = searchMetadata.beginTime;
-            DateTime endtime = searchMetadata.endTime;
             // Equal begin and end times mean only one frame was seen. In that case a 10 s window
             // centred on the trigger time is used, for example trigger 12:00:10 gives 12:00:05 to
             // 12:00:15.
-            bool isError = betime == endtime;
+            bool isError = searchMetadata.beginTime == searchMetadata.endTime;
             DateTime newBeginTime = isError ? searchMetadata.triggerTime.AddSeconds(-5) : searchMetadata.beginTime;
             DateTime newEndtime = isError ? searchMetadata.triggerTime.AddSeconds(5) : searchMetadata.endTime;
             // The trigger time is clamped so that it never comes before the reported begin time.
@@ -422,7 +419,7 @@ namespace ObjectSearch.SearchCommon.Metadata
                 Hardware camHardware = new Hardware(EnvironmentManager.Instance.CurrentSite.ServerId, curCamera.ParentItemPath);
                 if (!camHardware.Model.Contains(RalvaRio.Common.ManufacturerName))
                 {
-                    return false; ;
+                    return false;
                 }
             }
             catch (Exception)
