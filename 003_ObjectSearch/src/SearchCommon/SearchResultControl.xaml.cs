@@ -233,7 +233,7 @@ namespace ObjectSearch.SearchCommon
       
       if (searchResultData is HumanSearchResultData humanInfo)
       {
-        TrackingLineColor = new SolidColorBrush(Color.FromRgb((byte)245, (byte)227, (byte)9));
+        TrackingLineColor = new SolidColorBrush(Color.FromRgb(245, 227, 9));
         this.trackingBox = humanInfo.Box;
         this.trackingLines = humanInfo.PathPoints;
         _eventTime = humanInfo.TriggerTime.ToLocalTime().ToString();
@@ -245,7 +245,7 @@ namespace ObjectSearch.SearchCommon
         VehicleSearchResultData vehicleInfo = searchResultData as VehicleSearchResultData;
         if (vehicleInfo != null)
         {
-          TrackingLineColor = new SolidColorBrush(Color.FromRgb((byte)50, (byte)139, (byte)236));
+          TrackingLineColor = new SolidColorBrush(Color.FromRgb(50, 139, 236));
           this.trackingBox = vehicleInfo.Box;
           this.trackingLines = vehicleInfo.PathPoints;
           _eventTime = vehicleInfo.TriggerTime.ToLocalTime().ToString();

@@ -44,9 +44,9 @@ namespace ObjectSearch.Human.SearchAgent
             };
             var icon = MsBitmap.LoadBitmapImage("human-search-blue.png");
             var iconSource1 = new VideoOSIconBitmapSource { BitmapSource = icon };
-            // The category label depends on VersionInfo.r_oem: when it casts to 0 the label is
+            // The category label depends on VersionInfo.r_oem: when it is 0 the label is
             // prefixed with "MS ".
-            SearchFilterCategory = new OtherSearchFilterCategory((int)VersionInfo.r_oem == 0 ? "MS " + "Human Search" : "Human Search", iconSource1, filters);
+            SearchFilterCategory = new OtherSearchFilterCategory(VersionInfo.r_oem == 0 ? "MS " + "Human Search" : "Human Search", iconSource1, filters);
         }
 
         public override void Close()
