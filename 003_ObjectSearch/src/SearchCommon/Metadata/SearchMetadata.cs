@@ -48,7 +48,7 @@ namespace ObjectSearch.SearchCommon.Metadata
             // likelihood; indexes come from ObjAttr, so the count must cover every ObjAttr value
             // used with setValue. Must run before the first merge or setValue fails on a null
             // list.
-            attrLikelihood = Enumerable.Repeat<double>(likelihood, 11).ToList();
+            attrLikelihood = Enumerable.Repeat<double>(likelihood, (int)ObjAttr.AttrMax).ToList();
         }
 
         /// <summary>
