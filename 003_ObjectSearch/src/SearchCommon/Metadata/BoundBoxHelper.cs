@@ -7,8 +7,8 @@ namespace ObjectSearch.SearchCommon.Metadata
 {
   class BoundBoxHelper
   {
-    private double scaleXdb;
-    private double scaleYdb;
+    private double scaleX;
+    private double scaleY;
     private bool   scaleAvailable;
 
     public void ExtractBoundingBoxScale(XmlNode node, XmlNamespaceManager namespaceManager)
@@ -32,12 +32,12 @@ namespace ObjectSearch.SearchCommon.Metadata
       // the result. A missing or unparsable attribute keeps the last stored factor.
       if (sXScale != null && double.TryParse(sXScale, NumberStyles.Float, CultureInfo.InvariantCulture, out double xScale))
       {
-        scaleXdb = Math.Abs(xScale) / 2;
+        scaleX = Math.Abs(xScale) / 2;
       }
 
       if (sYScale != null && double.TryParse(sYScale, NumberStyles.Float, CultureInfo.InvariantCulture, out double yScale))
       {
-        scaleYdb = Math.Abs(yScale) / 2;
+        scaleY = Math.Abs(yScale) / 2;
       }
 
       // This is set even when neither attribute parses.
@@ -75,11 +75,11 @@ namespace ObjectSearch.SearchCommon.Metadata
         if (scaleAvailable && x2 >= x1 && y2 >= y1)
         {
           trackingBox = new Rect();
-          trackingBox.X = x1 * scaleXdb;
-          trackingBox.Y = y1 * scaleYdb;
+          trackingBox.X = x1 * scaleX;
+          trackingBox.Y = y1 * scaleY;
           // With left 0.2, right 0.6 and a halved scale of 1, the width is 0.4.
-          trackingBox.Width = (x2 - x1) * scaleXdb;
-          trackingBox.Height = (y2 - y1) * scaleYdb;
+          trackingBox.Width = (x2 - x1) * scaleX;
+          trackingBox.Height = (y2 - y1) * scaleY;
         }
       }
 

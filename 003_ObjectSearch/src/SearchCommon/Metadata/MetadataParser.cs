@@ -154,9 +154,9 @@ namespace ObjectSearch.SearchCommon.Metadata
                     ParseHumanBody(humanBody, namespaceManager, ref metadata);
                 }
                 
-                var humanImageUrl = GetImageReferenceUrl(appearance, namespaceManager);
-                metadata.imageUrl = humanImageUrl.imageUrl;
-                metadata.image = humanImageUrl.image;
+                var objectImageUrl = GetImageReferenceUrl(appearance, namespaceManager);
+                metadata.imageUrl = objectImageUrl.imageUrl;
+                metadata.image = objectImageUrl.image;
                 
                 var shape = appearance.SelectSingleNode("./tt:Shape", namespaceManager);
                 if (shape != null)
@@ -229,21 +229,21 @@ namespace ObjectSearch.SearchCommon.Metadata
         private double GetLikelihood(XmlNode child, XmlNamespaceManager namespaceManager, ref ObjectData metadata)
         {
             double likelihood = 0;
-            var cla = child.SelectSingleNode("./tt:Class", namespaceManager);
-            if (cla == null)
+            var classNode = child.SelectSingleNode("./tt:Class", namespaceManager);
+            if (classNode == null)
             {
                 return likelihood;
             }
             
             // Only the first ClassCandidate is read; without one, the Type is read directly under
             // Class.
-            var cand = cla.SelectSingleNode("./tt:ClassCandidate", namespaceManager);
-            if (cand == null)
+            var candidate = classNode.SelectSingleNode("./tt:ClassCandidate", namespaceManager);
+            if (candidate == null)
             {
-                cand = cla;
+                candidate = classNode;
             }
             
-            var type = cand.SelectSingleNode("./tt:Type", namespaceManager);
+            var type = candidate.SelectSingleNode("./tt:Type", namespaceManager);
             if (type == null)
             {
                 return likelihood;
@@ -366,16 +366,16 @@ namespace ObjectSearch.SearchCommon.Metadata
                     var colorCandidate = color.SelectSingleNode("./tt:ColorCluster/tt:Color", namespaceManager);
                     if (colorCandidate != null)
                     {
-                        var colorIter = colorCandidate.SelectSingleNode("./@ColorName")?.Value;
-                        if (IsValid(colorIter))
+                        var colorName = colorCandidate.SelectSingleNode("./@ColorName")?.Value;
+                        if (IsValid(colorName))
                         {
-                            metadata.vehicle.vehicleColor = colorIter;
+                            metadata.vehicle.vehicleColor = colorName;
                         }
 
-                        var likeliHood = colorCandidate.SelectSingleNode("./@Likelihood")?.Value;
-                        if (likeliHood != null)
+                        var colorLikelihood = colorCandidate.SelectSingleNode("./@Likelihood")?.Value;
+                        if (colorLikelihood != null)
                         {
-                            double.TryParse(likeliHood, NumberStyles.Float, CultureInfo.InvariantCulture, out metadata.vehicle.vehicleColorLikelihood);
+                            double.TryParse(colorLikelihood, NumberStyles.Float, CultureInfo.InvariantCulture, out metadata.vehicle.vehicleColorLikelihood);
                         }
                     }
                 }

@@ -169,9 +169,9 @@ namespace ObjectSearch.SearchCommon.Metadata
             // Equal begin and end times mean only one frame was seen. In that case a 10 s window
             // centred on the trigger time is used, for example trigger 12:00:10 gives 12:00:05 to
             // 12:00:15.
-            bool isError = searchMetadata.beginTime == searchMetadata.endTime;
-            DateTime newBeginTime = isError ? searchMetadata.triggerTime.AddSeconds(-5) : searchMetadata.beginTime;
-            DateTime newEndtime = isError ? searchMetadata.triggerTime.AddSeconds(5) : searchMetadata.endTime;
+            bool isSingleFrame = searchMetadata.beginTime == searchMetadata.endTime;
+            DateTime newBeginTime = isSingleFrame ? searchMetadata.triggerTime.AddSeconds(-5) : searchMetadata.beginTime;
+            DateTime newEndtime = isSingleFrame ? searchMetadata.triggerTime.AddSeconds(5) : searchMetadata.endTime;
             // The trigger time is clamped so that it never comes before the reported begin time.
             DateTime newTriggerTime = searchMetadata.triggerTime < newBeginTime ? newBeginTime : searchMetadata.triggerTime ;
 
@@ -348,17 +348,17 @@ namespace ObjectSearch.SearchCommon.Metadata
                         // while endTime stays at the first frame seen.
                         searchMetadata.beginTime = dateTime;
 
-                        bool ifLikehood = data.likelihood > searchMetadata.objData.likelihood;
+                        bool isMoreLikely = data.likelihood > searchMetadata.objData.likelihood;
                         // A frame with a plate number plus a plate image or URL takes over the
                         // trigger time and box, whatever its likelihood.
-                        bool ifPlatePic = data.vehicle.plateNumber != null && (!String.IsNullOrEmpty(data.vehicle.plateImageUrl) || !String.IsNullOrEmpty(data.vehicle.plateImage));
-                        if (ifLikehood || ifPlatePic)
+                        bool hasPlateImage = data.vehicle.plateNumber != null && (!String.IsNullOrEmpty(data.vehicle.plateImageUrl) || !String.IsNullOrEmpty(data.vehicle.plateImage));
+                        if (isMoreLikely || hasPlateImage)
                         {
                             searchMetadata.objData.likelihood = data.likelihood;
                             searchMetadata.triggerTime = dateTime.AddMilliseconds(-(long)data.analyticsTime);
                         }
 
-                        if (Rect.Empty != boundingBox && (Rect.Empty == searchMetadata.box || ifLikehood || ifPlatePic))
+                        if (Rect.Empty != boundingBox && (Rect.Empty == searchMetadata.box || isMoreLikely || hasPlateImage))
                         {
                             searchMetadata.box = boundingBox;
                         }
@@ -434,20 +434,20 @@ namespace ObjectSearch.SearchCommon.Metadata
         /// selectRegion is a row-major grid of '0' and '1' characters. For example, on a 10x8 grid
         /// the point (0.55, 0.5) maps to cell 4*10+5=45. A null region accepts every point.
         /// </summary>
-        public bool RegionCheck(RegionSelection reginonValue, string selectRegion, double x, double y)
+        public bool RegionCheck(RegionSelection regionValue, string selectRegion, double x, double y)
         {
-            if (reginonValue == null)
+            if (regionValue == null)
             {
                 return true;
             }
 
-            int rx = (int)(x * reginonValue.Size.Width);
-            int ry = (int)(y * reginonValue.Size.Height);
+            int rx = (int)(x * regionValue.Size.Width);
+            int ry = (int)(y * regionValue.Size.Height);
             // Clamping keeps x=1.0 or y=1.0 inside the last column or row.
-            rx = Math.Max(0, Math.Min(reginonValue.Size.Width - 1, rx));
-            ry = Math.Max(0, Math.Min(reginonValue.Size.Height - 1, ry));
-            int iReginon = ry * reginonValue.Size.Width + rx;
-            return iReginon < selectRegion.Length && selectRegion[iReginon] == '1';
+            rx = Math.Max(0, Math.Min(regionValue.Size.Width - 1, rx));
+            ry = Math.Max(0, Math.Min(regionValue.Size.Height - 1, ry));
+            int cellIndex = ry * regionValue.Size.Width + rx;
+            return cellIndex < selectRegion.Length && selectRegion[cellIndex] == '1';
         }
     }
 }

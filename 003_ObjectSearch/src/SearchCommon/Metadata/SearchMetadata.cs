@@ -59,19 +59,19 @@ namespace ObjectSearch.SearchCommon.Metadata
         /// </summary>
         private void setValue(ref string origin, string value, ObjAttr attrIdx, ObjectData next, FnSet fnSet, FnMerge fnMerge)
         {
-            double c = attrLikelihood[(int)attrIdx];
+            double storedLikelihood = attrLikelihood[(int)attrIdx];
 
             if (origin == null || origin == string.Empty || origin == InvalidValue)
             {
                 if (fnSet(ref origin, value) == true)
                     attrLikelihood[(int)attrIdx] = next.likelihood;
             }
-            else if (c < next.likelihood)
+            else if (storedLikelihood < next.likelihood)
             {
                 if (fnSet(ref origin, value) == true)
                     attrLikelihood[(int)attrIdx] = next.likelihood;
             }
-            else if (Math.Abs(c - next.likelihood) < MIN_LIKE)
+            else if (Math.Abs(storedLikelihood - next.likelihood) < MIN_LIKE)
             {
                 if (fnMerge != null)
                     fnMerge(ref origin, value);
@@ -456,10 +456,10 @@ namespace ObjectSearch.SearchCommon.Metadata
             string[] items = val.Split(',');
             foreach (var _item in items)
             {
-                Guid _val;
-                if (!string.IsNullOrEmpty(_item) && ObjectSearch.SearchUserControl.GuidPool.GuidMap.TryGetValue(_item, out _val))
+                Guid id;
+                if (!string.IsNullOrEmpty(_item) && ObjectSearch.SearchUserControl.GuidPool.GuidMap.TryGetValue(_item, out id))
                 {
-                    if (selectedIds.Contains(_val))
+                    if (selectedIds.Contains(id))
                         return true;
                 }
             }
