@@ -43,10 +43,10 @@ namespace ObjectSearch.Human.SearchAgent
                 HumanSearchDefinition.AgeFilter,
             };
             var icon = MsBitmap.LoadBitmapImage("human-search-blue.png");
-            var iconSource1 = new VideoOSIconBitmapSource { BitmapSource = icon };
+            var iconSource = new VideoOSIconBitmapSource { BitmapSource = icon };
             // The category label depends on VersionInfo.r_oem: when it is 0 the label is
             // prefixed with "MS ".
-            SearchFilterCategory = new OtherSearchFilterCategory(VersionInfo.r_oem == 0 ? "MS " + "Human Search" : "Human Search", iconSource1, filters);
+            SearchFilterCategory = new OtherSearchFilterCategory(VersionInfo.r_oem == 0 ? "MS " + "Human Search" : "Human Search", iconSource, filters);
         }
 
         public override void Close()
@@ -155,12 +155,12 @@ namespace ObjectSearch.Human.SearchAgent
                     {
                         continue;
                     }
-                    int nRet = searchData.pathPoints.FindIndex(point =>
+                    int pointIndex = searchData.pathPoints.FindIndex(point =>
                     {
                         return _metadataSearch.RegionCheck(region, region.Mask, point.X, point.Y);
                     });
                     // FindIndex gives -1 when no path point falls inside the region mask.
-                    if (nRet == -1)
+                    if (pointIndex == -1)
                     {
                         isRegionInclude = false;
                         break;

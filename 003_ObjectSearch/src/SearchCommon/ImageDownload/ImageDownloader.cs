@@ -178,10 +178,10 @@ namespace ObjectSearch.SearchCommon.ImageDownload
             }
         }
 
-        public void RemoveImageRequest(Guid guid, ImageDownloadParams item, bool fouce=false)
+        public void RemoveImageRequest(Guid guid, ImageDownloadParams item, bool force=false)
         {
-            // With fouce set, the request is removed even when the stored parameters differ.
-            if(_downloadParams.TryGetValue(guid, out ImageDownloadParams tmpNextParams) && item == tmpNextParams || fouce)
+            // With force set, the request is removed even when the stored parameters differ.
+            if(_downloadParams.TryGetValue(guid, out ImageDownloadParams storedParams) && item == storedParams || force)
             {
                 _downloadParams.TryRemove(guid, out ImageDownloadParams removedParam);
 

@@ -42,9 +42,9 @@ namespace ObjectSearch.Vehicle.SearchUserControl
         {
             // Range filter configurations get the licence-plate range editor; every other
             // configuration type is left to the base class.
-            if (filterConfiguration is CameraLPRFilterConfigurationRangeControl screcordingFilterConfiguration)
+            if (filterConfiguration is CameraLPRFilterConfigurationRangeControl rangeConfiguration)
             {
-                return new CameraLPRSearchFilterRangeControl(screcordingFilterConfiguration);
+                return new CameraLPRSearchFilterRangeControl(rangeConfiguration);
             }
             return base.CreateSearchFilterEditControl(filterConfiguration);
         }
