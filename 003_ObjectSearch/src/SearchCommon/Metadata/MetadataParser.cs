@@ -22,8 +22,7 @@ namespace ObjectSearch.SearchCommon.Metadata
         public MetadataParser()
         {
             _xmlDocument = new XmlDocument();
-            XmlNameTable nameTable = _xmlDocument.NameTable;
-            _namespaceManager = new XmlNamespaceManager(nameTable);
+            _namespaceManager = new XmlNamespaceManager(_xmlDocument.NameTable);
             _namespaceManager.AddNamespace("tt", "http://www.onvif.org/ver10/schema");
             _namespaceManager.AddNamespace("wsnt", "http://docs.oasis-open.org/wsn/b-2");
             _namespaceManager.AddNamespace("tns1", "http://www.onvif.org/ver10/topics");
@@ -155,9 +154,9 @@ namespace ObjectSearch.SearchCommon.Metadata
                     ParseHumanBody(humanBody, namespaceManager, ref metadata);
                 }
                 
-                var humanImageUrl = GetImageReferenceUrl(appearance, namespaceManager);
-                metadata.imageUrl = humanImageUrl.imageUrl;
-                metadata.image = humanImageUrl.image;
+                var objectImageUrl = GetImageReferenceUrl(appearance, namespaceManager);
+                metadata.imageUrl = objectImageUrl.imageUrl;
+                metadata.image = objectImageUrl.image;
                 
                 var shape = appearance.SelectSingleNode("./tt:Shape", namespaceManager);
                 if (shape != null)
@@ -230,21 +229,21 @@ namespace ObjectSearch.SearchCommon.Metadata
         private double GetLikelihood(XmlNode child, XmlNamespaceManager namespaceManager, ref ObjectData metadata)
         {
             double likelihood = 0;
-            var cla = child.SelectSingleNode("./tt:Class", namespaceManager);
-            if (cla == null)
+            var classNode = child.SelectSingleNode("./tt:Class", namespaceManager);
+            if (classNode == null)
             {
                 return likelihood;
             }
             
             // Only the first ClassCandidate is read; without one, the Type is read directly under
             // Class.
-            var cand = cla.SelectSingleNode("./tt:ClassCandidate", namespaceManager);
-            if (cand == null)
+            var candidate = classNode.SelectSingleNode("./tt:ClassCandidate", namespaceManager);
+            if (candidate == null)
             {
-                cand = cla;
+                candidate = classNode;
             }
             
-            var type = cand.SelectSingleNode("./tt:Type", namespaceManager);
+            var type = candidate.SelectSingleNode("./tt:Type", namespaceManager);
             if (type == null)
             {
                 return likelihood;
@@ -324,8 +323,7 @@ namespace ObjectSearch.SearchCommon.Metadata
                 }
             }
             
-            var plateBox = boxHelper.GetBoundingBox(plateInfo, namespaceManager);
-            metadata.vehicle.plateBox = plateBox;
+            metadata.vehicle.plateBox = boxHelper.GetBoundingBox(plateInfo, namespaceManager);
             
             var plateImageUrl = GetImageReferenceUrl(plateInfo, namespaceManager);
             metadata.vehicle.plateImageUrl = plateImageUrl.imageUrl;
@@ -368,22 +366,21 @@ namespace ObjectSearch.SearchCommon.Metadata
                     var colorCandidate = color.SelectSingleNode("./tt:ColorCluster/tt:Color", namespaceManager);
                     if (colorCandidate != null)
                     {
-                        var colorIter = colorCandidate.SelectSingleNode("./@ColorName")?.Value;
-                        if (IsValid(colorIter))
+                        var colorName = colorCandidate.SelectSingleNode("./@ColorName")?.Value;
+                        if (IsValid(colorName))
                         {
-                            metadata.vehicle.vehicleColor = colorIter;
+                            metadata.vehicle.vehicleColor = colorName;
                         }
 
-                        var likeliHood = colorCandidate.SelectSingleNode("./@Likelihood")?.Value;
-                        if (likeliHood != null)
+                        var colorLikelihood = colorCandidate.SelectSingleNode("./@Likelihood")?.Value;
+                        if (colorLikelihood != null)
                         {
-                            double.TryParse(likeliHood, NumberStyles.Float, CultureInfo.InvariantCulture, out metadata.vehicle.vehicleColorLikelihood);
+                            double.TryParse(colorLikelihood, NumberStyles.Float, CultureInfo.InvariantCulture, out metadata.vehicle.vehicleColorLikelihood);
                         }
                     }
                 }
             }
-            var vehicleBox = boxHelper.GetBoundingBox(vehicleInfo, namespaceManager);
-            metadata.vehicle.vehicleBox = vehicleBox;
+            metadata.vehicle.vehicleBox = boxHelper.GetBoundingBox(vehicleInfo, namespaceManager);
             
             {
                 var data = appearance.SelectSingleNode("./tt:Data", namespaceManager);
