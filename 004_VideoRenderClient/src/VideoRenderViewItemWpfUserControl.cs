@@ -51,10 +51,10 @@ namespace VideoRender.Client
         /// </summary>
         private string mMode = "Stop";
         private DateTime mCurrentShownTime = DateTime.MinValue;
-        private object mObjRef1 = null;
-        private object mObjRef2 = null;
-        private object mObjRef3 = null;
-        private object mObjRef4 = null;
+        private object mPlaybackTimeReceiver = null;
+        private object mPlaybackCommandReceiver = null;
+        private object mModeChangedReceiver = null;
+        private object mThemeChangedReceiver = null;
 
         private bool mRedisplay = false;
         private bool mStopPlayback = false;
@@ -408,22 +408,22 @@ namespace VideoRender.Client
         private void SetUpApplicationEventListeners()
         {
             mViewItemManager.PropertyChangedEvent += ViewItemManagerPropertyChangedEvent;
-            mObjRef1 = EnvironmentManager.Instance.RegisterReceiver(new MessageReceiver(PlaybackTimeChangedHandler), new PlaybackControllerFilter("SmartClient.PlaybackCurrentTimeIndication", WindowInformation));
-            mObjRef2 = EnvironmentManager.Instance.RegisterReceiver(new MessageReceiver(PlaybackCommandHandler), new PlaybackControllerFilter("SmartClient.PlaybackIndication", WindowInformation));
-            mObjRef3 = EnvironmentManager.Instance.RegisterReceiver(new MessageReceiver(ApplicationModeChangedMessage), new WindowFilter(MessageId.System.ModeChangedIndication, WindowInformation));
-            mObjRef4 = EnvironmentManager.Instance.RegisterReceiver(new MessageReceiver(ThemeChangedIndicationHandler), new MessageIdFilter(MessageId.SmartClient.ThemeChangedIndication));
+            mPlaybackTimeReceiver = EnvironmentManager.Instance.RegisterReceiver(new MessageReceiver(PlaybackTimeChangedHandler), new PlaybackControllerFilter("SmartClient.PlaybackCurrentTimeIndication", WindowInformation));
+            mPlaybackCommandReceiver = EnvironmentManager.Instance.RegisterReceiver(new MessageReceiver(PlaybackCommandHandler), new PlaybackControllerFilter("SmartClient.PlaybackIndication", WindowInformation));
+            mModeChangedReceiver = EnvironmentManager.Instance.RegisterReceiver(new MessageReceiver(ApplicationModeChangedMessage), new WindowFilter(MessageId.System.ModeChangedIndication, WindowInformation));
+            mThemeChangedReceiver = EnvironmentManager.Instance.RegisterReceiver(new MessageReceiver(ThemeChangedIndicationHandler), new MessageIdFilter(MessageId.SmartClient.ThemeChangedIndication));
         }
         private void RemoveApplicationEventListeners()
         {
             mViewItemManager.PropertyChangedEvent -= ViewItemManagerPropertyChangedEvent;
-            EnvironmentManager.Instance.UnRegisterReceiver(mObjRef1);
-            EnvironmentManager.Instance.UnRegisterReceiver(mObjRef2);
-            EnvironmentManager.Instance.UnRegisterReceiver(mObjRef3);
-            EnvironmentManager.Instance.UnRegisterReceiver(mObjRef4);
-            mObjRef1 = null;
-            mObjRef2 = null;
-            mObjRef3 = null;
-            mObjRef4 = null;
+            EnvironmentManager.Instance.UnRegisterReceiver(mPlaybackTimeReceiver);
+            EnvironmentManager.Instance.UnRegisterReceiver(mPlaybackCommandReceiver);
+            EnvironmentManager.Instance.UnRegisterReceiver(mModeChangedReceiver);
+            EnvironmentManager.Instance.UnRegisterReceiver(mThemeChangedReceiver);
+            mPlaybackTimeReceiver = null;
+            mPlaybackCommandReceiver = null;
+            mModeChangedReceiver = null;
+            mThemeChangedReceiver = null;
         }
 
         private object PlaybackTimeChangedHandler(Message message, FQID dest, FQID sender)
