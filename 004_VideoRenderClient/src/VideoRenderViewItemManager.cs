@@ -131,8 +131,7 @@ namespace VideoRender.Client
 
         public override ViewItemWpfUserControl GenerateViewItemWpfUserControl()
         {
-            FishEyeControlUserControl fe = new FishEyeControlUserControl(this);
-            return new VideoRenderViewItemWpfUserControl(this, fe);
+            return new VideoRenderViewItemWpfUserControl(this, new FishEyeControlUserControl(this));
         }
 
         public override PropertiesUserControl GeneratePropertiesUserControl()

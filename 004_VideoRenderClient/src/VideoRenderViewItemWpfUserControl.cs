@@ -209,11 +209,10 @@ namespace VideoRender.Client
         public override void Init()
         {
             SetUpApplicationEventListeners();
-            var mode = WindowInformation.Mode;
 
             // ModeHandler sets mSelectedCameraItem when a session opens. The call below then
             // returns at once, and only re-runs ModeHandler when no camera item was resolved.
-            ModeHandler(mode);
+            ModeHandler(WindowInformation.Mode);
             if (mViewItemManager.SelectedCamera != null)
             {
                 ViewItemManagerPropertyChangedEvent(null, null);
@@ -428,9 +427,8 @@ namespace VideoRender.Client
 
         private object PlaybackTimeChangedHandler(Message message, FQID dest, FQID sender)
         {
-            DateTime dateTime = (DateTime)message.Data;
             // The fetch loop reads this time and resets it to MinValue once used.
-            mUserPlaySelctedTime = dateTime; //userPlaySelctedTime
+            mUserPlaySelctedTime = (DateTime)message.Data;
             return null;
         }
 
