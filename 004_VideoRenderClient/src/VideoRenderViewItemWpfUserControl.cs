@@ -240,8 +240,8 @@ namespace VideoRender.Client
             {
                 return;
             }
-            var pm = e as DisplayChangedEventArgs;
-            mViewItemManager.DisplayType = pm.DisplayType;
+            var displayChangedArgs = e as DisplayChangedEventArgs;
+            mViewItemManager.DisplayType = displayChangedArgs.DisplayType;
             mRender.fisheye_setDisplayMode(mViewItemManager.FisheyeDisplayType);
 
         }
@@ -690,7 +690,7 @@ namespace VideoRender.Client
         /// </summary>
         private void BitmapFetchThread()
         {
-            var addError = false;
+            var inError = false;
             try
             {
                 while (!mStop)
@@ -741,7 +741,7 @@ namespace VideoRender.Client
                             // clears the error and ends the three-second retry pause.
                             mBitmapVideoSource.Init(0, 0, (BitmapFormat)4);
                             ShowError("");
-                            addError = false;
+                            inError = false;
                         }
 
                         if (mBitmapVideoSource != null && mSetResolution)
@@ -761,7 +761,7 @@ namespace VideoRender.Client
                             ShowError(ex.Message);
                         }
 
-                        addError = true;
+                        inError = true;
                         // On failure the current source becomes the pending one again, unless a
                         // new one is pending. The next loop pass initialises the pending one after
                         // a three-second pause.
@@ -772,9 +772,9 @@ namespace VideoRender.Client
                         mNextToFetchTime = DateTime.MinValue;
                     }
 
-                    // While addError is true, every pass only sleeps three seconds. No commands or
+                    // While inError is true, every pass only sleeps three seconds. No commands or
                     // time fetches are processed until a source initialises.
-                    if (addError)
+                    if (inError)
                     {
                         Thread.Sleep(3000);
                     }
@@ -833,7 +833,7 @@ namespace VideoRender.Client
                                     ShowError(ex.Message);
                                 }
 
-                                addError = true;
+                                inError = true;
                                 RequeueFailedSource();
                                 // continue skips the reset of mNextCommand, so the failed command
                                 // runs again once the source has recovered.
@@ -909,7 +909,7 @@ namespace VideoRender.Client
                                                 ShowError(ex.Message);
                                             }
 
-                                            addError = true;
+                                            inError = true;
                                             RequeueFailedSource();
                                         }
                                     }
