@@ -51,10 +51,10 @@ namespace VideoRender.Client
         /// </summary>
         private string mMode = "Stop";
         private DateTime mCurrentShownTime = DateTime.MinValue;
-        private object mObjRef1 = null;
-        private object mObjRef2 = null;
-        private object mObjRef3 = null;
-        private object mObjRef4 = null;
+        private object mPlaybackTimeReceiver = null;
+        private object mPlaybackCommandReceiver = null;
+        private object mModeChangedReceiver = null;
+        private object mThemeChangedReceiver = null;
 
         private bool mRedisplay = false;
         private bool mStopPlayback = false;
@@ -209,11 +209,10 @@ namespace VideoRender.Client
         public override void Init()
         {
             SetUpApplicationEventListeners();
-            var mode = WindowInformation.Mode;
 
             // ModeHandler sets mSelectedCameraItem when a session opens. The call below then
             // returns at once, and only re-runs ModeHandler when no camera item was resolved.
-            ModeHandler(mode);
+            ModeHandler(WindowInformation.Mode);
             if (mViewItemManager.SelectedCamera != null)
             {
                 ViewItemManagerPropertyChangedEvent(null, null);
@@ -241,8 +240,8 @@ namespace VideoRender.Client
             {
                 return;
             }
-            var pm = e as DisplayChangedEventArgs;
-            mViewItemManager.DisplayType = pm.DisplayType;
+            var displayChangedArgs = e as DisplayChangedEventArgs;
+            mViewItemManager.DisplayType = displayChangedArgs.DisplayType;
             mRender.fisheye_setDisplayMode(mViewItemManager.FisheyeDisplayType);
 
         }
@@ -408,29 +407,28 @@ namespace VideoRender.Client
         private void SetUpApplicationEventListeners()
         {
             mViewItemManager.PropertyChangedEvent += ViewItemManagerPropertyChangedEvent;
-            mObjRef1 = EnvironmentManager.Instance.RegisterReceiver(new MessageReceiver(PlaybackTimeChangedHandler), new PlaybackControllerFilter("SmartClient.PlaybackCurrentTimeIndication", WindowInformation));
-            mObjRef2 = EnvironmentManager.Instance.RegisterReceiver(new MessageReceiver(PlaybackCommandHandler), new PlaybackControllerFilter("SmartClient.PlaybackIndication", WindowInformation));
-            mObjRef3 = EnvironmentManager.Instance.RegisterReceiver(new MessageReceiver(ApplicationModeChangedMessage), new WindowFilter(MessageId.System.ModeChangedIndication, WindowInformation));
-            mObjRef4 = EnvironmentManager.Instance.RegisterReceiver(new MessageReceiver(ThemeChangedIndicationHandler), new MessageIdFilter(MessageId.SmartClient.ThemeChangedIndication));
+            mPlaybackTimeReceiver = EnvironmentManager.Instance.RegisterReceiver(new MessageReceiver(PlaybackTimeChangedHandler), new PlaybackControllerFilter("SmartClient.PlaybackCurrentTimeIndication", WindowInformation));
+            mPlaybackCommandReceiver = EnvironmentManager.Instance.RegisterReceiver(new MessageReceiver(PlaybackCommandHandler), new PlaybackControllerFilter("SmartClient.PlaybackIndication", WindowInformation));
+            mModeChangedReceiver = EnvironmentManager.Instance.RegisterReceiver(new MessageReceiver(ApplicationModeChangedMessage), new WindowFilter(MessageId.System.ModeChangedIndication, WindowInformation));
+            mThemeChangedReceiver = EnvironmentManager.Instance.RegisterReceiver(new MessageReceiver(ThemeChangedIndicationHandler), new MessageIdFilter(MessageId.SmartClient.ThemeChangedIndication));
         }
         private void RemoveApplicationEventListeners()
         {
             mViewItemManager.PropertyChangedEvent -= ViewItemManagerPropertyChangedEvent;
-            EnvironmentManager.Instance.UnRegisterReceiver(mObjRef1);
-            EnvironmentManager.Instance.UnRegisterReceiver(mObjRef2);
-            EnvironmentManager.Instance.UnRegisterReceiver(mObjRef3);
-            EnvironmentManager.Instance.UnRegisterReceiver(mObjRef4);
-            mObjRef1 = null;
-            mObjRef2 = null;
-            mObjRef3 = null;
-            mObjRef4 = null;
+            EnvironmentManager.Instance.UnRegisterReceiver(mPlaybackTimeReceiver);
+            EnvironmentManager.Instance.UnRegisterReceiver(mPlaybackCommandReceiver);
+            EnvironmentManager.Instance.UnRegisterReceiver(mModeChangedReceiver);
+            EnvironmentManager.Instance.UnRegisterReceiver(mThemeChangedReceiver);
+            mPlaybackTimeReceiver = null;
+            mPlaybackCommandReceiver = null;
+            mModeChangedReceiver = null;
+            mThemeChangedReceiver = null;
         }
 
         private object PlaybackTimeChangedHandler(Message message, FQID dest, FQID sender)
         {
-            DateTime dateTime = (DateTime)message.Data;
             // The fetch loop reads this time and resets it to MinValue once used.
-            mUserPlaySelctedTime = dateTime; //userPlaySelctedTime
+            mUserPlaySelctedTime = (DateTime)message.Data;
             return null;
         }
 
@@ -692,7 +690,7 @@ namespace VideoRender.Client
         /// </summary>
         private void BitmapFetchThread()
         {
-            var addError = false;
+            var inError = false;
             try
             {
                 while (!mStop)
@@ -743,7 +741,7 @@ namespace VideoRender.Client
                             // clears the error and ends the three-second retry pause.
                             mBitmapVideoSource.Init(0, 0, (BitmapFormat)4);
                             ShowError("");
-                            addError = false;
+                            inError = false;
                         }
 
                         if (mBitmapVideoSource != null && mSetResolution)
@@ -763,7 +761,7 @@ namespace VideoRender.Client
                             ShowError(ex.Message);
                         }
 
-                        addError = true;
+                        inError = true;
                         // On failure the current source becomes the pending one again, unless a
                         // new one is pending. The next loop pass initialises the pending one after
                         // a three-second pause.
@@ -774,9 +772,9 @@ namespace VideoRender.Client
                         mNextToFetchTime = DateTime.MinValue;
                     }
 
-                    // While addError is true, every pass only sleeps three seconds. No commands or
+                    // While inError is true, every pass only sleeps three seconds. No commands or
                     // time fetches are processed until a source initialises.
-                    if (addError)
+                    if (inError)
                     {
                         Thread.Sleep(3000);
                     }
@@ -835,7 +833,7 @@ namespace VideoRender.Client
                                     ShowError(ex.Message);
                                 }
 
-                                addError = true;
+                                inError = true;
                                 RequeueFailedSource();
                                 // continue skips the reset of mNextCommand, so the failed command
                                 // runs again once the source has recovered.
@@ -911,7 +909,7 @@ namespace VideoRender.Client
                                                 ShowError(ex.Message);
                                             }
 
-                                            addError = true;
+                                            inError = true;
                                             RequeueFailedSource();
                                         }
                                     }
