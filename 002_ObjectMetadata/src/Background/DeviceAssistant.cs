@@ -689,7 +689,7 @@ namespace ObjectMetadata.Background
                 {
                     // cfgChanged is written from several tasks, but each one only ever sets it to
                     // true, so any change triggers the reload.
-                    if (await CheckActionAysnc(cam, dicActions, 10000))
+                    if (await CheckActionAsync(cam, dicActions, 10000))
                         cfgChanged = true;
                 }));
             }
@@ -703,13 +703,13 @@ namespace ObjectMetadata.Background
             }
         }
 
-        private async Task<bool> CheckActionAysnc(MsCam cam, Dictionary<Guid, MsActionItem> dicActions, int ts)
+        private async Task<bool> CheckActionAsync(MsCam cam, Dictionary<Guid, MsActionItem> dicActions, int timeout)
         {
             WebCall call = new WebCall();
             call.Address = cam.Address;
             call.Username = cam.UserName;
             call.Password = cam.Password;
-            call.Timeout = ts;
+            call.Timeout = timeout;
 
             if (string.IsNullOrEmpty(call.Address))
                 return false;
